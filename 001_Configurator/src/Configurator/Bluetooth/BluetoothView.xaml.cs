@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace FMB.Configurator.Bluetooth
+{
+    public partial class BluetoothView : UserControl
+    {
+        #region Constructor
+        public BluetoothView()
+        {
+            InitializeComponent();
+        }
+        #endregion
+    }
+}

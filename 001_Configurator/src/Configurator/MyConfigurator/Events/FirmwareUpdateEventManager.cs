@@ -1,0 +1,4 @@
+namespace FMB.Configurator.Events
+{
+    public delegate void FirmwareUpdateEventHandler(object sender, FirmwareUpdateEventArgs args);
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace FMB.Configurator.FloatingView
+{
+    /// <summary>
+    /// Interaction logic for FloatingComponentView.xaml
+    /// </summary>
+    public partial class FloatingViewView : UserControl
+    {
+        public FloatingViewView()
+        {
+            InitializeComponent();
+        }
+    }
+}

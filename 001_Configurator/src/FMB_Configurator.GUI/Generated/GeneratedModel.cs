@@ -1,0 +1,8 @@
+using UI.Core.Interfaces;
+
+namespace FMB.Configurator.Generated
+{
+    public class GeneratedModel : ConfigurableModelAbstract
+    {
+    }
+}

@@ -1,0 +1,32 @@
+using UI.Core.Helpers.Enums.FileManagement;
+
+namespace UI.Core.Communication.Models.FileManagement
+{
+    internal class CertificateFileType
+    {
+        public string Header { get; private set; }
+        public string Footer { get; private set; }
+        public string Extension { get; set; }
+        public FileManagementRequestParameterUploadValue Type { get; private set; }
+
+        public CertificateFileType(string header, string footer, string extension, FileManagementRequestParameterUploadValue type)
+        {
+            Header = header;
+            Footer = footer;
+            Extension = extension;
+            Type = type;
+        }
+    }
+
+    public class CertificateInDeviceInfo
+    {
+        public string Path { get; private set; }
+        public FileManagementRequestParameterDownloadValue Type { get; private set; }
+
+        public CertificateInDeviceInfo(string path, FileManagementRequestParameterDownloadValue type)
+        {
+            Path = path;
+            Type = type;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace UI.Core.Communication.Events
+{
+    public enum DeviceRebootState
+    {
+        Starting = 0,
+
+        Completed,
+
+        FailedToConnect
+    }
+}

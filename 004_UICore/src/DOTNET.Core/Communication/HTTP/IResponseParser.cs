@@ -1,0 +1,7 @@
+namespace UI.Core.Communication.Responses.AdvancedResponses
+{
+    interface IResponseParser<T>
+    {
+        T GetValue();
+    }
+}

@@ -1,0 +1,4 @@
+namespace UI.Core.DiscoveringServices
+{
+    public delegate void PortChangedEventHandler(object sender, PortChangedEventArgs args);
+}

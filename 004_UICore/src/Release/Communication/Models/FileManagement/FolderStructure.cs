@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace UI.Core.Communication.Models.FileManagement
+{
+    public class FolderStructure
+    {
+        public string RootDirectory { get; private set; }
+        public List<FolderItem> Items { get; private set; }
+        public FolderStructure(string rootDirectory, List<FolderItem> items)
+        {
+            Items = items;
+            RootDirectory = rootDirectory;
+        }
+    }
+}

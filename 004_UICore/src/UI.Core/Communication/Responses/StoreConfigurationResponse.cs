@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using SerialPortWrapper.Response;
+
+namespace UI.Core.Communication.Responses
+{
+    public class StoreConfigurationResponse : ResponseValueBase<List<ResponseValue>>
+    {
+        private const string ResponseRegexString = @"(?<open>(<\w+>)):(?<value>(\d+))";
+
+        public StoreConfigurationResponse(byte[] bytes) : base(bytes)
+        {
+        }
+
+        public override Jalterex.Functional.Maybe<List<ResponseValue>> GetResponseValues()
+        {
+            var regex = new Regex(ResponseRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);
+            var match = regex.Match(ResponseText);
+
+            var values = new List<ResponseValue>();
+            var openTag = match.Groups["open"].Value;
+            var value = match.Groups["value"].Value;
+
+            values.Add(new ResponseValue(0, value));
+
+            return values;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.IO;
+
+namespace UI.Core.DeviceDataExport
+{
+    public sealed class LogExport : DeviceDataExportBase
+    {
+        public LogExport(string fmType, string imei, string directory)
+            : base(fmType, imei, directory)
+        { }
+
+        public override string DataName
+        {
+            get { return "Log"; }
+        }
+
+        public override string LogPath
+        {
+            get { return Path.Combine(OutputDirectory, string.Format("{0}.log", FormatedName)); }
+        }
+    }
+}

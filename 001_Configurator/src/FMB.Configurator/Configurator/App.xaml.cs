@@ -40,7 +40,7 @@ namespace FMB.Configurator
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            EventMessenger.Messenger.Initialize(Dispatcher);
+            UI.Core.EventMessenger.Messenger.Initialize(Dispatcher);
             string localizationFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Localization");
             if (Directory.Exists(localizationFolder))
             {

@@ -290,7 +290,7 @@ namespace UI.Core.EventMessenger
             private readonly object _target;
             private readonly PropertyInfo _propertyInfo;
             private readonly int _lookupKey;
-            private readonly IValueConverter _valueConverter;
+            private readonly object _valueConverter; // object: Mono, which runs the tests, has no PresentationFramework to load IValueConverter from
             private readonly object _valueConverterParameter;
 
             public Subscription(object target, PropertyInfo propertyInfo, int lookupKey, IValueConverter valueConverter
@@ -320,7 +320,7 @@ namespace UI.Core.EventMessenger
             
             public IValueConverter ValueConverter
             {
-                get { return _valueConverter; }
+                get { return (IValueConverter)_valueConverter; }
             }
             
             public object ValueConverterParameter

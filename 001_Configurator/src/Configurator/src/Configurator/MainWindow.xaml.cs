@@ -1,5 +1,3 @@
-using FMB.Configurator.Utils;
-
 namespace FMB.Configurator
 {
     public partial class MainWindow

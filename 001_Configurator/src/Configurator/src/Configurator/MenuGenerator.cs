@@ -24,7 +24,7 @@ namespace FMB.Configurator
             Result<Configuration> configurationResult = ConfigurationProvider.Instance.GetCurrentConfiguration();
             Configuration configuration = configurationResult.Match(c => c, (e) =>
                                 {
-                                    string msg = Resources.Resources.Error + ": " + e.Description;
+                                    string msg = Resources.Resources.Error + ": " + e;
                                     if (DeviceConfigMenuItem.MessageBox != null)
                                     {
                                         DeviceConfigMenuItem.MessageBox.AddErrorTextMessage(msg);
@@ -36,7 +36,7 @@ namespace FMB.Configurator
             {
                 MenuItem osmp = new MenuItem(Resources.Resources.OffSiteMovementProtection);
                 Result osmpResult = OfflineSecurityViewModel.IsAvailableIn(configuration);
-                if (!osmpResult.IsFailed)
+                if (!osmpResult.IsFailure)
                 {
                     OfflineSecurityViewModel osmpVm = new OfflineSecurityViewModel(1);
                     osmp.Child.Add(new DeviceConfigMenuItem(Resources.Resources.OffSiteSmsSend, osmpVm));
@@ -53,7 +53,7 @@ namespace FMB.Configurator
             }
             {
                 Result geofencing = GeofencingViewModel.IsAvailableIn(configuration);
-                if (!geofencing.IsFailed)
+                if (!geofencing.IsFailure)
                 {
                     GeofencingViewModel geofencingvm = new GeofencingViewModel();
                     yield return new DeviceConfigMenuItem(Resources.Resources.Geofencing, geofencingvm);
@@ -61,7 +61,7 @@ namespace FMB.Configurator
             }
             {
                 Result received = IButtonViewModel.IsAvailableIn(configuration);
-                if (!received.IsFailed)
+                if (!received.IsFailure)
                 {
                     IButtonViewModel iButtonVm = new IButtonViewModel();
                     yield return new DeviceConfigMenuItem(Resources.Resources.iButton, iButtonVm);
@@ -69,7 +69,7 @@ namespace FMB.Configurator
             }
             {
                 Result received = BluetoothViewModel.IsAvailableIn(configuration);
-                if (!received.IsFailed)
+                if (!received.IsFailure)
                 {
                     BluetoothViewModel bluetoothVm = new BluetoothViewModel();
                     yield return new DeviceConfigMenuItem(Resources.Resources.Bluetooth, bluetoothVm);
@@ -77,7 +77,7 @@ namespace FMB.Configurator
             }
             {
                 Result received = Bluetooth40ViewModel.IsAvailableIn(configuration);
-                if (!received.IsFailed)
+                if (!received.IsFailure)
                 {
                     Bluetooth40ViewModel bluetooth40Vm = new Bluetooth40ViewModel();
                     yield return new DeviceConfigMenuItem(Resources.Resources.Bluetooth, bluetooth40Vm);
@@ -85,7 +85,7 @@ namespace FMB.Configurator
             }
             {
                 Result received = IoViewModel.IsAvailableIn(configuration);
-                if (!received.IsFailed)
+                if (!received.IsFailure)
                 {
                     IoViewModel ioVm = new IoViewModel();
                     yield return new DeviceConfigMenuItem(Resources.Resources.IO, ioVm);
@@ -93,7 +93,7 @@ namespace FMB.Configurator
             }
             {
                 Result asd = DataAcquisitionViewModel.IsAvailableIn(configuration);
-                if (!asd.IsFailed)
+                if (!asd.IsFailure)
                 {
                     var asdVm = new DataAcquisitionViewModel();
                     yield return new DeviceConfigMenuItem(Resources.Resources.AcquisitionInput, asdVm);
@@ -101,7 +101,7 @@ namespace FMB.Configurator
             }
             {
                 Result generateMenu = GeneratedViewModel.IsAvailableIn(configuration);
-                if (!generateMenu.IsFailed)
+                if (!generateMenu.IsFailure)
                 {
                     GeneratedViewModel dynamicMenu = new GeneratedViewModel();
                     yield return new DeviceConfigMenuItem(Resources.Resources.GeneratedMenu, dynamicMenu);

@@ -12,7 +12,7 @@ using Jalterex.Firmware;
 using Jalterex.Firmware.Configuration;
 using Jalterex.Firmware.Conventions;
 using Jalterex.Firmware.Events;
-using Jalterex.Wpf.Base;
+using Jalterex.WPF.Base;
 using UI.Core.Communication.Commands;
 using UI.Core.Communication.Commands.AmiCodeCommands;
 using UI.Core.Communication.Commands.DebugDataCommands;

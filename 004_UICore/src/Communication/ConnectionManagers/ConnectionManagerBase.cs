@@ -22,7 +22,7 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 firmwareUpdater.OnTransmissionStateChanged += OnTransmissionStateChanged;
                 var updateResult = await firmwareUpdater.Validate(cancellationToken).ConfigureAwait(false);
-                if (updateResult.FirmwareUpdateResultType != FirmwareUpdateResultType.Success)
+                if (updateResult.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
                 {
                     return updateResult;
                 }

@@ -72,10 +72,10 @@ namespace UI.Core.Communication.ConnectionManagers
 			await _semaphore.WaitAsync().ConfigureAwait(false);
 			try
 			{
-				Result<AdvancedCommand> command = _commandFactory.CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.BleDevicesRead, 30000).ToResult("Invalid command");
+				Result<AdvancedCommand> command = _commandFactory.CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.ScanBtBleDevices, 30000).ToResult("Invalid command");
 				Result<int> pagesTotal = await Link.WriteAsync(command.Value, cancellationToken)
-					.OnSuccess(() => AdvancedReadInternal(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Success, cancellationToken))
-					.OnSuccess((Func<AdvancedResponse, Result<int>>)((AdvancedResponse response) => new UI.Core.Communication.Responses.AdvancedResponses.Parsers.BleDevicesParser(response).GetValue()))
+					.OnSuccess(() => AdvancedReadInternal(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack, cancellationToken))
+					.OnSuccess((Func<AdvancedResponse, Result<int>>)((AdvancedResponse response) => ToAckResponsesCount(response)))
 					.ConfigureAwait(false);
 				if (pagesTotal.IsFailure)
 				{
@@ -108,8 +108,8 @@ namespace UI.Core.Communication.ConnectionManagers
 			{
 				Result<AdvancedCommand> command = BleServicesCommandFactory.Create(address).ToResult("Invalid command");
 				Result<int> pagesTotal = await Link.WriteAsync(command.Value, cancellationToken)
-					.OnSuccess(() => AdvancedReadInternal(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Success, cancellationToken))
-					.OnSuccess((Func<AdvancedResponse, Result<int>>)((AdvancedResponse response) => new UI.Core.Communication.Responses.AdvancedResponses.Parsers.BleServicesParser(response).GetValue()))
+					.OnSuccess(() => AdvancedReadInternal(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack, cancellationToken))
+					.OnSuccess((Func<AdvancedResponse, Result<int>>)((AdvancedResponse response) => ToAckResponsesCount(response)))
 					.ConfigureAwait(false);
 				if (pagesTotal.IsFailure)
 				{

@@ -110,6 +110,67 @@ namespace UI.Core.Helpers.Enums.AdvancedCommand
         FileFolderDataAckNack = 44,
 
         RequestDallasTemperatureIds = 54,
+
+        // The ids below are not in the device documentation the first commit carries; they are chosen once here
+        // (wire formats: Commands/AdvancedCommands/AdvancedCommand.cs).
+
+        /// <summary>
+        /// Bluetooth control: the payload is a sub-command (one of the BT* ids below, ScanBtBleDevices or GetBleService) as RequestAdvancedCommand.GetPayload gives it
+        /// </summary>
+        BTControl = 60,
+
+        BTControlDiscoverable = 62,
+
+        BTScanStart = 64,
+
+        BTScanStop = 66,
+
+        BTScanState = 68,
+
+        BTScanList = 70,
+
+        BTPairList = 72,
+
+        BTPairStart = 74,
+
+        BTPairStatus = 76,
+
+        BTEnterPin = 78,
+
+        BTPairClearAll = 80,
+
+        BTPairClear = 82,
+
+        /// <summary>
+        /// Request the services of a BLE device (payload: its address)
+        /// </summary>
+        GetBleService = 84,
+
+        StartLogCapture = 86,
+
+        StopLogCapture = 88,
+
+        /// <summary>
+        /// Request the log captured between StartLogCapture and StopLogCapture
+        /// </summary>
+        RequestLogs = 90,
+
+        /// <summary>
+        /// Request the list of dump files
+        /// </summary>
+        GetDumpFileStructure = 92,
+
+        /// <summary>
+        /// Request the list of certificate and key files on the device
+        /// </summary>
+        ListOfAllCertificateOrKeyFiles = 94,
+
+        Cn0Request = 96,
+
+        /// <summary>
+        /// A text ("cfg") command carried in an advanced frame: the payload is the command text, the reply payload the reply text
+        /// </summary>
+        TextCommand = 98,
     }
 
     public enum ResponseId : ushort
@@ -227,5 +288,31 @@ namespace UI.Core.Helpers.Enums.AdvancedCommand
         FileDataAckNack = 45,
 
         DallasTemperatureIds = 55,
+
+        // Chosen once here, like the command ids above.
+
+        /// <summary>
+        /// Response to a Bluetooth control command
+        /// </summary>
+        BTControlResponse = 61,
+
+        BleServices = 85,
+
+        LogCaptureStarted = 87,
+
+        LogCaptureStopped = 89,
+
+        /// <summary>
+        /// Response with the captured log
+        /// </summary>
+        Logs = 91,
+
+        DumpFileStructure = 93,
+
+        CertificateOrKeyFiles = 95,
+
+        Cn0Response = 97,
+
+        TextCommandResponse = 99,
     }
 }

@@ -12,9 +12,7 @@ using Jalterex.Functional;
 using UI.Core.Communication.Interfaces;
 using SerialPortWrapper.Interfaces.CommandFactories;
 using System.Threading;
-using UI.Core.Communication.Helpers;
 using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
-using UI.Core.Communication.Helpers.Devices;
 using UI.Core.CustomExceptions;
 using UI.Core.Devices;
 using UI.Core.Helpers;
@@ -22,20 +20,11 @@ using UI.Core.Helpers.Enums.AdvancedCommand;
 using UI.Core.Helpers.Enums.Device;
 using UI.Core.Communication.Events;
 using UI.Core.Communication.AdvancedParserFactories;
-using UI.Core.Communication.Helpers.Updaters;
-using UI.Core.Communication.Helpers.Updaters.FirmwareUpdaters;
-using UI.Core.Communication.Helpers.Updaters.PackageUpdaters;
-using UI.Core.Communication.Helpers.Updaters.RemoteFirmwareUpdaters;
-using UI.Core.Communication.Helpers.Updaters.RemotePackageUpdaters;
 using UI.Core.Communication.Models.FileManagement;
-using UI.Core.Communication.Helpers.Update;
 using UI.Core.Helpers.Enums.FileManagement;
-using UI.Core.Communication.Helpers.Factories;
 using UI.Core.Utilities;
-using UI.Core.Communication.Helpers.Factories.RemoteCommandFactories;
 using UI.Core.Communication.Constructors;
 using UI.Core.Utilities.Extensions;
-using UI.Core.Communication.Helpers.Factories.CommandFactories;
 using UI.Core.Helpers.Enums.Parser;
 using UI.Core.Communication.Responses.Parsers;
 using UI.Core.Communication.Responses.Getters;
@@ -50,7 +39,7 @@ namespace UI.Core.Communication.ConnectionManagers
             bool shouldReceiveAdditionalResponses)
         {
             await _semaphore.WaitAsync().ConfigureAwait(false);
-            var fileManagementCommand = new Models.FileManagement.FileManagement(FileManagementCommand.RequestTraceDumpStart,
+            var fileManagementCommand = new Models.FileManagement.FileManagement(FileManagementCommand.DownloadFile,
                 new FileManagementParameter(
                     FileManagementRequestParameter.RequestingPath,
                     FileManagementParameterValue<string>.Create(filePath)
@@ -58,7 +47,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
             try
             {
-                var downloadCommand = _commandFactory.CreateCommand(CommandId.FileDownload,
+                var downloadCommand = _commandFactory.CreateCommand(CommandId.FileManagementRequest,
                         fileManagementCommand.ToBytes(),
                         0).ToResult("Invalid command");
 
@@ -90,7 +79,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
                     Log.DebugFormat("Reading chunk: {0}", i);
 
-                    var chunkResult= (await AdvancedReadInternal(downloadCommand.Value, ResponseId.FileDownload,
+                    var chunkResult= (await AdvancedReadInternal(downloadCommand.Value, ResponseId.FileFolderDataResponse,
                         cancellationToken)
                         .OnSuccess(response => new FileDownloadChunkParser(response).
                         GetValue())
@@ -118,7 +107,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
                 var result = (await Link
                     .WriteAsync(downloadCommand, cancellationToken)
-                    .OnSuccess(() => AdvancedReadInternal(downloadCommand, ResponseId.FileDownloadResponse, cancellationToken))
+                    .OnSuccess(() => AdvancedReadInternal(downloadCommand, ResponseId.FileManagementRequestResponse, cancellationToken))
                     .OnSuccess(response => new FileDownloadAckParser(response).GetValue()).ConfigureAwait(false));
 
                 return result;
@@ -153,7 +142,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
             try
             {
-                return await _commandFactory.CreateCommand(CommandId.FileDownloadStatus,
+                return await _commandFactory.CreateCommand(CommandId.FileFolderDataAckNack,
                         new byte[] { isSuccess ? (byte)0 : (byte)3 },
                         0).ToTaskResult("Invalid command")
                     .OnSuccess(command => Link.WriteAsync(command, cancellationToken))

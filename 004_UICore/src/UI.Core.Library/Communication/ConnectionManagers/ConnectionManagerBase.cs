@@ -58,7 +58,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
                 var uploadNotificationCommand =
                     _commandFactory.CreateCommand(
-                        AdvancedCommand.CommandId.FileDataUploadNotification,
+                        AdvancedCommand.CommandId.FileManagementRequest,
                         parametersInfo.CommandParameters.ToBytes(), 0).ToResult("Invalid command");
 
                 Log.Info("Parsing device ACK to certificate file uploading");

@@ -20,8 +20,6 @@ using AdvancedCommand = UI.Core.Helpers.Enums.AdvancedCommand;
 
 namespace UI.Core.Communication.ConnectionManagers {
     public abstract partial class ConnectionManagerBase : IConnectionManager {
-        public abstract ILink Link { get; }
-        public abstract int Timeout { get; }
 
         public Task<Result<List<ResponseValue>>> GetIoDeviceStatus(CancellationToken cancellationToken)
             => GetDeviceStatus(AdvancedCommand.CommandId.RequestIoInfo, cancellationToken);
@@ -42,9 +40,11 @@ namespace UI.Core.Communication.ConnectionManagers {
             return Result.Ok(statusResponse.GetValues());
         }
 
+        private static byte[] GetFlexibleSensorsIds(Responses.AdvancedResponses.AdvancedResponse response) => response.Payload;
+
         public async Task<Result<byte[]>> GetSenorsIds(SensorType sensorType, CancellationToken cancellationToken) {
             var payload = new byte[] { (byte)sensorType };
-            RequestAdvancedCommand advancedCommand = new RequestAdvancedCommand(AdvancedCommand.CommandId.MultiplieIdRequest, payload);
+            RequestAdvancedCommand advancedCommand = new RequestAdvancedCommand(sensorType == SensorType.DallasTemperature ? AdvancedCommand.CommandId.RequestDallasTemperatureIds : AdvancedCommand.CommandId.RequestLlsFuelIds, payload);
             Result<Responses.AdvancedResponses.AdvancedResponse> response = await this.AdvancedReadInternal(advancedCommand, cancellationToken);
             Result<byte[]> ids = response.OnSuccess(GetFlexibleSensorsIds);
             return ids.OnSuccess(value => Result.Ok(value.TakeWhile(c => c != 0xFF).ToArray()));
@@ -56,16 +56,16 @@ namespace UI.Core.Communication.ConnectionManagers {
             => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.FormatSdCard, cancellationToken);
 
         public Task<Result> ResetSentData(CancellationToken cancellationToken)
-            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetSentCounter, cancellationToken);
+            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetSentData, cancellationToken);
 
         public Task<Result> ResetReceivedData(CancellationToken cancellationToken)
-            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetReceivedCounter, cancellationToken);
+            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetReceivedData, cancellationToken);
 
         public Task<Result> ResetSentSms(CancellationToken cancellationToken)
-            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetSentSmsCounter, cancellationToken);
+            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetSentSms, cancellationToken);
 
         public Task<Result> ResetReceivedSms(CancellationToken cancellationToken)
-            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetReceivedSmsCounter, cancellationToken);
+            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ResetReceivedSms, cancellationToken);
 
         private async Task<Result> ExecuteAdvancedCommand(AdvancedCommand.CommandId commandId, byte[] payloadBytes, CancellationToken cancellationToken) {
             var response = await this.ExecuteAdvancedCommandWithResponse(commandId, payloadBytes, cancellationToken);
@@ -85,6 +85,9 @@ namespace UI.Core.Communication.ConnectionManagers {
             return Result.Ok();
         }
 
+        private Task<Result> AdvancedWrite(byte commandId, byte[] payloadBytes, CancellationToken cancellationToken)
+            => this.WriteCommandAsync((AdvancedCommand.CommandId)commandId, payloadBytes, cancellationToken);
+
         private async Task<Result> ExecuteAdvancedCommand(AdvancedCommand.CommandId commandId, CancellationToken cancellationToken) {
             Result<AdvancedResponse> response = await this.ExecuteAdvancedCommandWithResponse(commandId, new byte[] { }, cancellationToken);
             return response.OnSuccess(() => Result.Ok());
@@ -93,6 +96,9 @@ namespace UI.Core.Communication.ConnectionManagers {
         private Task<Result<AdvancedResponse>> AdvancedReadInternal(Commands.AdvancedCommands.AdvancedCommand command, CancellationToken cancellationToken) {
             return this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
         }
+
+        private Task<Result<AdvancedResponse>> ReadAdvancedResponse(Commands.AdvancedCommands.AdvancedCommand command, CancellationToken cancellationToken)
+            => this.AdvancedReadInternal(command, cancellationToken);
 
         private Task<Result<AdvancedResponse>> AdvancedReadInternal(Commands.AdvancedCommands.AdvancedCommand command, AdvancedCommand.ResponseId expected, CancellationToken cancellationToken) {
             return this.AdvancedReadInternal(command, new[] { expected }, cancellationToken);
@@ -197,7 +203,7 @@ namespace UI.Core.Communication.ConnectionManagers {
         }
 
         public async Task<Result<List<ResponseValue>>> DiscoverBleDevices(CancellationToken cancellationToken) {
-            var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.DiscoverBleDevices);
+            var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.ScanBtBleDevices);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
             Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
@@ -218,7 +224,7 @@ namespace UI.Core.Communication.ConnectionManagers {
         public async Task<Result<StringBuilder>> CaptureLog(TimeSpan logCaptureTimeout, CancellationToken cancellationToken) {
             RequestAdvancedCommand captureCommand = new RequestAdvancedCommand(AdvancedCommand.CommandId.StartLogCapture);
             Result<AdvancedResponse> captureResponse = await this.AdvancedReadInternal(captureCommand, cancellationToken);
-            if (captureResponse.HasNoValue) {
+            if (captureResponse.IsFailure) {
                 return Result.Fail<StringBuilder>(captureResponse.Error);
             }
 
@@ -231,14 +237,14 @@ namespace UI.Core.Communication.ConnectionManagers {
 
             RequestAdvancedCommand stopCommand = new RequestAdvancedCommand(AdvancedCommand.CommandId.StopLogCapture);
             Result<AdvancedResponse> stopResponse = await this.AdvancedReadInternal(stopCommand, cancellationToken);
-            if (stopResponse.HasNoValue) {
+            if (stopResponse.IsFailure) {
                 return Result.Fail<StringBuilder>(stopResponse.Error);
             }
 
             RequestAdvancedCommand requestLogsCommand = new RequestAdvancedCommand(AdvancedCommand.CommandId.RequestLogs);
             requestLogsCommand.TimeoutOverride = 30000;
             Result<AdvancedResponse> finalLogsResponse = await this.AdvancedReadInternal(requestLogsCommand, AdvancedCommand.ResponseId.Logs, cancellationToken);
-            if (finalLogsResponse.HasNoValue) {
+            if (finalLogsResponse.IsFailure) {
                 return Result.Fail<StringBuilder>(finalLogsResponse.Error);
             }
 
@@ -260,16 +266,16 @@ namespace UI.Core.Communication.ConnectionManagers {
     public abstract partial class ConnectionManagerBase {
         public async Task<Result> StartCaptureAcc(int accCaptureTime, CancellationToken cancellationToken) {
             byte[] payload = {(byte)accCaptureTime};
-            return await this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.StartAccGyroCaptureCommand, payload, cancellationToken);
+            return await this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.StartReadAcc, payload, cancellationToken);
         }
 
         public Task<Result> StopCaptureAcc(CancellationToken cancellationToken)
-            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.StopAccGyroCaptureCommand, cancellationToken);
+            => this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.StopReadAcc, cancellationToken);
 
         public async Task<Result<List<AccResult>>> UploadAccData(string imei, string logDir, CancellationToken cancellationToken) {
-            var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.UploadAccGyroDataCommand);
+            var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.GetAccResult);
             Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
-            if (response.HasNoValue) {
+            if (response.IsFailure) {
                 return Result.Fail<List<AccResult>>(response.Error);
             }
         
@@ -282,11 +288,11 @@ namespace UI.Core.Communication.ConnectionManagers {
     // Digital Lines
     public abstract partial class ConnectionManagerBase {
         public Task<Result> ToggleOnDout(int id, CancellationToken cancellationToken) {
-            return this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.SetByte, new byte[] { (byte)id, 0x01 }, cancellationToken);
+            return this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ToggleDout, new byte[] { (byte)id, 0x01 }, cancellationToken);
         }
 
         public Task<Result> ToggleOffDout(int id, CancellationToken cancellationToken) {
-            return this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.SetByte, new byte[] { (byte)id, 0x00 }, cancellationToken);
+            return this.ExecuteAdvancedCommand(AdvancedCommand.CommandId.ToggleDout, new byte[] { (byte)id, 0x00 }, cancellationToken);
         }
     }
 
@@ -329,7 +335,7 @@ namespace UI.Core.Communication.ConnectionManagers {
         }
 
         public async Task<Result<FileUploadInfo>> NotifyDeviceWithUploading(string filePath, CancellationToken cancellationToken) {
-            RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.FileUploadToDevice, filePath);
+            RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.FileManagementRequest, filePath);
             Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
             return response.OnSuccess(fileUploadResponse => fileUploadResponse.ToFileUploadResult());
         }

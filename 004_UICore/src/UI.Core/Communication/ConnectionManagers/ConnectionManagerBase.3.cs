@@ -13,6 +13,7 @@ namespace UI.Core.Communication.ConnectionManagers
     using Jalterex.Functional.LocalResources;
     using Jalterex.WPF.Base.Extensions;
     using UI.Core.Communication.Commands.AdvancedCommands;
+    using UI.Core.Communication.Commands;
     using UI.Core.Communication.Responses;
     using UI.Core.Communication.Responses.AdvancedResponses;
     using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
@@ -31,6 +32,7 @@ namespace UI.Core.Communication.ConnectionManagers
     {
         private readonly CommandFactory _commandFactory = new CommandFactory();
         private readonly AsyncSemaphore _semaphore = new AsyncSemaphore(1);
+        private ILink ConnectionManagerState => Link;
 
         #region Connection abstraction
 
@@ -62,7 +64,7 @@ namespace UI.Core.Communication.ConnectionManagers
             var disconnectResult = await this.Link.CloseConnection();
 
             return disconnectResult.IsFailure
-                ? Result.Failure(disconnectResult.Error)
+                ? Result.Fail(disconnectResult.Error)
                 : Result.Ok();
         }
 
@@ -89,17 +91,17 @@ namespace UI.Core.Communication.ConnectionManagers
         /// <param name="offset">Current packet offset</param>
         /// <param name="cancellationToken">Cancellation token</param>
         /// <returns>A task representing the asynchronous operation with a <see cref="Result"/> object</returns>
-        private async Task<Result> HandleUploadingAck(byte[] fileBytes, FileUploadInfo uploadInfo, int packetNumber, int offset, CancellationToken cancellationToken)
+        private async Task<Result> HandleUploadingAckLegacy(byte[] fileBytes, FileUploadInfo uploadInfo, int packetNumber, int offset, CancellationToken cancellationToken)
         {
             var bytesToTake = DetermineBytesToTake(fileBytes.Length, offset, 250);
             var currentFileBytes = new byte[bytesToTake];
             Array.Copy(fileBytes, offset, currentFileBytes, 0, bytesToTake);
             var progressPercentage = (int)((double)offset / fileBytes.Length * 100);
-            var transmitArgs = new Jalterex.Firmware.Events.TransmissionEventArgs(uploadInfo.Packets.Count, packetNumber, progressPercentage);
+            var transmitArgs = new Jalterex.Firmware.Events.TransmissionEventArgs(Jalterex.Firmware.Conventions.TransmissionState.TransmissionProgressChanged, Jalterex.Firmware.Conventions.TransmissionType.Download, progressPercentage);
             this._onTransmitted(this, transmitArgs);
             var sendPacketResult = await this.SendPacketToDevice(packetNumber, currentFileBytes, cancellationToken, true);
             var packet = uploadInfo.Packets[packetNumber - 1];
-            switch (sendPacketResult.IsOk)
+            switch (sendPacketResult.IsSuccess)
             {
                 case true:
                     {
@@ -120,7 +122,7 @@ namespace UI.Core.Communication.ConnectionManagers
                                 var closeConnectionResult = await this.ConnectionManagerState.CloseConnection();
                                 return closeConnectionResult.IsFailure
                                     ? closeConnectionResult
-                                    : Result.Failure(ErrorMessageKeys.FileSendingRetryFailed.ToLocalizedString());
+                                    : Result.Fail(ErrorMessageKeys.FileSendingRetryFailed.ToLocalizedString());
                             }
 
                             packet.RetryPerformed = sendRequestedPacketResult.Value.RetryPerformed;
@@ -130,12 +132,12 @@ namespace UI.Core.Communication.ConnectionManagers
                             return Result.Ok();
                         }
 
-                        return Result.Failure(ErrorMessageKeys.DeviceSendFileMissingPacketMessage.ToLocalizedString());
+                        return Result.Fail(ErrorMessageKeys.DeviceSendFileMissingPacketMessage.ToLocalizedString());
                     }
 
                 default:
                     packet.AckStatus = FileAckEnum.NotReceived;
-                    return Result.Failure(sendPacketResult.Error);
+                    return Result.Fail(sendPacketResult.Error);
             }
         }
 
@@ -147,14 +149,14 @@ namespace UI.Core.Communication.ConnectionManagers
         /// <param name="cancellationToken">Cancellation token</param>
         /// <param name="expectingAck">Flag indicating whether an ACK response is expected</param>
         /// <returns>Result of send packet</returns>
-        private async Task<Result<FileDataAckNackInfo>> SendPacketToDevice(int currentPacket, byte[] data, CancellationToken cancellationToken, bool expectingAck = false)
+        private async Task<Result<FileDataAckNackInfo>> SendPacketToDeviceLegacy(int currentPacket, byte[] data, CancellationToken cancellationToken, bool expectingAck = false)
         {
             var sendData = expectingAck ? this._commandFactory.CreateFileDataAck(currentPacket, data) : this._commandFactory.CreateFileData(currentPacket, data);
             var sendResult = await this.ConnectionManagerState.Send(sendData, TimeSpan.FromSeconds(3), cancellationToken);
 
             if (sendResult.IsFailure)
             {
-                return Result.Failure<FileDataAckNackInfo>(sendResult.Error);
+                return Result.Fail<FileDataAckNackInfo>(sendResult.Error);
             }
 
             return !expectingAck
@@ -201,27 +203,32 @@ namespace UI.Core.Communication.ConnectionManagers
             return await this.GetDownloadItem(command, cancellationToken, shouldReceiveAdditionalResponses);
         }
 
-        private async Task<Result<DownloadItem>> GetDownloadItem(AdvancedCommand downloadCommand, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses)
+        private async Task<Result<DownloadItem>> GetDownloadItemLegacy(AdvancedCommand downloadCommand, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses)
         {
             var downloadedFileAdvancedResponse = await this.Link.Send(downloadCommand.Bytes, TimeSpan.FromSeconds(3), cancellationToken, shouldReceiveAdditionalResponses);
             if (downloadedFileAdvancedResponse.IsFailure)
             {
-                return Result.Failure<DownloadItem>(downloadedFileAdvancedResponse.Error);
+                return Result.Fail<DownloadItem>(downloadedFileAdvancedResponse.Error);
             }
 
-            var expectedResponseId = ResponseId.DeviceBeingDownloaded;
+            var expectedResponseId = ResponseId.FileManagementRequestResponse;
             if (shouldReceiveAdditionalResponses)
             {
                 var additionalResponsesResult = await this.GetAdditionalResponses(downloadCommand, expectedResponseId, cancellationToken);
                 if (additionalResponsesResult.IsFailure)
                 {
-                    return Result.Failure<DownloadItem>(additionalResponsesResult.Error);
+                    return Result.Fail<DownloadItem>(additionalResponsesResult.Error);
                 }
             }
 
             var parsedDownloadedFileResult = downloadedFileAdvancedResponse.OnSuccess(ParseDeviceBeingDownloaded).OnSuccess(response => new DownloadItem(response, 0));
 
             return parsedDownloadedFileResult;
+        }
+
+        private static Result<uint> ParseDeviceBeingDownloaded(AdvancedResponse response)
+        {
+            return new FileDownloadAckParser(response).GetValue().OnSuccess(downloadItem => downloadItem.ExpectedChunkCount);
         }
 
         /// <summary>
@@ -259,7 +266,7 @@ namespace UI.Core.Communication.ConnectionManagers
             var command = this._commandFactory.CreateFileReadGet(AdvancedTypes.ReadGet.OpenFile, missingChunk);
             var captureDumpProcessResult = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
 
-            return captureDumpProcessResult.OnSuccess(DownloadChunkParser.ParseDownloadChunk);
+            return captureDumpProcessResult.OnSuccess(response => new FileDownloadChunkParser(response).GetValue());
         }
 
         #endregion
@@ -273,14 +280,14 @@ namespace UI.Core.Communication.ConnectionManagers
 
             if (additionalResponsesCountResult.IsFailure)
             {
-                return Result.Failure<List<AdvancedResponse>>(additionalResponsesCountResult.Error);
+                return Result.Fail<List<AdvancedResponse>>(additionalResponsesCountResult.Error);
             }
 
             var additionalResponses = additionalResponsesCountResult.OnSuccess(response => ResponseExtensions.ToAdditionalResponsesCount(response, ResponseId.Ack));
 
             if (additionalResponses.IsFailure)
             {
-                return Result.Failure<List<AdvancedResponse>>(additionalResponses.Error);
+                return Result.Fail<List<AdvancedResponse>>(additionalResponses.Error);
             }
 
             long i = 0;
@@ -298,10 +305,10 @@ namespace UI.Core.Communication.ConnectionManagers
                 {
                     if (cancellationToken.IsCancellationRequested)
                     {
-                        return Result.Failure<List<AdvancedResponse>>("");
+                        return Result.Fail<List<AdvancedResponse>>("");
                     }
 
-                    return Result.Failure<List<AdvancedResponse>>(advancedResponsesResult.Error);
+                    return Result.Fail<List<AdvancedResponse>>(advancedResponsesResult.Error);
                 }
             }
 
@@ -318,7 +325,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
             if (bleDiscoveryDurationValueResult.IsFailure)
             {
-                return Result.Failure<List<ResponseValue>>(bleDiscoveryDurationValueResult.Error);
+                return Result.Fail<List<ResponseValue>>(bleDiscoveryDurationValueResult.Error);
             }
 
             var bleDiscoverCommand = new BleDiscoverCommand();
@@ -326,14 +333,14 @@ namespace UI.Core.Communication.ConnectionManagers
 
             if (bleDiscoverResult.IsFailure)
             {
-                return Result.Failure<List<ResponseValue>>(bleDiscoverResult.Error);
+                return Result.Fail<List<ResponseValue>>(bleDiscoverResult.Error);
             }
 
-            var advancedResponsesResult = await this.GetAdditionalResponses(bleDiscoverCommand, ResponseId.BleDiscover, cancellationToken);
+            var advancedResponsesResult = await this.GetAdditionalResponses(bleDiscoverCommand, ResponseId.ScanBtBleDevicesResponse, cancellationToken);
 
             if (advancedResponsesResult.IsFailure)
             {
-                return Result.Failure<List<ResponseValue>>(advancedResponsesResult.Error);
+                return Result.Fail<List<ResponseValue>>(advancedResponsesResult.Error);
             }
 
             var scanResult = this.GetBleDiscoverResponse(bleDiscoverResult.Value);
@@ -346,6 +353,11 @@ namespace UI.Core.Communication.ConnectionManagers
             var bleDiscoverResponse = new BleDiscoverResponse(response.Bytes);
 
             return Result.Ok(bleDiscoverResponse.GetValues());
+        }
+
+        private Task<Result<int>> TryGetBleDiscoveryDuration()
+        {
+            return Task.FromResult(Result.Ok(BleDiscoverCommand.DiscoveryDuration));
         }
 
         public void UpdateProtocolVersion(Version protocolVersion)
@@ -492,7 +504,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         #region Get device info
 
-        public async Task<Maybe<DeviceInfo>> GetDeviceInfo(CancellationToken cancellationToken)
+        public async Task<Maybe<DeviceInfo>> GetDeviceInfoAdvanced(CancellationToken cancellationToken)
         {
             var command = this._commandFactory.CreateInfo();
             var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
@@ -585,7 +597,7 @@ namespace UI.Core.Communication.ConnectionManagers
             var storeConfigurationResult = await this.ConnectionManagerState.Send(storeConfigurationCommand.Bytes, TimeSpan.FromSeconds(300), cancellationToken);
             var result = storeConfigurationResult.IsSuccess
                 ? this.GetStoreConfigurationValue(storeConfigurationResult.Value).OnSuccess(value => value == 1)
-                : Result.Failure<bool>(storeConfigurationResult.Error);
+                : Result.Fail<bool>(storeConfigurationResult.Error);
             return result;
         }
 

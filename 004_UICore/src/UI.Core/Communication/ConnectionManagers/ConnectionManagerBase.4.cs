@@ -11,6 +11,7 @@ using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Responses;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Helpers.Enums;
+using AdvancedCommand = UI.Core.Helpers.Enums.AdvancedCommand;
 
 namespace UI.Core.Communication.ConnectionManagers
 {

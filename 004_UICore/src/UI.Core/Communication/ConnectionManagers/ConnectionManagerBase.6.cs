@@ -77,7 +77,7 @@ namespace UI.Core.Communication.ConnectionManagers
             await _semaphore.WaitAsync().ConfigureAwait(false);
             try
             {
-                CommandId advancedCommandId = (sensorType == SensorType.Dallas) ? CommandId.RequestDallasTemperatureIds : CommandId.RequestLlsFuelIds;
+                CommandId advancedCommandId = (sensorType == SensorType.DallasTemperature) ? CommandId.RequestDallasTemperatureIds : CommandId.RequestLlsFuelIds;
 
                 Func<AdvancedCommand, Task<Result<AdvancedResponse>>> asyncFunc =
                     command => Link.WriteAsync(command, cancellationToken)

@@ -19,6 +19,7 @@ namespace UI.Core.Communication.ConnectionManagers
     using UI.Core.Communication.Responses.AdvancedResponses;
     using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
     using UI.Core.Helpers.Enums;
+    using AdvancedCommand = UI.Core.Helpers.Enums.AdvancedCommand;
 
     public abstract partial class ConnectionManagerBase : IConnectionManager
     {
@@ -62,7 +63,7 @@ namespace UI.Core.Communication.ConnectionManagers
             await this._semaphore.WaitAsync().ConfigureAwait(false);
             try
             {
-                var responseResult = await this._commandFactory.CreateCommand(AdvancedCommand.CommandId.StartAcc, new byte[] { (byte)accCaptureTime }, 0).ToTaskResult("Invalid command")
+                var responseResult = await this._commandFactory.CreateCommand(AdvancedCommand.CommandId.StartReadAcc, new byte[] { (byte)accCaptureTime }, 0).ToTaskResult("Invalid command")
                                            .OnSuccess(ecoCommand => this.Link.WriteAsync(ecoCommand, cancellationToken)
                                                                         .OnSuccess(() => this.AdvancedReadInternal(ecoCommand, cancellationToken)))
                                            .ConfigureAwait(false);

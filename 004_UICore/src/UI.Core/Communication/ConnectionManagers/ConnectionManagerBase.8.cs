@@ -31,11 +31,11 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 Result<AdvancedCommand> command = _commandFactory
                                                       .CreateCommand(
-                                                          AdvancedCommand.CommandId.GetRecords)
+                                                          UI.Core.Helpers.Enums.AdvancedCommand.CommandId.GetAccResult)
                                                       .ToResult("Invalid command");
                 var AccelerometerRawDumpResult = (await Link.WriteAsync(command.Value, cancellationToken)
                                                       .OnSuccess(() => AdvancedReadInternal(command.Value, cancellationToken))
-                                                      .OnSuccess(response => response.ToAdditionalResponsesCount(AdvancedCommand.ResponseId.Ack)).
+                                                      .OnSuccess(response => response.ToAdditionalResponsesCount(UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack)).
                                                       ConfigureAwait(false));
                 if (AccelerometerRawDumpResult.IsFailure)
                 {
@@ -69,14 +69,14 @@ namespace UI.Core.Communication.ConnectionManagers
             try
             {
                 FileManagement fileManagementMessage = new FileManagement(
-                    FileManagementCommand.Request,
+                    FileManagementCommand.DownloadFile,
                     new FileManagementParameter[]
                     {
                         new FileManagementParameter(FileManagementRequestParameter.Download, FileManagementParameterValue<byte>.Create(1))
                     });
-                Result<AdvancedCommand> command = _commandFactory.CreateCommand(AdvancedCommand.CommandId.FileManagement, fileManagementMessage.ToBytes()).ToResult("Invalid command");
+                Result<AdvancedCommand> command = _commandFactory.CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileManagementRequest, fileManagementMessage.ToBytes()).ToResult("Invalid command");
 
-                Result<List<AdvancedResponse>> responses = await GetAdditionalResponses(command.Value, AdvancedCommand.ResponseId.Ack, cancellationToken).ConfigureAwait(false);
+                Result<List<AdvancedResponse>> responses = await GetAdditionalResponses(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack, cancellationToken).ConfigureAwait(false);
                 if (responses.IsFailure)
                 {
                     return Result.Fail<FileDumpStructure>(responses.Error);
@@ -108,11 +108,11 @@ namespace UI.Core.Communication.ConnectionManagers
 
                 CommandParametersInfo uploadNotificationCommandParameter = uploadNotificationCommandParameterResult.Value;
                 Result<AdvancedCommand> uploadNotificationCommand = _commandFactory
-                    .CreateCommand(AdvancedCommand.CommandId.FileManagement, uploadNotificationCommandParameter.ToBytes())
+                    .CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileManagementRequest, uploadNotificationCommandParameter.ToBytes())
                     .ToResult("Invalid command");
                 Result<byte> uploadId = await Link.WriteAsync(uploadNotificationCommand.Value, cancellationToken)
-                    .OnSuccess(() => AdvancedReadInternal(uploadNotificationCommand.Value, AdvancedCommand.ResponseId.FileManagement, cancellationToken))
-                    .OnSuccess(response => new FileUploadNotificationParser(response).GetValue())
+                    .OnSuccess(() => AdvancedReadInternal(uploadNotificationCommand.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.FileManagementRequestResponse, cancellationToken))
+                    .OnSuccess(response => new UploadParser(response).GetValue())
                     .ConfigureAwait(false);
 
                 if (uploadId.IsFailure)
@@ -149,11 +149,11 @@ namespace UI.Core.Communication.ConnectionManagers
 
                     FileManagement fileManagementMessage = await CertificatesUtils.GenerateDownloadRequestParameters(certificateDownloadRequest).ConfigureAwait(false);
                     var downloadCommand = _commandFactory
-                        .CreateCommand(AdvancedCommand.CommandId.FileManagement, fileManagementMessage.ToBytes())
+                        .CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileManagementRequest, fileManagementMessage.ToBytes())
                         .ToResult("Invalid command");
 
                     var certificateExistanceInDeviceResult = await Link.WriteAsync(downloadCommand.Value, cancellationToken)
-                        .OnSuccess(() => AdvancedReadInternal(downloadCommand.Value, AdvancedCommand.ResponseId.FileManagement, cancellationToken))
+                        .OnSuccess(() => AdvancedReadInternal(downloadCommand.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.FileManagementRequestResponse, cancellationToken))
                         .OnSuccess(response => new CertificateExistanceInDeviceParser(response).GetValue())
                         .ConfigureAwait(false);
 

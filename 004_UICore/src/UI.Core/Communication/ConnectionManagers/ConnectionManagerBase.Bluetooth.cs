@@ -5,6 +5,7 @@ using SerialPortWrapper.Response;
 using Jalterex.Functional;
 using UI.Core.Communication.Commands;
 using UI.Core.Communication.Exceptions;
+using BluetoothControlCommands = UI.Core.Communication.Commands.BluetoothControlCommands;
 
 namespace UI.Core.Communication.ConnectionManagers {
     public abstract partial class ConnectionManagerBase {

@@ -72,7 +72,7 @@ namespace UI.Core.Communication.ConnectionManagers
         /// Send the unlock keyword to the device
         /// </summary>
         /// <returns></returns>
-        public async Task<Result<KeywordInfo>> EnterKeyword(string code, CancellationToken cancellationToken)
+        public async Task<Result<KeywordInfo>> EnterUnlockCode(string code, CancellationToken cancellationToken)
         {
             await _semaphore.WaitAsync().ConfigureAwait(false);
             try

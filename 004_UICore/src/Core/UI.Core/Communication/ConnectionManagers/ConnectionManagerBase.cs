@@ -16,6 +16,7 @@ using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 using UI.Core.Communication.Responses.Parsers;
 using UI.Core.Helpers;
 using UI.Core.Helpers.Enums;
+using UI.Core.Helpers.Enums.FileManagement;
 using ICommand = SerialPortWrapper.Interfaces.ICommand;
 using Timeout = System.Threading.Timeout;
 
@@ -29,9 +30,9 @@ namespace UI.Core.Communication.ConnectionManagers
             try
             {
                 var byteParams = new[] { new FileManagementParameter(FileManagementRequestParameter.RequestingPath, FileManagementParameterValue<string>.Create(path)) };
-                var fileManagement = new Models.FileManagement.FileManagement((byte) FileManagementCommand.Delete,
+                var fileManagement = new Models.FileManagement.FileManagement(FileManagementCommand.RemoveFile,
                     byteParams);
-                var deleteCommand = _commandFactory.CreateCommand((ushort)AdvancedCommand.CommandId.Advanced, fileManagement.ToBytes())
+                var deleteCommand = _commandFactory.CreateCommand((ushort)UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileManagementRequest, fileManagement.ToBytes())
                     .ToResult("InvalidCommand");
 
                 Log.Info("Parsing ACK to delete request");
@@ -62,9 +63,9 @@ namespace UI.Core.Communication.ConnectionManagers
                 data[0] = 0x02;
                 var chunkToDownloadBytes = EndianBitConverter.GetBytes(missingChunk);
                 Buffer.BlockCopy(chunkToDownloadBytes, 0, data, 1, 4);
-                return await _commandFactory.CreateCommand((ushort)AdvancedCommand.CommandId.Memory_modem, data, 30000).ToTaskResult("Invalid command")
+                return await _commandFactory.CreateCommand((ushort)UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileFolderDataAckNack, data, 30000).ToTaskResult("Invalid command")
                     .OnSuccess(command => Link.WriteAsync(command, cancellationToken)
-                        .OnSuccess(() => AdvancedReadInternal(command, AdvancedCommand.ResponseId.FileData, cancellationToken)
+                        .OnSuccess(() => AdvancedReadInternal(command, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.FileFolderDataResponse, cancellationToken)
                         .OnSuccess(response =>
                         {
                             var parser = new FileDownloadChunkParser(response);
@@ -80,7 +81,7 @@ namespace UI.Core.Communication.ConnectionManagers
         }
 
         public async Task<Result<List<AdvancedResponse>>> WriteExpectingMultiplePackets(
-            AdvancedCommand command, AdvancedCommand.ResponseId expectedResponseId,
+            AdvancedCommand command, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId expectedResponseId,
             CancellationToken cancellationToken = new CancellationToken())
         {
             var numberOfResponsesResult = await Link.WriteAsync(command, cancellationToken)

@@ -58,7 +58,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				var trans = new TransmissionEventArgs(TransmissionState.Started, TransmissionType.Download);
 				Messenger.Instance.Send(trans);
 
-				var countRecordsCommandResponse = await _commandFactory.CreateCommand(AdvancedCommandEnums.CommandId.RecordsCount, 0).ToTaskResult("Invalid command")
+				var countRecordsCommandResponse = await _commandFactory.CreateCommand(AdvancedCommandEnums.CommandId.GetTotalRecordsCount, 0).ToTaskResult("Invalid command")
 					.OnSuccess(async c => await AdvancedReadInternal(c, cancellationToken)).ConfigureAwait(false);
 				if (countRecordsCommandResponse.IsFailure)
 				{
@@ -121,7 +121,7 @@ namespace UI.Core.Communication.ConnectionManagers
 						return Result.Ok();
 
 					Result<AdvancedResponse> dataResponse =
-						await AdvancedReadInternal(getRecordsCommand, AdvancedCommandEnums.ResponseId.GetRecords, cancellationToken).ConfigureAwait(false);
+						await AdvancedReadInternal(getRecordsCommand, AdvancedCommandEnums.ResponseId.RecordsData, cancellationToken).ConfigureAwait(false);
 					if (dataResponse.IsFailure)
 					{
 						Log.ErrorFormat("Failed to read records. Error: {0}", dataResponse.Error);
@@ -136,7 +136,7 @@ namespace UI.Core.Communication.ConnectionManagers
 					trans = new TransmissionEventArgs(TransmissionState.ProgressUpdated, TransmissionType.Download, written);
 					Messenger.Instance.Send(trans);
 
-					Result<AdvancedResponse> response = await _commandFactory.CreateCommand(AdvancedCommandEnums.CommandId.Confirm).ToTaskResult("Invalid command")
+					Result<AdvancedResponse> response = await _commandFactory.CreateCommand(AdvancedCommandEnums.CommandId.RemoveReadRecords).ToTaskResult("Invalid command")
 						.OnSuccess(async c => await AdvancedReadInternal(c, cancellationToken)).ConfigureAwait(false);
 					if (response.IsFailure)
 					{

@@ -2,6 +2,7 @@ using System.Linq;
 using SerialPortWrapper;
 using SerialPortWrapper.Response;
 using UI.Core.Helpers.Enums;
+using AdvancedCommand = UI.Core.Helpers.Enums.AdvancedCommand;
 
 namespace UI.Core.Communication.Responses.AdvancedResponses
 {
@@ -77,6 +78,16 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
         {
             get { return PayloadLength > 0 && Payload.Length > 0; }
         }
+
+        public AdvancedCommand.ResponseId ResponseResult
+        {
+            get { return ResponseId; }
+        }
+
+        public byte[] ResponseData
+        {
+            get { return Payload; }
+        }
     }
 
     public class AckResponse : AdvancedResponse
@@ -130,6 +141,14 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
         public short ValidRecords
         {
             get { return _validRecords; }
+        }
+
+        /// <summary>
+        /// Records kept in the device's flash: valid and bad ones
+        /// </summary>
+        public long FlashCount
+        {
+            get { return _badRecords + _validRecords; }
         }
     }
 }

@@ -1,3 +1,8 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Jalterex.Functional;
+using UI.Core.Helpers;
+
 namespace UI.Core.Communication.Models.FileManagement
 {
     public class CommandParametersInfo
@@ -11,6 +16,24 @@ namespace UI.Core.Communication.Models.FileManagement
             CommandParameters = commandParameters;
             PayloadChunkSize = payloadChunkSize;
             ExpectedDataPackets = expectedDataPackets;
+        }
+
+        public CommandParametersInfo(uint expectedDataPackets, ushort payloadChunkSize, FileManagement commandParameters, uint fileSize)
+            : this(expectedDataPackets, payloadChunkSize, commandParameters)
+        {
+            FileSize = fileSize;
+        }
+
+        public uint FileSize { get; private set; }
+
+        public byte[] ToBytes()
+        {
+            return CommandParameters.ToBytes();
+        }
+
+        public static Task<Result<CommandParametersInfo>> CreateUpload(string filePath)
+        {
+            return CertificatesUtils.GenerateUploadNotificationParameters(filePath, CancellationToken.None);
         }
     }
 }

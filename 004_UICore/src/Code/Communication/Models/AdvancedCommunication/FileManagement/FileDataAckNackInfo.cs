@@ -1,3 +1,5 @@
+using UI.Core.Helpers.Enums;
+
 namespace UI.Core.Communication.Models.FileManagement
 {
     public class FileDataAckNackInfo
@@ -10,5 +12,19 @@ namespace UI.Core.Communication.Models.FileManagement
             PacketNumberToResend = packetNumberToResend;
             ReturnCode = returnCode;
         }
+
+        public FileDataAckNackInfo()
+        {
+        }
+
+        public FileDataAckNackInfo(FileAckEnum ack, FileNackEnum nack)
+        {
+            Ack = ack;
+            Nack = nack;
+        }
+
+        public FileAckEnum Ack { get; private set; }
+        public FileNackEnum Nack { get; private set; }
+        public bool RetryPerformed { get; set; }
     }
 }

@@ -164,6 +164,11 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
             _crcBytes = crc;
         }
 
+        public DownloadItem(uint expectedPacketsCount, ushort chunckSize)
+            : this(expectedPacketsCount, chunckSize, 0, new byte[2])
+        {
+        }
+
         public System.Collections.Generic.List<DownloadChunk> Chunks { get; private set; }
 
         public void AddChunck(DownloadChunk chunk)

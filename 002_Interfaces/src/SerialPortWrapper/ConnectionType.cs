@@ -1,0 +1,10 @@
+namespace SerialPortWrapper
+{
+    public enum ConnectionType
+    {
+        Cable,
+        BLUETOOTH,
+        COM,
+        SyncComPort
+    }
+}

@@ -1,0 +1,7 @@
+namespace SerialPortWrapper.Interfaces
+{
+    public interface ICommand
+    {
+        byte[] Bytes { get; }
+    }
+}

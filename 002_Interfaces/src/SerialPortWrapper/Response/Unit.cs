@@ -1,0 +1,6 @@
+namespace SerialPortWrapper.Response
+{
+    public struct Unit
+    {
+    }
+}

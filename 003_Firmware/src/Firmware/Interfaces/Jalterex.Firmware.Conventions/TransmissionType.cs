@@ -1,0 +1,9 @@
+namespace Jalterex.Firmware.Conventions
+{
+    public enum TransmissionType
+    {
+        Firmware = 0,
+
+        Download
+    }
+}

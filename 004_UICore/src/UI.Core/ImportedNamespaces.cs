@@ -264,10 +264,6 @@ namespace UI.Core.Communication.FtpSerialPortHelpers
 {
 }
 
-namespace FMB.Portation
-{
-}
-
 namespace FMB.Portation.Helpers
 {
 }

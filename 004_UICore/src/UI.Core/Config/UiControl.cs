@@ -145,7 +145,7 @@ namespace UI.Core.Config
         {
             get
             {
-                if (ControlType != ControlType.None)
+                if (ControlType != ControlType.Automatic)
                     return ControlType;
 
                 if (!String.IsNullOrEmpty(Action))

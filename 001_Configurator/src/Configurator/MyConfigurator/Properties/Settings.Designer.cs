@@ -120,5 +120,29 @@ namespace FMB.Configurator.Properties {
                 this["DownloadedCertificatesSaveDir"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public int LoadDefaultConfigurationState {
+            get {
+                return ((int)(this["LoadDefaultConfigurationState"]));
+            }
+            set {
+                this["LoadDefaultConfigurationState"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public string LoadDefaultConfigurationFilePath {
+            get {
+                return ((string)(this["LoadDefaultConfigurationFilePath"]));
+            }
+            set {
+                this["LoadDefaultConfigurationFilePath"] = value;
+            }
+        }
     }
 }

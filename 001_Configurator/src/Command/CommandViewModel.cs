@@ -87,7 +87,7 @@ namespace FMB.Configurator.Command
 
             switch (_currentDevice.ConfigurationType)
             {
-                case ConfigurationType.Communication:
+                case ConfigurationType.NotSet:
                     CommandModel.ShowDeviceCommands = false;
                     CommandModel.ShowFileCommands = false;
                     break;

@@ -131,7 +131,7 @@ namespace FMB.Configurator
 
             _currentDevice.PropertyChanged += CurrentDevice_PropertyChanged;
 
-            Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Started));
+            Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Run));
 
             Log.InfoFormat("Started FMB.Configurator {0}", MainViewModel.Version);
         }

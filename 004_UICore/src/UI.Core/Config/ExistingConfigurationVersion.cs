@@ -1,4 +1,5 @@
 using System;
+using UI.Core.Services.ExtensionsService;
 
 namespace UI.Core.Config
 {
@@ -31,6 +32,11 @@ namespace UI.Core.Config
         public string FmType { get; }
 
         public int SpecId { get; }
+
+        /// <summary>
+        /// The extension key that opens a customer spec; none for the standard spec (id 1).
+        /// </summary>
+        public Key Key { get; set; }
 
         public override string ToString()
         {

@@ -284,7 +284,7 @@ namespace UI.Core.Device
             set
             {
                 SetProperty(ref _configurationType, value);
-                if (_configurationType == ConfigurationType.None)
+                if (_configurationType == ConfigurationType.NotSet)
                 {
                     AvailableFeatures.EnableAll();
                 }

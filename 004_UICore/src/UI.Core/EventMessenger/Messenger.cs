@@ -99,7 +99,7 @@ namespace UI.Core.EventMessenger
                 return;
             }
 
-            _dispatcher.BeginInvoke(new Action(() => DoSend(args)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => DoSend(args)));
         }
 
         private void DoSend<T>(T args)

@@ -230,7 +230,7 @@ namespace FMB.Configurator.MenuBottom
             // configuration type of the device tells whether a device or configuration is active
             if (string.Equals(e.PropertyName, "ConfigurationType", StringComparison.Ordinal))
             {
-                if (_currentDevice.ConfigurationType == ConfigurationType.NotActive)
+                if (_currentDevice.ConfigurationType == ConfigurationType.NotSet)
                 {
                     ShowSettingsIcon = false;
                     ShowLaguageIcon = true;

@@ -143,7 +143,7 @@ namespace UI.Core.Communication.ConnectionManagers
       // to prevent issues on high loads.
       using (var ctx = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(60)))
       {
-        return await InternalConnect(ctx.Token);
+        return await ConnectAsync(target, ctx.Token);
       }
     }
 

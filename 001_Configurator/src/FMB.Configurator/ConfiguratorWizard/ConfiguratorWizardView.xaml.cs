@@ -1,0 +1,10 @@
+namespace FMB.Configurator.ConfiguratorWizard
+{
+    public partial class ConfiguratorWizardView
+    {
+        public ConfiguratorWizardView()
+        {
+            InitializeComponent();
+        }
+    }
+}

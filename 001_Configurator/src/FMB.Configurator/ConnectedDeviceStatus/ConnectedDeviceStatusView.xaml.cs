@@ -1,0 +1,10 @@
+namespace FMB.Configurator.ConnectedDeviceStatus
+{
+    public partial class ConnectedDeviceStatusView
+    {
+        public ConnectedDeviceStatusView()
+        {
+            InitializeComponent();
+        }
+    }
+}

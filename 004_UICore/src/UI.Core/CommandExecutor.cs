@@ -1,0 +1,337 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using log4net;
+using Jalterex.Firmware.Configuration;
+using Jalterex.Firmware.Conventions;
+using Jalterex.Firmware.Events;
+using Jalterex.Functional;
+using SerialPortWrapper;
+using SerialPortWrapper.Response;
+using UI.Core.Communication;
+using UI.Core.Communication.ConnectionManagers;
+using UI.Core.Communication.Events;
+using UI.Core.Communication.Interfaces;
+using UI.Core.Communication.Models.FileManagement;
+using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
+using UI.Core.Conventions;
+using UI.Core.EventMessenger;
+
+namespace UI.Core
+{
+    /// <summary>
+    /// Runs the program's device commands on the connection manager of the current connection:
+    /// <see cref="SerialPortManager"/> for a cable (COM) port, <see cref="BlueToothManager"/> for a Bluetooth address.
+    /// </summary>
+    public class CommandExecutor : ICommunication, ISecurity, IDeviceInfo, IBluetoothDiscoverable, IInternalStatus
+    {
+        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private IConnectionManager _connectionManager;
+        private string _port;
+
+        public event ReadRecordsEventHandler OnReadRecords;
+
+        /// <summary>
+        /// Connects to the device on <paramref name="port"/> (a COM port, or a Bluetooth address), leaving the previous connection.
+        /// </summary>
+        public async Task<Result> OnConnectAsyncCommand(string port, ConnectionType connectionType, CancellationToken cancellationToken)
+        {
+            await OnDisconnectAsyncCommand(cancellationToken);
+            _port = port;
+            _connectionManager = connectionType == ConnectionType.BLUETOOTH ? (IConnectionManager)new BlueToothManager() : new SerialPortManager();
+            _connectionManager.OnTransmissionStateChanged += OnFirmwareTransmissionStateChanged;
+            return await OnConnectAsyncCommand(cancellationToken, false);
+        }
+
+        /// <summary>
+        /// Connects to the port of the current connection; <paramref name="reconnect"/> first closes what is left of the link (the device rebooted).
+        /// </summary>
+        public async Task<Result> OnConnectAsyncCommand(CancellationToken cancellationToken, bool reconnect)
+        {
+            if (reconnect)
+            {
+                await _connectionManager.Disconnect(_port, cancellationToken);
+            }
+            Log.InfoFormat("Connecting to {0}", _port);
+            return await _connectionManager.Connect(_port, cancellationToken);
+        }
+
+        public async Task<Result> OnDisconnectAsyncCommand(CancellationToken cancellationToken)
+        {
+            if (_connectionManager == null)
+            {
+                return Result.Ok();
+            }
+            Log.InfoFormat("Disconnecting from {0}", _port);
+            return await _connectionManager.Disconnect(_port, cancellationToken);
+        }
+
+        public Task<Result<DeviceInfo>> OnGetDeviceInfo(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetDeviceInfo(cancellationToken);
+        }
+
+        public Task<Result<List<ResponseValue>>> OnReadConfigurationAsyncCommand(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ReadConfiguration(cancellationToken);
+        }
+
+        public Task<Result> OnStoreConfigurationAsyncCommand(Dictionary<int, object> propertyEntries, CancellationToken cancellationToken)
+        {
+            return _connectionManager.StoreConfiguration(propertyEntries, cancellationToken);
+        }
+
+        public Task<Result> OnResetToDefaultAsyncCommand(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ResetToDefault(cancellationToken);
+        }
+
+        /// <summary>
+        /// Reads the device's records into <paramref name="fileInfo"/>, raising <see cref="OnReadRecords"/> as the transfer goes.
+        /// </summary>
+        public async Task<Result> OnReadRecordsAsyncCommand(FileInfo fileInfo, CancellationToken cancellationToken)
+        {
+            Messenger.Instance.Subscribe<TransmissionEventArgs>(GetType(), OnRecordsTransmissionStateChanged);
+            try
+            {
+                return await _connectionManager.GetDeviceInfo(cancellationToken)
+                    .OnSuccess(info => _connectionManager.ReadRecords(info.Imei, fileInfo, cancellationToken));
+            }
+            finally
+            {
+                Messenger.Instance.UnSubscribe<TransmissionEventArgs>(GetType());
+            }
+        }
+
+        public Task<FirmwareUpdateResult> OnUpdateFirmwareAsyncCommand(FirmwareConfiguration firmwareConfiguration, CancellationToken cancellationToken)
+        {
+            return _connectionManager.UpdateFirmware(firmwareConfiguration, cancellationToken);
+        }
+
+        public Task<Result<KeywordInfo>> SetKeyword(string keyword, string keywordRepeat, CancellationToken cancellationToken)
+        {
+            return _connectionManager.SetKeyword(keyword, keywordRepeat, cancellationToken);
+        }
+
+        public Task<Result<KeywordInfo>> ChangeKeyword(string oldKeyword, string newKeyword, CancellationToken cancellationToken)
+        {
+            return _connectionManager.ChangeKeyword(oldKeyword, newKeyword, cancellationToken);
+        }
+
+        public Task<Result<KeywordInfo>> RemoveKeyword(CancellationToken cancellationToken)
+        {
+            return _connectionManager.RemoveKeyword(cancellationToken);
+        }
+
+        public Task<Result<KeywordInfo>> GetKeywordStatus(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetKeywordStatus(cancellationToken);
+        }
+
+        public Task<Result<SimOperationInfo>> OnSimPinOperationAsyncCommand(SimPinOperationCode operationCode, string currentPin, string newPin, CancellationToken cancellationToken)
+        {
+            return _connectionManager.SimPinOperation(_port, operationCode, currentPin, newPin, cancellationToken);
+        }
+
+        public async Task<Result> UploadCertificateFilesToDevice(string[] filePaths, CancellationToken cancellationToken)
+        {
+            foreach (string filePath in filePaths)
+            {
+                Result result = await _connectionManager.NotifyDeviceWithUploading(filePath, cancellationToken)
+                    .OnSuccess(uploadInfo => _connectionManager.HandleFileDataSending(File.ReadAllBytes(filePath), uploadInfo, cancellationToken));
+                if (result.IsFailure)
+                {
+                    return result;
+                }
+            }
+            return Result.Ok();
+        }
+
+        public async Task<Result> DownloadCertificateFilesFromDevice(List<string> filePaths, string outputDirectory, CancellationToken cancellationToken)
+        {
+            foreach (string filePath in filePaths)
+            {
+                Result result = await _connectionManager.DownloadFileFromPath(filePath, cancellationToken)
+                    .OnSuccess(downloadItem => DownloadChunks(downloadItem, cancellationToken))
+                    .OnSuccess(downloadItem => _connectionManager.SendDownloadCompletedAck(downloadItem.CrcValid, cancellationToken)
+                        .OnSuccess(() => File.WriteAllBytes(Path.Combine(outputDirectory, Path.GetFileName(filePath)), downloadItem.FileBytes)));
+                if (result.IsFailure)
+                {
+                    return result;
+                }
+            }
+            return Result.Ok();
+        }
+
+        private async Task<Result<DownloadItem>> DownloadChunks(DownloadItem downloadItem, CancellationToken cancellationToken)
+        {
+            foreach (int chunk in downloadItem.MissingChunks)
+            {
+                Result<DownloadChunk> result = await _connectionManager.CaptureDump(chunk, cancellationToken);
+                if (result.IsFailure)
+                {
+                    return Result.Fail<DownloadItem>(result.Error);
+                }
+                downloadItem.AddChunck(result.Value);
+            }
+            return Result.Ok(downloadItem);
+        }
+
+        public async Task<Result> DeleteFilesFromDevice(IEnumerable<string> filePaths, CancellationToken cancellationToken)
+        {
+            foreach (string filePath in filePaths)
+            {
+                Result result = await _connectionManager.DeleteFilesFromDevice(filePath, cancellationToken);
+                if (result.IsFailure)
+                {
+                    return result;
+                }
+            }
+            return Result.Ok();
+        }
+
+        public Task<Result<List<CertificateInDeviceInfo>>> ListExistingCertificateFiles(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ListExistingCertificateFiles(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> EnableDiscoverable(CancellationToken cancellationToken)
+        {
+            return _connectionManager.EnableDiscoverable(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> StartScan(CancellationToken cancellationToken)
+        {
+            return _connectionManager.StartScan(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> StopScan(CancellationToken cancellationToken)
+        {
+            return _connectionManager.StopScan(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> GetScanState(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetScanState(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> GetDiscoveredList(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetDiscoveredList(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> GetPairedList(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetPairedList(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> StartPairing(string address, CancellationToken cancellationToken)
+        {
+            return _connectionManager.StartPairing(address, cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> GetPairingStatus(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetPairingStatus(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> EnterPin(string pin, CancellationToken cancellationToken)
+        {
+            return _connectionManager.EnterPin(pin, cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> ClearAllPairedList(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ClearAllPairedList(cancellationToken);
+        }
+
+        public Task<Result<BluetoothControlInfo>> ClearPairedByAddress(string address, CancellationToken cancellationToken)
+        {
+            return _connectionManager.ClearPairedByAddress(address, cancellationToken);
+        }
+
+        public Task<Result<List<ResponseValue>>> DiscoverBleDevices(CancellationToken cancellationToken)
+        {
+            return _connectionManager.DiscoverBleDevices(cancellationToken);
+        }
+
+        public Task<Result<List<ResponseValue>>> GetBleServices(byte[] address, CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetBleServices(address, cancellationToken);
+        }
+
+        public Task<Result<List<ResponseValue>>> OnGetIoStatus(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetIoDeviceStatus(cancellationToken);
+        }
+
+        public Task<Result<List<ResponseValue>>> OnGetObdStatus(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetObdDeviceStatus(cancellationToken);
+        }
+
+        public Task<Result<List<ResponseValue>>> OnGetLvcanStatus(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetLvcanDeviceStatus(cancellationToken);
+        }
+
+        private void OnFirmwareTransmissionStateChanged(object sender, TransmissionEventArgs args)
+        {
+            switch (args.TransmissionState)
+            {
+                case TransmissionState.Initializing:
+                case TransmissionState.TransmissionValidated:
+                case TransmissionState.TransmissionAccepted:
+                case TransmissionState.TransmissionUartCkecked:
+                    Messenger.Instance.Send(new FirmwareUpdatedEventArgs(_port, FirmwareUpdateState.Initializing));
+                    break;
+                case TransmissionState.UARTBootModeEntered:
+                    Messenger.Instance.Send(new FirmwareUpdatedEventArgs(_port, FirmwareUpdateState.UartMode));
+                    break;
+                case TransmissionState.PacketsBuilded:
+                case TransmissionState.TransmissionStarted:
+                    Messenger.Instance.Send(new FirmwareUpdatedEventArgs(_port, FirmwareUpdateState.TransmittionStart));
+                    break;
+                case TransmissionState.TransmissionProgressChanged:
+                    Messenger.Instance.Send(new FirmwareUpdatedEventArgs(_port, args.Progress));
+                    break;
+                case TransmissionState.TransmissionDataTransmited:
+                case TransmissionState.TransmissionEnded:
+                    Messenger.Instance.Send(new FirmwareUpdatedEventArgs(_port, FirmwareUpdateState.TransmittionEnd));
+                    break;
+                case TransmissionState.FileTransmitted:
+                    Messenger.Instance.Send(new FirmwareUpdatedEventArgs(_port, FirmwareUpdateState.Rebooting));
+                    break;
+            }
+        }
+
+        private void OnRecordsTransmissionStateChanged(TransmissionEventArgs args)
+        {
+            switch (args.TransmissionState)
+            {
+                case TransmissionState.Started:
+                    RaiseReadRecords(new ReadRecordsEventArgs(ReadRecordsState.Initializing));
+                    break;
+                case TransmissionState.Progress:
+                    RaiseReadRecords(new ReadRecordsEventArgs(ReadRecordsState.TotalRecordsCount, args.Progress));
+                    break;
+                case TransmissionState.ProgressSkipped:
+                    RaiseReadRecords(new ReadRecordsEventArgs(ReadRecordsState.CorruptedRecordsCount, args.Progress));
+                    break;
+                case TransmissionState.ProgressUpdated:
+                    RaiseReadRecords(new ReadRecordsEventArgs(ReadRecordsState.Transmiting, args.Progress));
+                    break;
+                case TransmissionState.Stopped:
+                    RaiseReadRecords(new ReadRecordsEventArgs(ReadRecordsState.TransmittionEnd));
+                    break;
+            }
+        }
+
+        private void RaiseReadRecords(ReadRecordsEventArgs args)
+        {
+            OnReadRecords?.Invoke(this, args);
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using FMB.Configurator.ConfiguratorWizard;
+using FMB.Configurator.ConnectedDeviceStatus;
+using UI.Core;
+using UI.Core.Communication.Events;
+using UI.Core.Conventions;
+using UI.Core.Device;
+using UI.Core.DiscoveringServices;
+using UI.Core.EventMessenger;
+using Xunit;
+
+namespace FMB.Configurator.Tests
+{
+    [CollectionDefinition(nameof(ConnectJobTests), DisableParallelization = true)]
+    public class ConnectJobCollection
+    {
+    }
+
+    /// <summary>
+    /// The start page as the program joins it: the Bluetooth discovering service announces what the radio knows, the wizard
+    /// probes and lists it, connects through the program's CommandExecutor and CurrentDevice, the status bar disconnects.
+    /// Alone in its collection: it owns the radio's device list while it runs.
+    /// </summary>
+    [Collection(nameof(ConnectJobTests))]
+    public class ConnectJobTests
+    {
+        [Fact]
+        public async Task DiscoveredDeviceIsListedConnectedAndDisconnected()
+        {
+            string known = Environment.GetEnvironmentVariable("FMB_BLUETOOTH_DEVICES");
+            var failures = new List<string>();
+            using (var device = new StandInDevice())
+            using (var unsupported = new StandInDevice())
+            {
+                unsupported.Device.FirmwareVersion = "09.99.99";
+                var silent = new StandInDevice();
+                silent.Dispose();
+                Environment.SetEnvironmentVariable("FMB_BLUETOOTH_DEVICES", $"{device.Address}={device.Device.Port};{unsupported.Address}={unsupported.Device.Port};{silent.Address}={silent.Device.Port}");
+                try
+                {
+                    ConfiguratorWizardViewModel wizard = MessengerThread.Run(() =>
+                    {
+                        Messenger.Instance.Subscribe<MessageNotificationEventArgs>(GetType(), n => failures.Add(n.Message));
+                        var started = new ConfiguratorWizardViewModel();
+                        ResourceLocator.Find<BluetoothDiscoveringService>(nameof(BluetoothDiscoveringService));
+                        Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Run));
+                        return started;
+                    });
+
+                    await Until(() => wizard.Devices.Count == 2);
+                    MessengerThread.Run(() => Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Stop)));
+                    Assert.DoesNotContain(wizard.Devices, d => d.Port == silent.Address);
+                    Assert.False(wizard.Devices.Single(d => d.Port == unsupported.Address).Supported);
+
+                    wizard.SelectedDevice = wizard.Devices.Single(d => d.Port == unsupported.Address);
+                    await wizard.ConnectAsyncCommand.ExecuteAsync(null);
+                    await Until(() => failures.Count == 1);
+
+                    wizard.SelectedDevice = wizard.Devices.Single(d => d.Port == device.Address);
+                    await wizard.ConnectAsyncCommand.ExecuteAsync(null);
+                    var current = ResourceLocator.Find<CurrentDevice>(nameof(CurrentDevice));
+                    Assert.Equal(ConfigurationType.Online, current.ConfigurationType);
+                    Assert.Equal(device.Device.Imei, current.Imei);
+                    Assert.Equal(device.Device.HwVersion, current.HwVersion);
+
+                    await new ConnectedDeviceStatusViewModel().DisconnectAsyncCommand.ExecuteAsync(null);
+                    Assert.Equal(ConfigurationType.NotSet, current.ConfigurationType);
+
+                    wizard.SelectedConfiguration = wizard.Configurations.First(c => c.HardwareVersion != device.Device.HwVersion);
+                    wizard.OpenOfflineCommand.Execute(null);
+                    Assert.Equal(ConfigurationType.Offline, current.ConfigurationType);
+                    Assert.Equal(wizard.SelectedConfiguration.HardwareVersion, current.HwVersion);
+                    Assert.Equal(wizard.SelectedConfiguration.SoftwareVersion, current.ConfigurationVersion);
+                    current.SetConfigurationTypeNotSet();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("FMB_BLUETOOTH_DEVICES", known);
+                }
+            }
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "Timed out");
+                await Task.Delay(50);
+            }
+        }
+    }
+}

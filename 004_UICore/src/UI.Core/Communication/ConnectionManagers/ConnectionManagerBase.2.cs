@@ -31,7 +31,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             => GetDeviceStatus(AdvancedCommand.CommandId.RequestLvcanInfo, cancellationToken);
 
         private async Task<Result<List<ResponseValue>>> GetDeviceStatus(AdvancedCommand.CommandId commandId, CancellationToken cancellationToken) {
-            Result<Responses.AdvancedResponses.AdvancedResponse> deviceStatus = await this.AdvancedReadInternal(new RequestAdvancedCommand(commandId), cancellationToken);
+            Result<Responses.AdvancedResponses.AdvancedResponse> deviceStatus = await this.AdvancedSendInternal(new RequestAdvancedCommand(commandId), cancellationToken);
             return deviceStatus.OnSuccess(GetStatusData);
         }
 
@@ -45,7 +45,7 @@ namespace UI.Core.Communication.ConnectionManagers {
         public async Task<Result<byte[]>> GetSenorsIds(SensorType sensorType, CancellationToken cancellationToken) {
             var payload = new byte[] { (byte)sensorType };
             RequestAdvancedCommand advancedCommand = new RequestAdvancedCommand(sensorType == SensorType.DallasTemperature ? AdvancedCommand.CommandId.RequestDallasTemperatureIds : AdvancedCommand.CommandId.RequestLlsFuelIds, payload);
-            Result<Responses.AdvancedResponses.AdvancedResponse> response = await this.AdvancedReadInternal(advancedCommand, cancellationToken);
+            Result<Responses.AdvancedResponses.AdvancedResponse> response = await this.AdvancedSendInternal(advancedCommand, cancellationToken);
             Result<byte[]> ids = response.OnSuccess(GetFlexibleSensorsIds);
             return ids.OnSuccess(value => Result.Ok(value.TakeWhile(c => c != 0xFF).ToArray()));
         }
@@ -75,7 +75,7 @@ namespace UI.Core.Communication.ConnectionManagers {
         private async Task<Result<AdvancedResponse>> ExecuteAdvancedCommandWithResponse(AdvancedCommand.CommandId commandId, byte[] payloadBytes, CancellationToken cancellationToken) {
             byte protocolId = (byte)commandId;
             RequestAdvancedCommand advancedCommand = new RequestAdvancedCommand((AdvancedCommand.CommandId)protocolId, payloadBytes);
-            Result<AdvancedResponse> advancedResponse = await this.AdvancedReadInternal(advancedCommand, advancedCommand.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> advancedResponse = await this.AdvancedSendInternal(advancedCommand, advancedCommand.ExpectedResponseId, cancellationToken);
             return advancedResponse;
         }
 
@@ -100,6 +100,12 @@ namespace UI.Core.Communication.ConnectionManagers {
         private Task<Result<AdvancedResponse>> ReadAdvancedResponse(Commands.AdvancedCommands.AdvancedCommand command, CancellationToken cancellationToken)
             => this.AdvancedReadInternal(command, cancellationToken);
 
+        private Task<Result<AdvancedResponse>> AdvancedSendInternal(Commands.AdvancedCommands.AdvancedCommand command, CancellationToken cancellationToken)
+            => this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
+
+        private Task<Result<AdvancedResponse>> AdvancedSendInternal(Commands.AdvancedCommands.AdvancedCommand command, AdvancedCommand.ResponseId expected, CancellationToken cancellationToken)
+            => this.Link.WriteAsync(command, cancellationToken).OnSuccess(() => this.AdvancedReadInternal(command, expected, cancellationToken));
+
         private Task<Result<AdvancedResponse>> AdvancedReadInternal(Commands.AdvancedCommands.AdvancedCommand command, AdvancedCommand.ResponseId expected, CancellationToken cancellationToken) {
             return this.AdvancedReadInternal(command, new[] { expected }, cancellationToken);
         }
@@ -118,7 +124,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControlDiscoverable);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -126,7 +132,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTScanStart);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -134,7 +140,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTScanStop);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -142,7 +148,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTScanState);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -150,7 +156,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTScanList);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -158,7 +164,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTPairList);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -166,7 +172,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTPairStart, address);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -174,7 +180,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTPairStatus);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -182,7 +188,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTEnterPin, pin);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -190,7 +196,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTPairClearAll);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -198,7 +204,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTPairClear, address);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(btResponse => btResponse.ToBluetooth());
         }
 
@@ -206,7 +212,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.ScanBtBleDevices);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(discoverableResponse => discoverableResponse.ToResult());
         }
 
@@ -214,7 +220,7 @@ namespace UI.Core.Communication.ConnectionManagers {
             var discoverable = new RequestAdvancedCommand(AdvancedCommand.CommandId.GetBleService, address);
             byte[] payload = discoverable.GetPayload();
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.BTControl, payload);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, command.ExpectedResponseId, cancellationToken);
             return response.OnSuccess(discoverableResponse => discoverableResponse.ToResult());
         }
     }
@@ -223,7 +229,7 @@ namespace UI.Core.Communication.ConnectionManagers {
     public abstract partial class ConnectionManagerBase {
         public async Task<Result<StringBuilder>> CaptureLog(TimeSpan logCaptureTimeout, CancellationToken cancellationToken) {
             RequestAdvancedCommand captureCommand = new RequestAdvancedCommand(AdvancedCommand.CommandId.StartLogCapture);
-            Result<AdvancedResponse> captureResponse = await this.AdvancedReadInternal(captureCommand, cancellationToken);
+            Result<AdvancedResponse> captureResponse = await this.AdvancedSendInternal(captureCommand, cancellationToken);
             if (captureResponse.IsFailure) {
                 return Result.Fail<StringBuilder>(captureResponse.Error);
             }
@@ -236,14 +242,14 @@ namespace UI.Core.Communication.ConnectionManagers {
             }
 
             RequestAdvancedCommand stopCommand = new RequestAdvancedCommand(AdvancedCommand.CommandId.StopLogCapture);
-            Result<AdvancedResponse> stopResponse = await this.AdvancedReadInternal(stopCommand, cancellationToken);
+            Result<AdvancedResponse> stopResponse = await this.AdvancedSendInternal(stopCommand, cancellationToken);
             if (stopResponse.IsFailure) {
                 return Result.Fail<StringBuilder>(stopResponse.Error);
             }
 
             RequestAdvancedCommand requestLogsCommand = new RequestAdvancedCommand(AdvancedCommand.CommandId.RequestLogs);
             requestLogsCommand.TimeoutOverride = 30000;
-            Result<AdvancedResponse> finalLogsResponse = await this.AdvancedReadInternal(requestLogsCommand, AdvancedCommand.ResponseId.Logs, cancellationToken);
+            Result<AdvancedResponse> finalLogsResponse = await this.AdvancedSendInternal(requestLogsCommand, AdvancedCommand.ResponseId.Logs, cancellationToken);
             if (finalLogsResponse.IsFailure) {
                 return Result.Fail<StringBuilder>(finalLogsResponse.Error);
             }
@@ -274,7 +280,7 @@ namespace UI.Core.Communication.ConnectionManagers {
 
         public async Task<Result<List<AccResult>>> UploadAccData(string imei, string logDir, CancellationToken cancellationToken) {
             var command = new RequestAdvancedCommand(AdvancedCommand.CommandId.GetAccResult);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, cancellationToken);
             if (response.IsFailure) {
                 return Result.Fail<List<AccResult>>(response.Error);
             }

@@ -29,6 +29,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
             new ParameterType(0x08, typeof(float)),
             new ParameterType(0x09, typeof(double)),
 
+            new ParameterType(0x11, typeof(byte[])),
             new ParameterType(0x10, typeof(string))
         };
 

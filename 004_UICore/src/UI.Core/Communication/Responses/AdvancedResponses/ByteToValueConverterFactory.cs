@@ -28,6 +28,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
             new ByteToValueConverter(typeof(float), 4, bytes => BitConverter.ToSingle(HostOrder(bytes), 0)),
             new ByteToValueConverter(typeof(double), 8, bytes => BitConverter.ToDouble(HostOrder(bytes), 0)),
             new ByteToValueConverter(typeof(string), 0, bytes => Encoding.ASCII.GetString(bytes)),
+            new ByteToValueConverter(typeof(byte[]), 0, bytes => bytes),
         };
 
         public ByteToValueConverter Get(byte parameterType)

@@ -17,7 +17,8 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
     /// Conversions of replies. Payloads read here (the device stand-in writes them so):
     ///   BTControlResponse      u16 sub-command | u8 value (BTScanState: 1 running; BTPairStatus: the state; BTScanList/BTPairList: count,
     ///                          then per device u8 length, address, u8 length, name; other sub-commands: 0 = done, else an error code)
-    ///   BLE scan / services    u16 sub-command | [u16 property][u8 type][u8 length if string][value]… (BleServicesParser)
+    ///   BLE scan / services    u16 sub-command | [u16 property][u8 type][u8 length if string or byte array][value]… (BleServicesParser);
+    ///                          scan: per device 1 address (byte array), 2 RSSI, 3 name; services: 4 service UUID, 6 characteristic UUID, 7 properties
     ///   file upload (41)       the file-management reply: answer type 1, return code, 3 frames before ACK u8, 4 packets u32, 5 chunk size u16
     ///   dump file list         text: the root directory, then one file name a line ('\n')
     ///   certificate list       text: one "&lt;FileManagementRequestParameterDownloadValue&gt;:&lt;path&gt;" a line

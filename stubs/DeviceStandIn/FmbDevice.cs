@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace DeviceStandIn
 {
-    public sealed class FmbDevice : IDisposable
+    public sealed partial class FmbDevice : IDisposable
     {
         public const ushort ErrorResponseId = 0x0014;
         private static readonly byte[] ProtocolId = { 0x46, 0x4D, 0x42, 0x58 }; // "FMBX"
@@ -43,7 +43,20 @@ namespace DeviceStandIn
             };
             // Advanced commands: CommandId -> handler(request) -> bytes to send (one or more frames) or null.
             _frameHandlers = new Dictionary<ushort, Func<AdvancedRequest, byte[]>>();
+            // Each area of the device adds its handlers in its own file.
+            AddConfigurationHandlers();
+            AddStatusHandlers();
+            AddFileHandlers();
+            AddBootloaderHandlers();
         }
+
+        partial void AddConfigurationHandlers();
+
+        partial void AddStatusHandlers();
+
+        partial void AddFileHandlers();
+
+        partial void AddBootloaderHandlers();
 
         public string Imei { get; set; } = "356307042441013";
         public string FirmwareVersion { get; set; } = "03.27.07";
@@ -161,7 +174,7 @@ namespace DeviceStandIn
                         head.Add((byte)next);
                     }
                     bool isFrame = head.Count == 4 && head[3] == ProtocolId[3];
-                    byte[] reply = isFrame ? HandleFrame(stream) : HandleText(stream, head);
+                    byte[] reply = isFrame ? HandleFrame(stream) : InBootloader ? ReceiveBlock(stream, head) : HandleText(stream, head);
                     if (reply != null && !Silent && !_disposed)
                     {
                         stream.Write(reply, 0, reply.Length);

@@ -51,7 +51,7 @@ namespace FMB.Configurator.FirmwareUpdate
             FirmwareUpdateModel.PortName = firmwareUpdateState.PortName;
             switch (firmwareUpdateState.FirmwareUpdateState)
             {
-                case FirmwareUpdateState.InitiallizingTransmittion:
+                case FirmwareUpdateState.Initializing:
                     {
                         _completed = false;
                         FirmwareUpdateModel.ShowPercentege = false;
@@ -66,7 +66,7 @@ namespace FMB.Configurator.FirmwareUpdate
                                 null, "Transmitting target firmware.");
                     }
                     break;
-                case FirmwareUpdateState.BootingInUartMode:
+                case FirmwareUpdateState.UartMode:
                     {
                         _completed = false;
                         FirmwareUpdateModel.ShowPercentege = false;
@@ -77,7 +77,7 @@ namespace FMB.Configurator.FirmwareUpdate
                             null, "Booting in UART mode");
                     }
                     break;
-                case FirmwareUpdateState.TransmittionStarted:
+                case FirmwareUpdateState.TransmittionStart:
                     {
                         _completed = false;
                         FirmwareUpdateModel.ShowPercentege = true;
@@ -88,7 +88,7 @@ namespace FMB.Configurator.FirmwareUpdate
                             null, "Transmission started");
                     }
                     break;
-                case FirmwareUpdateState.Transmitting:
+                case FirmwareUpdateState.Transmiting:
                     {
                         _completed = false;
                         FirmwareUpdateModel.ShowPercentege = true;
@@ -103,7 +103,7 @@ namespace FMB.Configurator.FirmwareUpdate
                                 "Transmitting target firmware.");
                     }
                     break;
-                case FirmwareUpdateState.TransmittionCompleted:
+                case FirmwareUpdateState.TransmittionEnd:
                     {
                         _completed = false;
                         FirmwareUpdateModel.ShowPercentege = false;
@@ -114,7 +114,7 @@ namespace FMB.Configurator.FirmwareUpdate
                             null, "Transmission completed");
                     }
                     break;
-                case FirmwareUpdateState.FlashingStarted:
+                case FirmwareUpdateState.Rebooting:
                     {
                         _completed = false;
                         FirmwareUpdateModel.ShowPercentege = false;
@@ -131,7 +131,7 @@ namespace FMB.Configurator.FirmwareUpdate
                         TimeOut();
                         break;
                     }
-                case FirmwareUpdateState.FirmwareDownloaded:
+                case FirmwareUpdateState.End:
                     {
                         _completed = true;
                         if (_twoStages)
@@ -150,7 +150,7 @@ namespace FMB.Configurator.FirmwareUpdate
                         }
                     }
                     break;
-                case FirmwareUpdateState.FirmwareDownloadFailed:
+                case FirmwareUpdateState.Error:
                     {
                         _completed = true;
                         FirmwareUpdateModel.ShowPercentege = false;
@@ -160,7 +160,7 @@ namespace FMB.Configurator.FirmwareUpdate
                         FirmwareUpdateModel.Message = firmwareUpdateState.Error;
                     }
                     break;
-                case FirmwareUpdateState.FirmwareSearchComplete:
+                case FirmwareUpdateState.TwoStages:
                     {
                         _twoStages = true;
                     }
@@ -217,7 +217,7 @@ namespace FMB.Configurator.FirmwareUpdate
 
             FirmwareUpdateResult firmwareUpdateResult = await _commandExecutor.OnUpdateFirmwareAsyncCommand(transmissionConfiguration, _cancellationTokenSource.Token);
             
-            if (firmwareUpdateResult.FirmwareUpdateResultType != FirmwareUpdateResultType.Success)
+            if (firmwareUpdateResult.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
             {
                 var updateConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                     @"Configurations\UpdateConfiguration.xml");
@@ -264,7 +264,7 @@ namespace FMB.Configurator.FirmwareUpdate
                     return;
                 }
 
-                UI.Core.EventMessenger.Messenger.Instance.Send(new FirmwareUpdatedEventArgs(this.FirmwareUpdateModel.PortName,FirmwareUpdateState.FirmwareSearchComplete));
+                UI.Core.EventMessenger.Messenger.Instance.Send(new FirmwareUpdatedEventArgs(this.FirmwareUpdateModel.PortName,FirmwareUpdateState.TwoStages));
 
                 var transmissionConfigurationTemp = new FirmwareConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, package.Path.TrimStart('\\')))
                 {
@@ -274,7 +274,7 @@ namespace FMB.Configurator.FirmwareUpdate
                 Task<FirmwareUpdateResult> firmwareUpdateTask = _commandExecutor.OnUpdateFirmwareAsyncCommand(transmissionConfigurationTemp, _cancellationTokenSource.Token);
                 FirmwareUpdateResult firmwareUpdate1Result = await firmwareUpdateTask.OnBoth(result => _commandExecutor.OnDisconnectAsyncCommand(_cancellationTokenSource.Token));
         
-                if (firmwareUpdate1Result.FirmwareUpdateResultType != FirmwareUpdateResultType.Success)
+                if (firmwareUpdate1Result.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
                 {
                     FirmwareUpdateFailed(firmwareUpdate1Result);
                     return;
@@ -314,7 +314,7 @@ namespace FMB.Configurator.FirmwareUpdate
                 firmwareUpdateTask = _commandExecutor.OnUpdateFirmwareAsyncCommand(transmissionConfiguration, _cancellationTokenSource.Token);
 
                 FirmwareUpdateResult firmwareUpdateResult1 = await firmwareUpdateTask.OnBoth(result => _commandExecutor.OnDisconnectAsyncCommand(_cancellationTokenSource.Token));
-                if (firmwareUpdateResult1.FirmwareUpdateResultType != FirmwareUpdateResultType.Success)
+                if (firmwareUpdateResult1.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
                 {
                     FirmwareUpdateFailed(firmwareUpdateResult1);
                 }

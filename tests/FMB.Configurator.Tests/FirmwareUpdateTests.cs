@@ -63,7 +63,7 @@ namespace FMB.Configurator.Tests
                 Assert.Equal(new[]
                 {
                     FirmwareUpdateState.Initializing, FirmwareUpdateState.UartMode, FirmwareUpdateState.TransmittionStart,
-                    FirmwareUpdateState.Transmiting, FirmwareUpdateState.TransmittionEnd, FirmwareUpdateState.Rebooting,
+                    FirmwareUpdateState.Transmiting, FirmwareUpdateState.TransmittionEnd, FirmwareUpdateState.Rebooting, FirmwareUpdateState.End,
                 }, states);
                 Assert.Equal(new[] { 33, 66, 100 }, events.Where(e => e.FirmwareUpdateState == FirmwareUpdateState.Transmiting).Select(e => e.Transmited));
                 Assert.All(events, e => Assert.Equal(device.Address, e.PortName));

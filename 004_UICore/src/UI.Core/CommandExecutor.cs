@@ -18,6 +18,7 @@ using UI.Core.Communication.Models.FileManagement;
 using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 using UI.Core.Conventions;
 using UI.Core.EventMessenger;
+using UI.Core.Helpers.Extensions;
 
 namespace UI.Core
 {
@@ -105,9 +106,13 @@ namespace UI.Core
             }
         }
 
-        public Task<FirmwareUpdateResult> OnUpdateFirmwareAsyncCommand(FirmwareConfiguration firmwareConfiguration, CancellationToken cancellationToken)
+        public async Task<FirmwareUpdateResult> OnUpdateFirmwareAsyncCommand(FirmwareConfiguration firmwareConfiguration, CancellationToken cancellationToken)
         {
-            return _connectionManager.UpdateFirmware(firmwareConfiguration, cancellationToken);
+            FirmwareUpdateResult result = await _connectionManager.UpdateFirmware(firmwareConfiguration, cancellationToken);
+            Messenger.Instance.Send(result.FirmwareUpdateResultType == FirmwareUpdateResultType.Ok
+                ? new FirmwareUpdatedEventArgs(_port, FirmwareUpdateState.End)
+                : new FirmwareUpdatedEventArgs(_port, result.FirmwareUpdateResultType.GetAttributeOfTypeDescription()));
+            return result;
         }
 
         public Task<Result<KeywordInfo>> SetKeyword(string keyword, string keywordRepeat, CancellationToken cancellationToken)

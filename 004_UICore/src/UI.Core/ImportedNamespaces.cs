@@ -268,6 +268,3 @@ namespace FMB.Portation.Helpers
 {
 }
 
-namespace UI.Core.Helpers.Extensions
-{
-}

@@ -477,7 +477,7 @@ namespace FMB.Configurator.Command
 
         private void RebootRequested(string obj)
         {
-            OnReboot(this, new RebootEventArgs(DeviceRebootState.Rebooting));
+            OnReboot(this, new RebootEventArgs(DeviceRebootState.Starting));
         }
 
         private static void EmptyAction()

@@ -1,9 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
+using FMB.Portation;
 using Jalterex.Firmware.Configuration;
 using Jalterex.Firmware.Conventions;
 using Jalterex.Firmware.Events;
@@ -17,7 +21,9 @@ using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Models.FileManagement;
 using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 using UI.Core.Conventions;
+using UI.Core.DeviceDataExport;
 using UI.Core.EventMessenger;
+using UI.Core.Factory;
 using UI.Core.Helpers.Extensions;
 
 namespace UI.Core
@@ -90,6 +96,28 @@ namespace UI.Core
         }
 
         /// <summary>
+        /// Writes the current values (PropertyVault) with the spec id, version and hardware version of the current configuration to
+        /// <paramref name="filePath"/> as the load job reads it back: XML for *.config, else "id:value;" entries.
+        /// </summary>
+        public Task<Result> OnStoreConfigurationToFileAsyncCommand(string filePath, CancellationToken cancellationToken)
+        {
+            Result<ConfigurationPortation> portation = ConfigurationProvider.Instance.Provide()
+                .OnSuccess(configuration => PropertyVault.Default.GetCurrentValues().OnSuccess(values => new ConfigurationPortation
+                {
+                    SpecId = configuration.SpecId,
+                    Version = configuration.Version,
+                    HwVersion = configuration.HwVersion,
+                    ConfigurationPortationItems = values.OrderBy(x => x.Key)
+                        .Select(x => new ConfigurationPortationItem { Id = x.Key, Value = Convert.ToString(x.Value, CultureInfo.InvariantCulture) }).ToList(),
+                }));
+            return Task.FromResult(portation.Match(
+                value => string.Equals(Path.GetExtension(filePath), ".config", StringComparison.Ordinal)
+                    ? FileStore.Instance.XmlSerialize(value, filePath)
+                    : FileStore.Instance.SemiColonSeparatedSerialize(value, filePath),
+                error => Result.Fail(error)));
+        }
+
+        /// <summary>
         /// Reads the device's records into <paramref name="fileInfo"/>, raising <see cref="OnReadRecords"/> as the transfer goes.
         /// </summary>
         public async Task<Result> OnReadRecordsAsyncCommand(FileInfo fileInfo, CancellationToken cancellationToken)
@@ -142,8 +170,10 @@ namespace UI.Core
 
         public async Task<Result> UploadCertificateFilesToDevice(string[] filePaths, CancellationToken cancellationToken)
         {
-            foreach (string filePath in filePaths)
+            for (int i = 0; i < filePaths.Length; i++)
             {
+                string filePath = filePaths[i];
+                Messenger.Instance.Send(new CertificatesUploadingFileEventArgs(i + 1, filePaths.Length));
                 Result result = await _connectionManager.NotifyDeviceWithUploading(filePath, cancellationToken)
                     .OnSuccess(uploadInfo => _connectionManager.HandleFileDataSending(File.ReadAllBytes(filePath), uploadInfo, cancellationToken));
                 if (result.IsFailure)
@@ -154,19 +184,59 @@ namespace UI.Core
             return Result.Ok();
         }
 
-        public async Task<Result> DownloadCertificateFilesFromDevice(List<string> filePaths, string outputDirectory, CancellationToken cancellationToken)
+        public Task<Result> DownloadCertificateFilesFromDevice(List<string> filePaths, string outputDirectory, CancellationToken cancellationToken)
         {
-            foreach (string filePath in filePaths)
+            return DownloadFiles(filePaths, outputDirectory, cancellationToken);
+        }
+
+        /// <summary>
+        /// Downloads the device's dump files into the export's output directory (the statuses page's dump capture).
+        /// </summary>
+        public async Task<Result> DownloadDumpFilesFromDevice(DumpExport dumpExport, CancellationToken cancellationToken)
+        {
+            Result<FileDumpStructure> structure = await _connectionManager.GetDumpFilesStructure(cancellationToken);
+            if (structure.IsFailure)
             {
-                Result result = await _connectionManager.DownloadFileFromPath(filePath, cancellationToken)
-                    .OnSuccess(downloadItem => DownloadChunks(downloadItem, cancellationToken))
-                    .OnSuccess(downloadItem => _connectionManager.SendDownloadCompletedAck(downloadItem.CrcValid, cancellationToken)
-                        .OnSuccess(() => File.WriteAllBytes(Path.Combine(outputDirectory, Path.GetFileName(filePath)), downloadItem.FileBytes)));
+                return structure;
+            }
+            Directory.CreateDirectory(dumpExport.OutputDirectory);
+            List<string> filePaths = structure.Value.FileNames.ConvertAll(name => structure.Value.RootDirectory.TrimEnd('/') + "/" + name);
+            return await DownloadFiles(filePaths, dumpExport.OutputDirectory, cancellationToken);
+        }
+
+        private async Task<Result> DownloadFiles(List<string> filePaths, string outputDirectory, CancellationToken cancellationToken)
+        {
+            for (int i = 0; i < filePaths.Count; i++)
+            {
+                Messenger.Instance.Send(new DownloadFileEventArgs(i + 1, filePaths.Count));
+                Result result = await DownloadFile(filePaths[i], outputDirectory, cancellationToken);
                 if (result.IsFailure)
                 {
                     return result;
                 }
             }
+            return Result.Ok();
+        }
+
+        // One file: its chunks as the device sends them, the missing ones asked again, the completion status, then the file.
+        private async Task<Result> DownloadFile(string filePath, string outputDirectory, CancellationToken cancellationToken)
+        {
+            Result<DownloadItem> download = await _connectionManager.DownloadFileFromPath(filePath, cancellationToken)
+                .OnSuccess(downloadItem => DownloadChunks(downloadItem, cancellationToken));
+            if (download.IsFailure)
+            {
+                return download;
+            }
+            Result completed = await _connectionManager.SendDownloadCompletedAck(download.Value.IsValid, cancellationToken);
+            if (completed.IsFailure)
+            {
+                return completed;
+            }
+            if (!download.Value.IsValid)
+            {
+                return Result.Fail($"{filePath} was not downloaded intact: its size or CRC does not match the device's");
+            }
+            File.WriteAllBytes(Path.Combine(outputDirectory, Path.GetFileName(filePath)), download.Value.FileBytes);
             return Result.Ok();
         }
 
@@ -188,6 +258,7 @@ namespace UI.Core
         {
             foreach (string filePath in filePaths)
             {
+                Messenger.Instance.Send(new DeleteFileEventArgs(filePath));
                 Result result = await _connectionManager.DeleteFilesFromDevice(filePath, cancellationToken);
                 if (result.IsFailure)
                 {
@@ -280,6 +351,14 @@ namespace UI.Core
         public Task<Result<List<ResponseValue>>> OnGetLvcanStatus(CancellationToken cancellationToken)
         {
             return _connectionManager.GetLvcanDeviceStatus(cancellationToken);
+        }
+
+        /// <summary>
+        /// The ids of the sensors of <paramref name="sensorType"/> the device sees (the LLS controls offer them).
+        /// </summary>
+        public Task<Result<byte[]>> OnGetSensorsIds(Helpers.Enums.SensorType sensorType, CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetSenorsIds(sensorType, cancellationToken);
         }
 
         private void OnFirmwareTransmissionStateChanged(object sender, TransmissionEventArgs args)

@@ -268,3 +268,38 @@ namespace FMB.Portation.Helpers
 {
 }
 
+
+namespace UI.Core.Tools
+{
+}
+
+namespace UI.Core.Validation
+{
+}
+
+namespace UI.Core.Workflows
+{
+}
+
+// Imported by 001 (DataAcquisitionViewModel, DeleteManager): a namespace reaches another assembly only with a type in it.
+namespace UI.Core.Models
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace UI.Core.Controls
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+// Imported by 001 (CommandViewModel).
+namespace UI.Core.Data.Events
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using UI.Core;
 

@@ -7,7 +7,7 @@ namespace FMB.Configurator.Menu
     /// <summary>
     /// Class <see cref="MenuItem"/> holds menu settings information
     /// </summary>
-    public sealed class MenuItem : Model, ILocalizable
+    public partial class MenuItem : Model, ILocalizable
     {
         /// <summary>
         /// Menu item defualt caption

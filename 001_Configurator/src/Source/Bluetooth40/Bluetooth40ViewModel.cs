@@ -17,6 +17,7 @@ namespace FMB.Configurator.Bluetooth40
     using UI.Core;
     using UI.Core.Config;
     using UI.Core.Device;
+    using UI.Core.Factory;
     using UI.Core.Factory.Controls;
     using UI.Core.Helpers.Types;
     using UI.Core.Interfaces;

@@ -18,6 +18,7 @@ namespace UI.Core
         Task<Result<List<ResponseValue>>> OnReadConfigurationAsyncCommand(CancellationToken cancellationToken);
         Task<Result> OnStoreConfigurationAsyncCommand(Dictionary<int, object> propertyEntries, CancellationToken cancellationToken);
         Task<Result> OnResetToDefaultAsyncCommand(CancellationToken cancellationToken);
+        Task<Result> OnStoreConfigurationToFileAsyncCommand(string filePath, CancellationToken cancellationToken);
         Task<Result> OnReadRecordsAsyncCommand(FileInfo fileInfo, CancellationToken cancellationToken);
         Task<FirmwareUpdateResult> OnUpdateFirmwareAsyncCommand(FirmwareConfiguration firmwareConfiguration, CancellationToken cancellationToken);
     }

@@ -57,7 +57,7 @@ namespace UI.Core.EventMessenger
                 return;
             }
 
-            _dispatcher.BeginInvoke(new Action(() => DoSubscribe(subscriberType, action)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => DoSubscribe(subscriberType, action)));
         }
 
         private void DoSubscribe<T>(Type subscriberType, Action<T> action)
@@ -78,7 +78,7 @@ namespace UI.Core.EventMessenger
                 return;
             }
 
-            _dispatcher.BeginInvoke(new Action(() => UnSubscribe<T>(subscriberType)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => UnSubscribe<T>(subscriberType)));
         }
 
         private void DoUnSubscribe<T>(Type subscriberType)

@@ -20,7 +20,7 @@ namespace FMB.Configurator.IButton
 
         public Result CreateControls(IbuttonConfiguration configuration)
         {
-            Model.Controls = UI.Core.Factory.Controls.Generators.GenerateControls(configuration.UiControls);
+            Model.Controls = UI.Core.Factory.Generators.GenerateControls(configuration.UiControls);
 
             return Result.Ok();
         }

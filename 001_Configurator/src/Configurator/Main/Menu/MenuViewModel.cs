@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using FMB.Configurator.Events;
@@ -54,7 +55,7 @@ namespace FMB.Configurator.Menu
         /// </param>
         private void ItemClickCommand(string parameter)
         {
-            var currentMenuItem = GeneratedMenuItems.FirstOrDefault(x => x.IsSelected);
+            var currentMenuItem = AllMenuItems.FirstOrDefault(x => x.IsSelected);
 
             if (currentMenuItem != null && currentMenuItem.ViewModel.HasErrors)
             {
@@ -63,9 +64,9 @@ namespace FMB.Configurator.Menu
                 return;
             }
 
-            GeneratedMenuItems.ToList().ForEach(item => { item.IsSelected = false; });
+            AllMenuItems.ToList().ForEach(item => { item.IsSelected = false; });
 
-            var selectedItem = GeneratedMenuItems.FirstOrDefault(x => string.Equals(x.DefaultCaption, parameter, System.StringComparison.Ordinal));
+            var selectedItem = AllMenuItems.FirstOrDefault(x => x.ViewModel != null && string.Equals(x.DefaultCaption, parameter, System.StringComparison.Ordinal));
             if (selectedItem != null)
             {
                 selectedItem.IsSelected = true;
@@ -73,6 +74,14 @@ namespace FMB.Configurator.Menu
                     this,
                     new SelectedMenuEventArgs(selectedItem, MenuType.Generated));
             }
+        }
+
+        /// <summary>
+        /// The menu items with their children (the pages of a group).
+        /// </summary>
+        private IEnumerable<MenuItem> AllMenuItems
+        {
+            get { return GeneratedMenuItems.SelectMany(item => new[] { item }.Concat(item.Child)); }
         }
 
         /// <summary>
@@ -178,7 +187,7 @@ namespace FMB.Configurator.Menu
         /// </summary>
         public void SelectFirstVisibleItem()
         {
-            var item = GeneratedMenuItems.FirstOrDefault(x => x.Visible);
+            var item = AllMenuItems.FirstOrDefault(x => x.Visible && x.ViewModel != null);
             if (item != null)
             {
                 ItemClickCommand(item.DefaultCaption);

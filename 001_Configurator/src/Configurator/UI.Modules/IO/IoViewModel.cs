@@ -16,6 +16,7 @@ namespace FMB.Configurator.IO
 
     using UI.Core;
     using UI.Core.Config;
+    using UI.Core.Factory;
     using UI.Core.Factory.Controls;
     using UI.Core.Interfaces;
 

@@ -10,6 +10,7 @@ using UI.Core.Communication.Events;
 using UI.Core.Config;
 using UI.Core.Device;
 using UI.Core.EventMessenger;
+using UI.Core.Factory;
 using UI.Core.Factory.Controls;
 using UI.Core.Interfaces;
 

@@ -124,7 +124,7 @@ namespace UI.Core.Communication.ConnectionManagers
                         return ackHandlingResult;
                 }
 
-                if (packetNumber == uploadInfo.NumberOfPacketsBeforeAck)
+                if (packetNumber == expectedAckNack)
                 {
                     expectedAckNack += uploadInfo.NumberOfPacketsBeforeAck;
                 }

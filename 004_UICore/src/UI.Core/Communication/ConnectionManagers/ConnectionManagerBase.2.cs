@@ -304,7 +304,7 @@ namespace UI.Core.Communication.ConnectionManagers {
 
     // Log Dump
     public abstract partial class ConnectionManagerBase {
-        public async Task<Result<FileDumpStructure>> GetDumpFilesStructure(CancellationToken cancellationToken) {
+        public async Task<Result<FileDumpStructure>> GetDumpFilesStructureLegacy(CancellationToken cancellationToken) {
             RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.GetDumpFileStructure);
             Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
 
@@ -328,7 +328,7 @@ namespace UI.Core.Communication.ConnectionManagers {
 
     // Certificate Uploading
     public abstract partial class ConnectionManagerBase {
-        public async Task<Result<List<CertificateInDeviceInfo>>> ListExistingCertificateFiles(CancellationToken cancellationToken) {
+        public async Task<Result<List<CertificateInDeviceInfo>>> ListExistingCertificateFilesLegacy(CancellationToken cancellationToken) {
             RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.ListOfAllCertificateOrKeyFiles);
             Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
 
@@ -340,7 +340,7 @@ namespace UI.Core.Communication.ConnectionManagers {
                 });
         }
 
-        public async Task<Result<FileUploadInfo>> NotifyDeviceWithUploading(string filePath, CancellationToken cancellationToken) {
+        public async Task<Result<FileUploadInfo>> NotifyDeviceWithUploadingLegacy(string filePath, CancellationToken cancellationToken) {
             RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.FileManagementRequest, filePath);
             Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
             return response.OnSuccess(fileUploadResponse => fileUploadResponse.ToFileUploadResult());

@@ -48,7 +48,7 @@ namespace UI.Core.Communication.ConnectionManagers
         /// <param name="uploadInfo">Information about file</param>
         /// <param name="cancellationToken">Cancellation token</param>
         /// <returns>Result</returns>
-        public async Task<Result> HandleFileDataSending(byte[] fileBytes, FileUploadInfo uploadInfo, CancellationToken cancellationToken)
+        public async Task<Result> HandleFileDataSendingLegacy(byte[] fileBytes, FileUploadInfo uploadInfo, CancellationToken cancellationToken)
         {
             var chunkSize = 250;
 
@@ -180,7 +180,7 @@ namespace UI.Core.Communication.ConnectionManagers
             var currentFileBytes = new byte[bytesToTake];
             Array.Copy(fileBytes, offset, currentFileBytes, 0, bytesToTake);
 
-            var resendResult = this.SendPacketToDevice(packetId, currentFileBytes, cancellationToken);
+            var resendResult = this.SendPacketToDevice(System.Net.IPAddress.HostToNetworkOrder(packetId), currentFileBytes, cancellationToken);
 
             return resendResult;
         }
@@ -189,7 +189,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         #region Download
 
-        public async Task<Result<DownloadItem>> DownloadFileFromPath(string filePath, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses = false)
+        public async Task<Result<DownloadItem>> DownloadFileFromPathLegacy(string filePath, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses = false)
         {
             var readFailsafeModeResult = this._commandFactory.CreateReadFailsafeMode();
             var readFailsafeModeAdvancedResponse = await this.GetDownloadItem(readFailsafeModeResult, cancellationToken, shouldReceiveAdditionalResponses);
@@ -245,7 +245,7 @@ namespace UI.Core.Communication.ConnectionManagers
             return isCompletedAckSent;
         }
 
-        public async Task<Result> DeleteFilesFromDevice(string path, CancellationToken cancellationToken)
+        public async Task<Result> DeleteFilesFromDeviceLegacy(string path, CancellationToken cancellationToken)
         {
             var reset = this._commandFactory.CreateFileReadReset();
             var response = await this.Link.Send(reset.Bytes, cancellationToken: cancellationToken);
@@ -291,7 +291,7 @@ namespace UI.Core.Communication.ConnectionManagers
             }
 
             long i = 0;
-            while (i < additionalResponses.Value - 1)
+            while (i < additionalResponses.Value)
             {
                 var advancedResponsesResult = await this.Link.ReadTailResponse(expectedResponseId, new TimeSpan(0, 0, 30), cancellationToken);
 

@@ -76,7 +76,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     });
                 Result<AdvancedCommand> command = _commandFactory.CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileManagementRequest, fileManagementMessage.ToBytes()).ToResult("Invalid command");
 
-                Result<List<AdvancedResponse>> responses = await GetAdditionalResponses(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack, cancellationToken).ConfigureAwait(false);
+                Result<List<AdvancedResponse>> responses = await GetAdditionalResponses(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.FileManagementRequestResponse, cancellationToken).ConfigureAwait(false);
                 if (responses.IsFailure)
                 {
                     return Result.Fail<FileDumpStructure>(responses.Error);

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using Jalterex.Functional;
 using SerialPortWrapper.Response;
+using UI.Core.Communication.Models.FileManagement;
+using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 
 namespace UI.Core.Communication.ConnectionManagers
 {
@@ -40,5 +44,19 @@ namespace UI.Core.Communication.ConnectionManagers
         private Task<Result> Reset() => Link.CloseConnection();
 
         private Task<Result> DisconnectDevice() => Link.CloseConnection();
+
+        // Files: the interface names of the pieces that speak the file-management protocol as the parsers read it; the copies
+        // renamed …Legacy read without writing, close the link after a transfer or leave the device's reply unread.
+        public Task<Result<List<CertificateInDeviceInfo>>> ListExistingCertificateFiles(CancellationToken cancellationToken) => CertificateExistanceInDeviceAsync(cancellationToken);
+
+        public Task<Result<FileUploadInfo>> NotifyDeviceWithUploading(string filePath, CancellationToken cancellationToken) => UploadFile(filePath, cancellationToken);
+
+        public Task<Result> HandleFileDataSending(byte[] fileBytes, FileUploadInfo uploadInfo, CancellationToken cancellationToken) => UploadFilePayload(fileBytes, uploadInfo, cancellationToken);
+
+        public Task<Result<DownloadItem>> DownloadFileFromPath(string filePath, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses = false) => DownloadTrace(filePath, cancellationToken, shouldReceiveAdditionalResponses);
+
+        public Task<Result> DeleteFilesFromDevice(string path, CancellationToken cancellationToken) => DeleteFile(path, cancellationToken);
+
+        public Task<Result<FileDumpStructure>> GetDumpFilesStructure(CancellationToken cancellationToken) => FileUploadAsync(cancellationToken);
     }
 }

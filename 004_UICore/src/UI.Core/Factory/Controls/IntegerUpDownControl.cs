@@ -7,7 +7,7 @@ namespace UI.Core.Factory.Controls
     {
         public override ControlType ControlType
         {
-            get { return ControlType.DoubleUpDown; }
+            get { return ControlType.IntegerUpDown; }
         }
 
         public static IntegerUpDownControl Create(UiControl uiControl)

@@ -117,7 +117,7 @@ namespace UI.Core.Communication.ConnectionManagers
                                                   .OnSuccess(response => Link.WriteAsync(storeConfigurationCommand, cancellationToken))
                                                   .OnSuccess(() => Link.ReadAsync(cancellationToken, new byte[] { 13 }).ToResult("Failed get responce"))
                                                   .OnSuccess(GetDeviceIMEI)
-                                                  .Ensure(r => r > 0, "Save command failed")
+                                                  .Ensure(r => r == 0, "Save command failed")
                                                   .ConfigureAwait(false);
 
                 return saveCommandResult;

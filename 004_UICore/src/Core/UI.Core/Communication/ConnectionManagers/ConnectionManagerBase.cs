@@ -41,11 +41,11 @@ namespace UI.Core.Communication.ConnectionManagers
                     .OnSuccess(response =>
                         {
                             var parser = new FileDeleteAckParser(response);
-                            parser.GetValue();
+                            return parser.GetValue();
                         }).ConfigureAwait(false);
                 if (result.IsFailure)
                     return Result.Fail(result.Error);
-                return Result.Ok();
+                return result.Value;
             }
             finally
             {

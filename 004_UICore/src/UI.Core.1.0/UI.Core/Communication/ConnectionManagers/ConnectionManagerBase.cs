@@ -59,7 +59,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				Messenger.Instance.Send(trans);
 
 				var countRecordsCommandResponse = await _commandFactory.CreateCommand(AdvancedCommandEnums.CommandId.GetTotalRecordsCount, 0).ToTaskResult("Invalid command")
-					.OnSuccess(async c => await AdvancedReadInternal(c, cancellationToken)).ConfigureAwait(false);
+					.OnSuccess(async c => await AdvancedSendInternal(c, cancellationToken)).ConfigureAwait(false);
 				if (countRecordsCommandResponse.IsFailure)
 				{
 					Log.ErrorFormat("Failed to read records. Error: {0}", countRecordsCommandResponse.Error);
@@ -137,7 +137,7 @@ namespace UI.Core.Communication.ConnectionManagers
 					Messenger.Instance.Send(trans);
 
 					Result<AdvancedResponse> response = await _commandFactory.CreateCommand(AdvancedCommandEnums.CommandId.RemoveReadRecords).ToTaskResult("Invalid command")
-						.OnSuccess(async c => await AdvancedReadInternal(c, cancellationToken)).ConfigureAwait(false);
+						.OnSuccess(async c => await AdvancedSendInternal(c, cancellationToken)).ConfigureAwait(false);
 					if (response.IsFailure)
 					{
 						Log.ErrorFormat("Failed to read records. Error: {0}", response.Error);

@@ -118,7 +118,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
                         Buffer.BlockCopy(_response.Payload, 28, crcBytes, 0, 4);
                         var crc = (uint)uintConverter.Convert(crcBytes);
                         #endregion
-                        var item = new DownloadItem(expeptedPackets, chunkSize, crc, sizeBytes);
+                        var item = new DownloadItem(expeptedPackets, chunkSize, (ushort)ushortConverter.Convert(sizeBytes), crcBytes);
                         return Result.Ok(item);
                     }
                 case 1:
@@ -153,7 +153,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
         public ushort ChunckSize { get; private set; }
         public uint FileSize { get; private set; }
 
-        public ushort Crc => EndianBitConverter.ToUInt16(_crcBytes, 0);
+        public ushort Crc => EndianBitConverter.ToUInt16(_crcBytes, _crcBytes.Length - 2);
 
         public DownloadItem(uint expectedPacketsCount, ushort chunckSize, uint fileSize, byte[] crc)
         {

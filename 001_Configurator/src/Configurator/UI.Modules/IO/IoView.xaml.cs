@@ -1,0 +1,13 @@
+namespace FMB.Configurator.IO
+{
+    /// <summary>
+    /// Interaction logic for IoView.xaml
+    /// </summary>
+    public partial class IoView
+    {
+        public IoView()
+        {
+            InitializeComponent();
+        }
+    }
+}

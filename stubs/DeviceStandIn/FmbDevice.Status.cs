@@ -3,7 +3,8 @@
 // the request's RequestId. Request (CommandId: payload) -> reply (ResponseId: payload):
 //   GetStatusData 2, RequestIoInfo 34, RequestObdInfo 36, RequestLvcanInfo 38: none
 //       -> StatusData 3, IoInfoResponse 35, ObdInfo 37, LvcanInfo 39: u8 status type (the request's CommandId), then per value
-//          [u16 id][u8 type][u8 length, strings and byte arrays only][value], type bytes as ParameterTypeMap (StatusDataResponse)
+//          [u16 id][u8 type][u8 length, strings and byte arrays only][value], type bytes as ParameterTypeMap (StatusDataResponse);
+//          status 0x30F (digital outputs) is a string, one character per output in output order: '1' on, '0' off
 //   ResetSentData 4, ResetReceivedData 6, ResetSentSms 8, ResetReceivedSms 10: none -> CommandId + 1, empty; the counter is zeroed
 //   FormatSdCard 12: none -> FormatSdAck 13 (the card's files are gone), or FormatSdNack 15 when no card is inserted
 //   RequestLlsFuelIds 22, RequestDallasTemperatureIds 54: u8 SensorType -> LlsFuelIds 23, DallasTemperatureIds 55: one byte per sensor, then 0xFF
@@ -251,7 +252,7 @@ namespace DeviceStandIn
                     [0x30C] = (ushort)SpecId,
                     [0x30D] = StatusProtocolVersion,
                     [0x30E] = (byte)0,
-                    [0x30F] = DigitalOutputs.Where(output => output.Value.On).Aggregate((byte)0, (mask, output) => (byte)(mask | (1 << (output.Key - 1)))),
+                    [0x30F] = string.Concat(DigitalOutputs.OrderBy(output => output.Key).Select(output => output.Value.On ? '1' : '0')),
                     [0x310] = StatusFeatures,
                 };
                 return values.ToList();

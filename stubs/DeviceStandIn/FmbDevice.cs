@@ -48,6 +48,8 @@ namespace DeviceStandIn
             AddStatusHandlers();
             AddFileHandlers();
             AddBootloaderHandlers();
+            AddRebootHandlers();
+            AddSecurityHandlers();
         }
 
         partial void AddConfigurationHandlers();
@@ -58,13 +60,16 @@ namespace DeviceStandIn
 
         partial void AddBootloaderHandlers();
 
+        partial void AddSecurityHandlers();
+
         public string Imei { get; set; } = "356307042441013";
         public string FirmwareVersion { get; set; } = "03.27.07";
         public string FirmwareRevision { get; set; } = "Rev_0";
         public string HwVersion { get; set; } = "FMB920";
         public string ConfigurationVersion { get; set; } = "1.0";
         public int SpecId { get; set; } = 1;
-        public int ActiveSim { get; set; } = 1;
+        /// <summary>The active SIM, from 0 (SIM 1), as cfg_info reports it and the security page reads it.</summary>
+        public int ActiveSim { get; set; }
         public string Sim1State { get; set; } = "Ready";
         public string Sim2State { get; set; } = "Absent";
         public int SimPinRetryCount { get; set; } = 3;

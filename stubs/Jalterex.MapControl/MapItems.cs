@@ -60,8 +60,15 @@ namespace DevExpress.Xpf.Map
 
     public class MapPushpin : MapItem
     {
+        // Kept as object: a DataTemplate field would keep the class from loading where PresentationFramework is missing (Mono).
+        private object _markerTemplate;
+
         public CoordPoint Location { get; set; }
 
-        public DataTemplate MarkerTemplate { get; set; }
+        public DataTemplate MarkerTemplate
+        {
+            get { return (DataTemplate)_markerTemplate; }
+            set { _markerTemplate = value; }
+        }
     }
 }

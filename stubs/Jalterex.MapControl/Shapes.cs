@@ -21,6 +21,9 @@ namespace Jalterex.MapControl.Shapes
         public bool IsSelected { get; set; }
 
         public MapShape MapShape { get; set; }
+
+        /// <summary>Set when the map is to zoom to this item (the geofencing page's zoom to the selected zone).</summary>
+        public bool Zoom { get; set; }
     }
 }
 

@@ -4,10 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using FMB.Portation;
+using FMB.Configurator.Command;
+using FMB.Configurator.Utils;
 using SerialPortWrapper;
 using UI.Core;
+using UI.Core.Communication.Events;
 using UI.Core.Config;
+using UI.Core.Device;
+using UI.Core.EventMessenger;
 using UI.Core.Factory;
 using UI.Core.Factory.DynamicProperties;
 using Xunit;
@@ -135,55 +139,155 @@ namespace FMB.Configurator.Tests
     }
 
     /// <summary>
-    /// Save to file and the load job's reading of it. Alone in its collection: the spec (ConfigurationProvider) and the values
-    /// (PropertyVault) are the program's singletons. The spec is handed to the provider as loaded: reading its file takes
-    /// XmlSerializer over UiControl, whose WPF types Mono lacks; for the same reason the properties are made without UiControl.
+    /// The command bar's jobs (CommandViewModel, on the program's located executor) and save to file. Alone in its collection: the
+    /// spec (ConfigurationProvider), the values (PropertyVault), the executor and the per-version settings are the program's
+    /// singletons. The spec is handed to the provider as loaded, and the properties are made without UiControl: reading the spec
+    /// file takes XmlSerializer over UiControl, whose WPF types Mono lacks. The dialogs' questions are answered on the Messenger.
     /// </summary>
     [Collection(nameof(ConfigurationFileJobTests))]
     public class ConfigurationFileJobTests : IDisposable
     {
+        private static readonly CancellationToken None = CancellationToken.None;
         private readonly string _file = Path.Combine(Path.GetTempPath(), "fmb-values-" + Guid.NewGuid().ToString("N") + ".cfg");
+        private readonly Queue<bool> _answers = new Queue<bool>();
+        private readonly List<string> _asked = new List<string>();
+        private readonly List<string> _failures = new List<string>();
+        private readonly StandInDevice _device = ConfigurationJobTests.Device();
+        private readonly CommandExecutor _executor = ResourceLocator.Find<CommandExecutor>("CommandExecutor");
+        private readonly CurrentDevice _current = ResourceLocator.Find<CurrentDevice>("CurrentDevice");
+        private readonly PropertyVault _vault = PropertyVault.Default;
+        private readonly CommandViewModel _commands;
 
-        public void Dispose()
-        {
-            ConfigurationProvider.Instance.UnSelectAllConfigurations();
-            PropertyVault.Default.Clear();
-            File.Delete(_file);
-        }
-
-        [Fact]
-        public async Task SaveToFileThenLoadFromFileGivesTheSameValues()
+        public ConfigurationFileJobTests()
         {
             typeof(ConfigurationProvider).GetField("_configuration", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(ConfigurationProvider.Instance, new Configuration { SpecId = 1, Version = "03.27.07", HwVersion = "FMB920" });
-            var vault = PropertyVault.Default;
+                .SetValue(ConfigurationProvider.Instance, new Configuration { SpecId = 1, Version = "03.27.07", HwVersion = "FMB920", Keyword = new Keyword { ParameterId = 900 } });
+            _vault.Clear();
             foreach (var property in new DynamicPropertyBase[]
                      {
                          new ByteDynamicProperty("0", 1, 0, 1) { Id = 102 }, new UInt16DynamicProperty("1", 1, 1, 3000) { Id = 103 },
                          new StringDynamicProperty("my.server.com", 55) { Id = 2004 }, new DoubleDynamicProperty("0", 1, -180, 180) { Id = 20006 },
                      })
             {
-                vault.DynamicProperties.Add(property.Id, property);
+                _vault.DynamicProperties.Add(property.Id, property);
             }
-            using (var device = ConfigurationJobTests.Device())
+            MessengerThread.Run(() =>
             {
-                var executor = await ConfigurationJobTests.ConnectExecutor(device);
-                Assert.True((await executor.OnStoreConfigurationAsyncCommand(new Dictionary<int, object> { [102] = 1, [103] = 45, [2004] = "fleet.example.com", [20006] = 25.2797 }, CancellationToken.None)).IsSuccess);
-                await vault.UpdatePropertyVaultWithNewValues((await executor.OnReadConfigurationAsyncCommand(CancellationToken.None)).Value);
-            }
-            var saved = vault.GetCurrentValues().Value;
+                Messenger.Instance.Subscribe<CallbackNotificationEventArgs>(GetType(), question =>
+                {
+                    _asked.Add(question.Header);
+                    if (_answers.Dequeue()) { question.PositiveCallback(null); } else { question.NegativeCallback(); }
+                });
+                Messenger.Instance.Subscribe<MessageNotificationEventArgs>(GetType(), message => _failures.Add(message.NotificationType == NotificationType.Failure ? message.Message : null));
+            });
+            _commands = new CommandViewModel();
+        }
 
-            var written = await ((ICommunication)new CommandExecutor()).OnStoreConfigurationToFileAsyncCommand(_file, CancellationToken.None);
-            foreach (DynamicPropertyBase property in vault.DynamicProperties.Values)
+        public void Dispose()
+        {
+            MessengerThread.Run(() =>
+            {
+                Messenger.Instance.UnSubscribe<CallbackNotificationEventArgs>(GetType());
+                Messenger.Instance.UnSubscribe<MessageNotificationEventArgs>(GetType());
+            });
+            SettingsHelper.SetReload("03.27.07", "FMB920", 1, ReloadType.Device, null);
+            _executor.OnDisconnectAsyncCommand(None).Wait();
+            _current.Initialized = false;
+            ConfigurationProvider.Instance.UnSelectAllConfigurations();
+            _vault.Clear();
+            _device.Dispose();
+            File.Delete(_file);
+        }
+
+        [Fact]
+        public async Task LoadOnOnlineReadsTheDeviceAndResetAnsweredYesRestoresAndReloadsTheDefaults()
+        {
+            await Connect(new Dictionary<int, object> { [102] = 1, [103] = 45 });
+            await _commands.LoadOnlineDefaultValues();
+            var loaded = Values();
+
+            _answers.Enqueue(true);
+            await _commands.ResetToDefaultAsyncCommand.ExecuteAsync(null);
+            await Until(() => (byte)_vault.GetCurrentValues().Value[102] == 0);
+
+            Assert.Equal(new object[] { (byte)1, (ushort)45 }, new object[] { loaded[102], loaded[103] });
+            Assert.True(_commands.AreParametersLoaded && _current.AreParametesLoaded);
+            Assert.Equal(new[] { "Reset to default" }, _asked);
+            Assert.Equal(_device.Device.DefaultParameters.OrderBy(x => x.Key), _device.Device.Parameters.OrderBy(x => x.Key));
+            Assert.Equal((ushort)1, Values()[103]);
+        }
+
+        [Fact]
+        public async Task SaveToFileThenLoadFromFileGivesTheSameValues()
+        {
+            await Connect(new Dictionary<int, object> { [102] = 1, [103] = 45, [2004] = "fleet.example.com", [20006] = 25.2797 });
+            await _commands.LoadOnlineDefaultValues();
+            var saved = Values();
+
+            var written = await ((ICommunication)_executor).OnStoreConfigurationToFileAsyncCommand(_file, None);
+            foreach (DynamicPropertyBase property in _vault.DynamicProperties.Values)
             {
                 property.ResetToDefault();
             }
-            var read = FileStore.Instance.SemiColonSeparatedDeserialize(_file);
-            vault.SetProperties(read.Value);
+            await LoadFile(null);
 
             Assert.True(written.IsSuccess, written.Error);
             Assert.Equal("SpecId:1;Version:03.27.07;HwVersion:FMB920;102:1;103:45;2004:fleet.example.com;20006:25.2797;", File.ReadAllText(_file));
-            Assert.Equal(saved.OrderBy(x => x.Key), vault.GetCurrentValues().Value.OrderBy(x => x.Key));
+            Assert.Equal(saved.OrderBy(x => x.Key), Values().OrderBy(x => x.Key));
+            Assert.Empty(_asked);
+        }
+
+        [Fact]
+        public async Task FileOfAnotherSpecIsRefusedAnotherHardwareAsksFirstAndAnotherKeywordIsSetWhenAnsweredYes()
+        {
+            await Connect(new Dictionary<int, object>());
+            _current.Initialized = true;
+
+            await LoadFile("SpecId:2;Version:03.27.07;HwVersion:FMB920;102:1;");
+            var afterOtherSpec = Values()[102];
+            _answers.Enqueue(false);
+            await LoadFile("SpecId:1;Version:03.27.07;HwVersion:FMB120;102:1;");
+            var afterNo = Values()[102];
+            _answers.Enqueue(true);
+            _answers.Enqueue(true);
+            await LoadFile("SpecId:1;Version:03.27.07;HwVersion:FMB120;102:1;900:fleet01;");
+
+            Assert.Equal("Incompatible configuration", _failures.First(x => x != null));
+            Assert.Equal(new object[] { (byte)0, (byte)0, (byte)1 }, new[] { afterOtherSpec, afterNo, Values()[102] });
+            Assert.Equal(new[] { "Hardware mismatch", "Hardware mismatch", "Keyword mismatch" }, _asked);
+            Assert.Equal("fleet01", _device.Device.Keyword);
+        }
+
+        private async Task Connect(Dictionary<int, object> stored)
+        {
+            Assert.True((await _executor.OnConnectAsyncCommand(_device.Address, ConnectionType.BLUETOOTH, None)).IsSuccess);
+            Assert.True(stored.Count == 0 || (await _executor.OnStoreConfigurationAsyncCommand(stored, None)).IsSuccess);
+        }
+
+        // The load job as a configuration set to load from a file runs it when it opens.
+        private Task LoadFile(string text)
+        {
+            if (text != null)
+            {
+                File.WriteAllText(_file, text);
+            }
+            SettingsHelper.SetReload("03.27.07", "FMB920", 1, ReloadType.File, _file);
+            return _commands.LoadOnlineDefaultValues();
+        }
+
+        private Dictionary<int, object> Values()
+        {
+            return _vault.GetCurrentValues().Value;
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "Timed out");
+                await Task.Delay(50);
+            }
         }
     }
 }

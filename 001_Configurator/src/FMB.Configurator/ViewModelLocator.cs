@@ -72,6 +72,7 @@ namespace FMB.Configurator
         private readonly MenuGenerator _viewsGenerator = ResourceLocator.Find<MenuGenerator>("MenuGenerator", false);
         private readonly CurrentDevice _currentDevice = ResourceLocator.Find<CurrentDevice>("CurrentDevice", false);
         private readonly CommandExecutor _commandExecutor = ResourceLocator.Find<CommandExecutor>("CommandExecutor", true);
+        private ViewModel _shownPage;
 
         
         public ViewModelLocator()
@@ -124,6 +125,14 @@ namespace FMB.Configurator
                     }
                 }
 
+                // The other pages are told when they are left and shown: what they refresh runs only while they are shown.
+                LeaveShownPage();
+                if (!(a.MenuItem.ViewModel is GeneratedViewModel))
+                {
+                    _shownPage = a.MenuItem.ViewModel;
+                    _shownPage.OnChangedInit();
+                }
+
                 Log.DebugFormat("Selected viewmodel: {0}", a.MenuItem.DefaultCaption);
                 CurrentViewModel = a.MenuItem.ViewModel;
             };
@@ -156,12 +165,12 @@ namespace FMB.Configurator
         {
             ReadRecordsViewModel.UpdateStatus(args.ReadRecordsState, args.Value, args.Error);
 
-            if (args.ReadRecordsState == ReadRecordsState.Started)
+            if (args.ReadRecordsState == ReadRecordsState.Initializing)
             {
                 CurrentViewModel = ReadRecordsViewModel;
             }
 
-            if (args.ReadRecordsState == ReadRecordsState.Stopped)
+            if (args.ReadRecordsState == ReadRecordsState.TransmittionEnd)
             {
                 MenuViewModel.SelectFirstVisibleItem();
             }
@@ -171,13 +180,18 @@ namespace FMB.Configurator
         {
             switch (args.State)
             {
-                case DeviceRebootState.Started:
+                case DeviceRebootState.Starting:
                     CurrentViewModel = RebootViewModel;
+                    if (sender is CommandViewModel)
+                    {
+                        // the command bar's reboot, confirmed: the reboot page reboots the device and waits for it
+                        RebootViewModel.RebootAsyncCommand.Execute(null);
+                    }
                     break;
-                case DeviceRebootState.Finished:
+                case DeviceRebootState.Completed:
                     MenuViewModel.SelectFirstVisibleItem();
                     break;
-                case DeviceRebootState.TimeOut:
+                case DeviceRebootState.FailedToConnect:
                     CurrentViewModel = ConfiguratorWizardViewModel;
                     break;
                 default:
@@ -227,13 +241,26 @@ namespace FMB.Configurator
             {
                 MenuViewModel.AddMenuItem(menuItem);
             }
+
+            MenuViewModel.AddMenuItem(Resources.Resources.Security, new Security.SecurityViewModel(), _currentDevice.ConfigurationType == ConfigurationType.Online, DependOn.Device);
+            MenuViewModel.AddMenuItem(Resources.Resources.Status, new DeviceInternalStatuses.DeviceInternalStatusesViewModel(), _currentDevice.ConfigurationType == ConfigurationType.Online && _currentDevice.SupportStatuses, DependOn.Device);
         }
 
         private void CleanConfiguration()
         {
+            LeaveShownPage();
             MenuViewModel.ResetGeneratedMenu();
             Messenger.Instance.UnRegisterAll();
             CommandViewModel.CleanPropertyVault();
+        }
+
+        private void LeaveShownPage()
+        {
+            if (_shownPage != null)
+            {
+                _shownPage.OnChangeCleanup();
+                _shownPage = null;
+            }
         }
     }
 }

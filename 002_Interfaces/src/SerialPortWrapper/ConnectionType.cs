@@ -3,8 +3,6 @@ namespace SerialPortWrapper
     public enum ConnectionType
     {
         Cable,
-        BLUETOOTH,
-        COM,
-        SyncComPort
+        BLUETOOTH
     }
 }

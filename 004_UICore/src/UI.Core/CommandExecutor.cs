@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
@@ -23,6 +24,7 @@ using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 using UI.Core.Conventions;
 using UI.Core.DeviceDataExport;
 using UI.Core.EventMessenger;
+using UI.Core.Events;
 using UI.Core.Factory;
 using UI.Core.Helpers.Extensions;
 
@@ -73,6 +75,19 @@ namespace UI.Core
             }
             Log.InfoFormat("Disconnecting from {0}", _port);
             return await _connectionManager.Disconnect(_port, cancellationToken);
+        }
+
+        /// <summary>
+        /// Reboots the device: it drops the link and answers again after a while (then OnConnectAsyncCommand(ct, true)).
+        /// </summary>
+        public Task<Result> OnRebootAsyncCommand(CancellationToken cancellationToken)
+        {
+            if (_connectionManager == null)
+            {
+                return Task.FromResult(Result.Fail("Not connected"));
+            }
+            Log.InfoFormat("Rebooting the device on {0}", _port);
+            return _connectionManager.Reboot(cancellationToken);
         }
 
         public Task<Result<DeviceInfo>> OnGetDeviceInfo(CancellationToken cancellationToken)
@@ -359,6 +374,112 @@ namespace UI.Core
         public Task<Result<byte[]>> OnGetSensorsIds(Helpers.Enums.SensorType sensorType, CancellationToken cancellationToken)
         {
             return _connectionManager.GetSenorsIds(sensorType, cancellationToken);
+        }
+
+        public Task<Result<List<ResponseValue>>> OnGetInternalStatus(CancellationToken cancellationToken)
+        {
+            return _connectionManager.GetInternalDeviceStatus(cancellationToken);
+        }
+
+        public void UpdateProtocolVersion(Version protocolVersion)
+        {
+            _connectionManager.UpdateProtocolVersion(protocolVersion);
+        }
+
+        public void UpdateStatusProtocolFeatures(StatusProtocolFeatures statusProtocolFeatures)
+        {
+            _connectionManager.UpdateStatusProtocolFeatures(statusProtocolFeatures);
+        }
+
+        public Task<Result> ResetSentData(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ResetSentData(cancellationToken);
+        }
+
+        public Task<Result> ResetReceivedData(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ResetReceivedData(cancellationToken);
+        }
+
+        public Task<Result> ResetSentSms(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ResetSentSms(cancellationToken);
+        }
+
+        public Task<Result> ResetReceivedSms(CancellationToken cancellationToken)
+        {
+            return _connectionManager.ResetReceivedSms(cancellationToken);
+        }
+
+        public Task<Result> FormatMicroSd(CancellationToken cancellationToken)
+        {
+            return _connectionManager.FormatMicroSd(cancellationToken);
+        }
+
+        public Task<Result> ToggleOnDout(int id, CancellationToken cancellationToken)
+        {
+            return _connectionManager.ToggleOnDout(id, cancellationToken);
+        }
+
+        public Task<Result> ToggleOffDout(int id, CancellationToken cancellationToken)
+        {
+            return _connectionManager.ToggleOffDout(id, cancellationToken);
+        }
+
+        /// <summary>
+        /// Captures the device's log for <paramref name="captureTime"/> into the export's log file, counting the seconds left down
+        /// (<see cref="CaptureLogEventArgs"/>).
+        /// </summary>
+        public async Task<Result> CaptureLog(LogExport logExport, TimeSpan captureTime, CancellationToken cancellationToken)
+        {
+            Task<Result<StringBuilder>> capture = _connectionManager.CaptureLog(captureTime, cancellationToken);
+            await CountDown(capture, captureTime, cancellationToken);
+            Result<StringBuilder> log = await capture;
+            if (log.IsFailure)
+            {
+                return log;
+            }
+            Directory.CreateDirectory(logExport.OutputDirectory);
+            File.WriteAllText(logExport.LogPath, log.Value.ToString());
+            return Result.Ok();
+        }
+
+        /// <summary>
+        /// Records the accelerometer for <paramref name="captureTime"/> seconds (counted down as the log capture) and writes the samples,
+        /// "x;y;z" a line, into an <see cref="AccelerometerExport"/> under <paramref name="directory"/>; gives the file's path.
+        /// </summary>
+        public async Task<Result<string>> CaptureAccelerometer(string fmType, string imei, string directory, int captureTime, CancellationToken cancellationToken)
+        {
+            var export = new AccelerometerExport(fmType, imei, directory);
+            Result started = await _connectionManager.StartCaptureAcc(captureTime, cancellationToken);
+            if (started.IsFailure)
+            {
+                return Result.Fail<string>(started.Error);
+            }
+            await CountDown(Task.Delay(TimeSpan.FromSeconds(captureTime), cancellationToken), TimeSpan.FromSeconds(captureTime), cancellationToken);
+            Result stopped = await _connectionManager.StopCaptureAcc(cancellationToken);
+            if (stopped.IsFailure)
+            {
+                return Result.Fail<string>(stopped.Error);
+            }
+            Result<List<AccResult>> samples = await _connectionManager.UploadAccData(imei, export.OutputDirectory, cancellationToken);
+            if (samples.IsFailure)
+            {
+                return Result.Fail<string>(samples.Error);
+            }
+            Directory.CreateDirectory(directory);
+            File.WriteAllLines(export.LogPath, samples.Value.Select(sample => string.Format(CultureInfo.InvariantCulture, "{0};{1};{2}", sample.X, sample.Y, sample.Z)));
+            return Result.Ok(export.LogPath);
+        }
+
+        // One CaptureLogEventArgs a second, with the whole seconds left, until the time is up or the capture has ended.
+        private static async Task CountDown(Task capture, TimeSpan captureTime, CancellationToken cancellationToken)
+        {
+            for (int left = (int)Math.Ceiling(captureTime.TotalSeconds); left > 0 && !capture.IsCompleted && !cancellationToken.IsCancellationRequested; left--)
+            {
+                Messenger.Instance.Send(new CaptureLogEventArgs(left));
+                await Task.WhenAny(capture, Task.Delay(1000, cancellationToken));
+            }
         }
 
         private void OnFirmwareTransmissionStateChanged(object sender, TransmissionEventArgs args)

@@ -9,7 +9,7 @@ namespace FMB.Configurator.DataTemplates
     public static class DeleteManager
     {
         public static readonly DependencyProperty IsEnabledProperty =
-            DependencyProperty.RegisterAttached("Delete", typeof(bool), typeof(DeleteManager), new FrameworkPropertyMetadata(false, OnIsEnabledChanged));
+            DependencyProperty.RegisterAttached("IsEnabled", typeof(bool), typeof(DeleteManager), new FrameworkPropertyMetadata(false, OnIsEnabledChanged));
 
         private static readonly KeyEventHandler KeyDownHandler = OnKeyDown;
 

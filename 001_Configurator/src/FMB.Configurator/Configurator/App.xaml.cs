@@ -66,6 +66,7 @@ namespace FMB.Configurator
                 }
             }
 
+            InitializeCulture(SavedCulture());
             base.OnStartup(e);
         }
 
@@ -141,12 +142,27 @@ namespace FMB.Configurator
             return patches.Any(patch => patch.DisplayName == patchCode);
         }
 
+        // The culture the user chose last (Settings.Locale, saved by the language panel); en-US when it is not a culture.
+        private static CultureInfo SavedCulture()
+        {
+            try
+            {
+                return CultureInfo.GetCultureInfo(FMB.Configurator.Properties.Settings.Default.Locale);
+            }
+            catch (Exception e) when (e is CultureNotFoundException || e is ArgumentNullException)
+            {
+                Log.ErrorFormat("Saved locale {0} is not a culture: {1}", FMB.Configurator.Properties.Settings.Default.Locale, e.Message);
+                return CultureInfo.GetCultureInfo("en-US");
+            }
+        }
+
         private static void InitializeCulture(CultureInfo culture)
         {
             Thread.CurrentThread.CurrentUICulture = culture;
             Thread.CurrentThread.CurrentCulture = culture;
             SetCulture(culture);
             SetUiCulture(culture);
+            LanguageContext.Default.Culture = culture;
         }
 
         private static void SetCulture(CultureInfo culture)

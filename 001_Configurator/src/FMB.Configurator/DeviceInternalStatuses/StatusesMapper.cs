@@ -126,6 +126,7 @@ namespace FMB.Configurator.DeviceInternalStatuses
                             break;
                         case InternalStatusGroup.Internal:
                         case InternalStatusGroup.Maintanence:
+                        case InternalStatusGroup.Sockets:
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -148,7 +149,7 @@ namespace FMB.Configurator.DeviceInternalStatuses
                 foreach (var socket in _sockets)
                 {
                     if (socket.TypeVisibility == Visibility.Visible)
-                        sockets.Add("Type", socket.Type);
+                        sockets.Add(socket.SocketLabel + " type", socket.Type);
                     sockets.Add(socket.SocketLabel, socket.Socket);
                 }
 
@@ -156,12 +157,12 @@ namespace FMB.Configurator.DeviceInternalStatuses
 
                 foreach (var ioStatus in _ioItemStatuses)
                 {
-                    externalStatuses.IoInfo.Add(ioStatus.Name, ioStatus.Value.ToString());
+                    externalStatuses.IoInfo.Add(ioStatus.Name, ioStatus.Value?.ToString());
                 }
 
                 foreach (var obdLvcanStatus in _obdLvcanStatuses)
                 {
-                    externalStatuses.IoInfo.Add(obdLvcanStatus.Name, obdLvcanStatus.Value.ToString());
+                    externalStatuses.ExternalIoInfo.Add(obdLvcanStatus.Name, obdLvcanStatus.Value?.ToString());
                 }
 
 

@@ -3,7 +3,7 @@ using Jalterex.WPF.Base;
 namespace FMB.Configurator.Bluetooth40
 {
     using System.Collections.ObjectModel;
-    using Wpf.Localization;
+    using Jalterex.Wpf.Localization;
 
     public class Bluetooth40ContextMenu : Model
     {

@@ -2,7 +2,7 @@ using Jalterex.WPF.Base;
 
 namespace FMB.Configurator.Bluetooth40
 {
-    using Wpf.Localization;
+    using Jalterex.Wpf.Localization;
     public class Bluetooth40ContextSubMenu : Model
     {
         private string _header;

@@ -21,7 +21,7 @@ namespace FMB.Configurator.Bluetooth40
     using UI.Core.Factory.Controls;
     using UI.Core.Helpers.Types;
     using UI.Core.Interfaces;
-    using Wpf.Localization;
+    using Jalterex.Wpf.Localization;
 
     [DynamicContent(typeof(Bluetooth40View))]
     public class Bluetooth40ViewModel : ConfigurableViewModelAbstract<Bluetooth40Configuration, Bluetooth40Model>
@@ -65,7 +65,7 @@ namespace FMB.Configurator.Bluetooth40
             Model = new Bluetooth40Model();
 
             _currentDevice.Connected = true;
-            _currentDevice.ConnectionType = SerialPortWrapper.ConnectionType.SyncComPort;
+            _currentDevice.ConnectionType = SerialPortWrapper.ConnectionType.Cable;
 
             _currentDevice.ProtocolVersion = new Version(major: 0, minor: 12);
         }
@@ -73,7 +73,7 @@ namespace FMB.Configurator.Bluetooth40
         public override void OnChangedInit()
         {
             Model.BluetoothControlVisible = _currentDevice.Connected && _currentDevice.StatusProtocolFeatures
-            .HasFlag(Conventions.StatusProtocolFeatures.Protocol0x0C);
+            .HasFlag(UI.Core.Conventions.StatusProtocolFeatures.BleScanEnabled);
         }
 
         public Result CreateControls(Bluetooth40Configuration configuration)
@@ -224,9 +224,9 @@ namespace FMB.Configurator.Bluetooth40
                 {
                     Model.FoundBleDevices.Add(
                         new FoundBleDevice(
-                            address: (byte[])deviceList[i * 3].Value,
-                            rssi: (int)TypeConverter.Convert(typeof(int), deviceList[i * 3 + 1].Value.ToString()),
-                            type: deviceList[i * 3 + 2].Value.ToString()));
+                            addressBytes: (byte[])deviceList[i * 3].Value,
+                            signalStrength: (int)TypeConverter.Convert(typeof(int), deviceList[i * 3 + 1].Value.ToString()),
+                            name: deviceList[i * 3 + 2].Value.ToString()));
                 }
             }
             finally

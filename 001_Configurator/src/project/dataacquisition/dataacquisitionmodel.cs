@@ -72,10 +72,10 @@ namespace FMB.Configurator.DataAcquisition
             OnStopMinSavedRecordsLabelControl = LabelControl.Create("dalabel", "onstop_min_saved_records", "Min. saved records");
             OnStopSendPeriodLabelControl = LabelControl.Create("dalabel", "onstop_send_period", "Send period");
             MovingMinPeriodLabelControl = LabelControl.Create("dalabel", "moving_min_period", "Min. period");
-            MovingMinDistanceLabelControl = LabelControl.Create("dalabel", "moving_min_distance", "Min. period");
-            MovingMinAngleLabelControl = LabelControl.Create("dalabel", "moving_min_angle", "Min. period");
-            MovingMinSpeedDeltaLabelControl = LabelControl.Create("dalabel", "moving_min_speed_delta", "Min. period");
-            MovingMinSpeedSourceLabelControl = LabelControl.Create("dalabel", "moving_min_speed_source", "Min. period");
+            MovingMinDistanceLabelControl = LabelControl.Create("dalabel", "moving_min_distance", "Min. distance");
+            MovingMinAngleLabelControl = LabelControl.Create("dalabel", "moving_min_angle", "Min. angle");
+            MovingMinSpeedDeltaLabelControl = LabelControl.Create("dalabel", "moving_min_speed_delta", "Min. speed delta");
+            MovingMinSpeedSourceLabelControl = LabelControl.Create("dalabel", "moving_min_speed_source", "Min. speed source");
             MovingMinSavedRecordsLabelControl = LabelControl.Create("dalabel", "moving_min_saved_records", "Min. saved records");
             MovingSendPeriodLabelControl = LabelControl.Create("dalabel", "moving_send_period", "Send period");
         }

@@ -48,7 +48,7 @@ namespace FMB.Configurator.Geofencing
                 return;
 
             Messenger.Instance.Send(CallbackNotificationEventArgs.YesNo(
-                "Do you realy want to delete this geozone",
+                "Do you really want to delete this geozone",
                 "Delete geozone",
                 s => zone.Reset(), () => { }));
         }
@@ -428,7 +428,7 @@ namespace FMB.Configurator.Geofencing
         {
             var x = (double) geozone.X1.GetModelValue();
             var y = (double) geozone.Y1.GetModelValue();
-            var r = ((double) geozone.Radius.GetModelValue())/1000;
+            var r = Convert.ToDouble(geozone.Radius.GetModelValue())/1000;
 
             double desiredLength = Math.Sqrt(r*r*2);
             MapRectangle x2 = Jalterex.MapControl.MapControlWpf.MapItemsFactory.GetMapRectangle(y, x, desiredLength);
@@ -446,7 +446,7 @@ namespace FMB.Configurator.Geofencing
         {
             var x = (double) geozone.X1.GetModelValue();
             var y = (double) geozone.Y1.GetModelValue();
-            var r = ((double) geozone.Radius.GetModelValue())/1000;
+            var r = Convert.ToDouble(geozone.Radius.GetModelValue())/1000;
 
             if (x == 0 && y == 0)
             {

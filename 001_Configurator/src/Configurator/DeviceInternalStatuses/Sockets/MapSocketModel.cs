@@ -184,7 +184,7 @@ namespace FMB.Configurator.DeviceInternalStatuses.Sockets
 
             if (status.Value == null) { return null; }
             if (IsStatusClosed(status)) { return null; }
-            if (parsedUsage == null) { return MapSocket(status, type, ip, port, SocketNumber.Zero); }
+            if (parsedUsage == null) { return MapSocket(status, type, ip, port, SocketNumber.One); }
             return MapSocket(status, type, ip, port, parsedUsage);
         }
 

@@ -7,7 +7,7 @@ namespace FMB.Configurator.DeviceInternalStatuses.Sockets
 {
     public partial class SocketsView : UserControl
     {
-        public static DependencyProperty SocketModelProperty = DependencyProperty.Register("Sockets",
+        public static readonly DependencyProperty SocketsProperty = DependencyProperty.Register("Sockets",
            typeof(ObservableCollection<SocketsModelBase>), typeof(SocketsView));
 
         public SocketsView()
@@ -17,8 +17,8 @@ namespace FMB.Configurator.DeviceInternalStatuses.Sockets
 
         public ObservableCollection<SocketsModelBase> Sockets
         {
-            get { return (ObservableCollection<SocketsModelBase>)GetValue(SocketModelProperty); }
-            set { SetValue(SocketModelProperty, value); }
+            get { return (ObservableCollection<SocketsModelBase>)GetValue(SocketsProperty); }
+            set { SetValue(SocketsProperty, value); }
         }
     }
 }

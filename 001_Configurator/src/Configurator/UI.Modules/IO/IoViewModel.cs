@@ -169,7 +169,7 @@ namespace FMB.Configurator.IO
                 {
                     foreach (var responseValue in result.Value)
                     {
-                        var ioTrackItem = this.Model.IoTrackItems.FirstOrDefault(x => x.Priority.Property.Id == (ushort)responseValue.Key);
+                        var ioTrackItem = this.Model.IoTrackItems.FirstOrDefault(x => x.Priority != null && x.Priority.Property.Id == (ushort)responseValue.Key);
                         if (ioTrackItem != null)
                         {
                             ioTrackItem.StatusValue = responseValue.Value;

@@ -122,8 +122,12 @@ namespace FMB.Configurator.Notification
 
             switch (args.NotificationType)
             {
-                case NotificationType.HasLogCaptureRunning:
-                case NotificationType.HasFilesDeletingRunning:
+                case NotificationType.LogCapture:
+                case NotificationType.FilesDeleting:
+                case NotificationType.DumpCapture:
+                case NotificationType.AccCapture:
+                case NotificationType.FilesUploading:
+                case NotificationType.FilesDownloading:
                     NotificationModel.Command = args.Command;
                     break;
             }
@@ -134,16 +138,22 @@ namespace FMB.Configurator.Notification
         {
             switch (args.NotificationType)
             {
-                case NotificationType.Error:
+                case NotificationType.Failure:
                     NotificationModel.ErrorMessage = args.Message;
                     NotificationModel.PositiveCallback = args.PositiveCallback;
                     NotificationModel.NegativeCallback = args.NegativeCallback;
                     break;
-                case NotificationType.Keyword:
+                case NotificationType.YesNo:
+                    NotificationModel.Header = args.Header;
+                    NotificationModel.YesNoMessage = args.Message;
+                    NotificationModel.PositiveCallback = args.PositiveCallback;
+                    NotificationModel.NegativeCallback = args.NegativeCallback;
+                    break;
+                case NotificationType.KeywordInput:
                 case NotificationType.RestartHardware:
                 case NotificationType.AskForFileDeletion:
                 case NotificationType.HasDataOnRAM:
-                case NotificationType.Pin:
+                case NotificationType.PinInput:
                     NotificationModel.Header = args.Header;
                     NotificationModel.CustomMessage = args.Message;
                     NotificationModel.PositiveCallback = args.PositiveCallback;
@@ -162,10 +172,10 @@ namespace FMB.Configurator.Notification
                 case NotificationType.Info:
                     NotificationModel.InfoMessage = args.Message;
                     break;
-                case NotificationType.Error:
+                case NotificationType.Failure:
                     NotificationModel.ErrorMessage = args.Message;
                     break;
-                case NotificationType.Map:
+                case NotificationType.Coordinates:
                     var item = new MapPushpin();
                     var point = GeoPoint.Parse(args.Message);
                     item.Location = (CoordPoint)point;
@@ -213,10 +223,10 @@ namespace FMB.Configurator.Notification
             
             switch (NotificationModel.NotificationType)
             {
-                case NotificationType.HasLogCaptureRunning:
+                case NotificationType.LogCapture:
                     captureText = "log capturing";
                     break;
-                case NotificationType.HasAxleIdentityRunning:
+                case NotificationType.AccCapture:
                     captureText = "accelerometer data reading";
                     break;
             }

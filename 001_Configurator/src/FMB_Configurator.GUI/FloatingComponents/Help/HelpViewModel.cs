@@ -46,7 +46,7 @@ namespace FMB.Configurator.FloatingComponents.Components.Help
 
         #region Public Methods
 
-        public static void SetHelpObject(DependencyObject element, string value)
+        public static void SetHelpObject(DependencyObject element, HelpObject value)
         {
             element.SetValue(HelpObjectProperty, value);
         }

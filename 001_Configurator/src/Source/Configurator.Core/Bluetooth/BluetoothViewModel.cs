@@ -21,7 +21,7 @@ namespace FMB.Configurator.Bluetooth {
     public BluetoothViewModel() {
       _currentDevice = ResourceLocator.Find<CurrentDevice>("CurrentDevice");
       _commandExecutor = ResourceLocator.Find<CommandExecutor>("CommandExecutor");
-      Model = new BluetoothModel { BluetoothControlVisible = _currentDevice.Connected && _currentDevice.ConnectionType == SerialPortWrapper.ConnectionType.COM };
+      Model = new BluetoothModel { BluetoothControlVisible = _currentDevice.Connected && _currentDevice.ConnectionType == SerialPortWrapper.ConnectionType.Cable };
 
       ScanAsyncCommand = new AsyncCommand(OnScanAsyncCommand, () => !_busy);
       StopScanAsyncCommand = new AsyncCommand(OnStopScanAsyncCommand, () => _discovering && _busy);

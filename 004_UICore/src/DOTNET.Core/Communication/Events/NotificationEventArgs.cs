@@ -35,7 +35,14 @@ namespace UI.Core.Communication.Events
 
         FilesDownloading,
 
-        FilesDeleting
+        FilesDeleting,
+
+        // Asked by the notification page, with no sender in this source yet.
+        RestartHardware,
+
+        AskForFileDeletion,
+
+        HasDataOnRAM
     }
 
     public delegate void NotificationEventHandler(object sender, NotificationEventArgs e);

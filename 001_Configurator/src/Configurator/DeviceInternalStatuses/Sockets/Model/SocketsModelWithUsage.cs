@@ -25,7 +25,7 @@ namespace FMB.Configurator.DeviceInternalStatuses.Sockets.Model
 
         public override string SocketLabel
         {
-            get { return LanguageDictionary.Current.Translate("status.socket", null, "Socket"); }
+            get { return LanguageDictionary.Current.Translate((_usage is Sock0Usage ? SocketNumber.Zero : SocketNumber.One).GetAttributeOfTypeDescription()); }
         }
 
         public override object SocketToolTip

@@ -215,7 +215,7 @@ namespace FMB.Configurator.Security
         public AsyncCommand EnterPinAsyncCommand { get; private set; }
         private async Task OnEnterPinAsyncCommand(CancellationToken cancellationToken)
         {
-            var result = await SimPinOperation(SimPinOperationCode.Enter, CurrentSimPinModel.EnterPin, null, cancellationToken);
+            var result = await SimPinOperation(SimPinOperationCode.EnterPin, CurrentSimPinModel.EnterPin, null, cancellationToken);
 
             if (result.IsFailure)
             {
@@ -254,19 +254,19 @@ namespace FMB.Configurator.Security
         public AsyncCommand EnablePinProtectionAsyncCommand { get; private set; }
         private async Task OnEnablePinProtectionAsyncCommand(CancellationToken cancellationToken)
         {
-            await SimPinOperation(SimPinOperationCode.Enable, CurrentSimPinModel.EnablePin, null, cancellationToken);
+            await SimPinOperation(SimPinOperationCode.EnablePinProtection, CurrentSimPinModel.EnablePin, null, cancellationToken);
         }
 
         public AsyncCommand DisablePinProtectionAsyncCommand { get; private set; }
         private async Task OnDisablePinProtectionAsyncCommand(CancellationToken cancellationToken)
         {
-            await SimPinOperation(SimPinOperationCode.Disable, CurrentSimPinModel.DisablePin, null, cancellationToken);
+            await SimPinOperation(SimPinOperationCode.DisablePinProtection, CurrentSimPinModel.DisablePin, null, cancellationToken);
         }
 
         public AsyncCommand ChangePinAsyncCommand { get; private set; }
         private async Task OnChangePinAsyncCommand(CancellationToken cancellationToken)
         {
-            await SimPinOperation(SimPinOperationCode.Change, CurrentSimPinModel.ChangePin1, CurrentSimPinModel.ChangePin2, cancellationToken);
+            await SimPinOperation(SimPinOperationCode.ChangePin, CurrentSimPinModel.ChangePin1, CurrentSimPinModel.ChangePin2, cancellationToken);
         }
 
         public AsyncCommand ToggleActiveSimAsyncCommand { get; private set; }
@@ -584,7 +584,7 @@ namespace FMB.Configurator.Security
         }
         public override void OnChangeCleanup()
         {
-            _cancellationTokenSource.Cancel();
+            _cancellationTokenSource?.Cancel();
         }
 
         private async Task InfiniteScan(CancellationToken cancellationToken)

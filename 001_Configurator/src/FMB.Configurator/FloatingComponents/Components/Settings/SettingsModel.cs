@@ -34,7 +34,7 @@ namespace FMB.Configurator.FloatingComponents.Components.Settings
         /// </summary>
         private string _logCaptureDir;
 
-        public string LogCaptureDir
+        public string LogCaptureDumpDir
         {
             get { return _logCaptureDir; }
             set { SetProperty(ref _logCaptureDir, value); }
@@ -45,7 +45,7 @@ namespace FMB.Configurator.FloatingComponents.Components.Settings
         /// </summary>
         private int _logCaptureTimeout;
 
-        public int LogCaptureTimeout
+        public int LogCaptureTime
         {
             get { return _logCaptureTimeout; }
             set { SetProperty(ref _logCaptureTimeout, value); }
@@ -64,7 +64,7 @@ namespace FMB.Configurator.FloatingComponents.Components.Settings
         /// </summary>
         private int _accCaptureTimeout;
 
-        public int AccCaptureTimeout
+        public int AccCaptureTime
         {
             get { return _accCaptureTimeout; }
             set { SetProperty(ref _accCaptureTimeout, value); }

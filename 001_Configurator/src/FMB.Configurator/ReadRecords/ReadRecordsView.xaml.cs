@@ -1,0 +1,10 @@
+namespace FMB.Configurator.ReadRecords
+{
+    public partial class ReadRecordsView
+    {
+        public ReadRecordsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

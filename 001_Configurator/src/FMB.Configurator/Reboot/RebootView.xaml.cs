@@ -1,0 +1,10 @@
+namespace FMB.Configurator.Reboot
+{
+    public partial class RebootView
+    {
+        public RebootView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -52,7 +52,7 @@ namespace FMB.Configurator.Reboot
             Message = "Rebooting the device";
 
             Result back = await _commandExecutor.OnRebootAsyncCommand(cancellationToken)
-                .OnSuccess(() => Message = "Waiting for the device")
+                .OnSuccess(() => { Message = "Waiting for the device"; })
                 .OnSuccess(() => WaitForDevice(cancellationToken));
 
             if (back.IsSuccess)

@@ -68,7 +68,7 @@ namespace UI.Core.Communication.ConnectionManagers
     private async Task<Result> InternalConnect(
     CancellationToken cancellationToken)
     {
-      return await Link.ConnectAsync(cancellationToken);
+      return await Link.ConnectAsync(cancellationToken).OnSuccess(() => Connect(cancellationToken));
     }
 
     /// <summary>

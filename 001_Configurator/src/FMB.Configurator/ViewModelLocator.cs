@@ -159,6 +159,8 @@ namespace FMB.Configurator
             FirmwareUpdateViewModel.OnFailure += (s, a) => { CurrentViewModel = ConfiguratorWizardViewModel; };
             CurrentViewModel = FirmwareUpdateViewModel;
             CleanConfiguration();
+            _shownPage = FirmwareUpdateViewModel;
+            _shownPage.OnChangedInit();
         }
 
         void Instance_OnReadRecords(object sender, ReadRecordsEventArgs args)

@@ -125,6 +125,15 @@ namespace FMB.Configurator.Resources {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Bluetooth 4.0.
+        /// </summary>
+        internal static string Bluetooth40 {
+            get {
+                return ResourceManager.GetString("Bluetooth40", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to I/O.
         /// </summary>
         internal static string IO {

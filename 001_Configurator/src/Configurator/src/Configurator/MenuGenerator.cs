@@ -80,7 +80,7 @@ namespace FMB.Configurator
                 if (!received.IsFailure)
                 {
                     Bluetooth40ViewModel bluetooth40Vm = new Bluetooth40ViewModel();
-                    yield return new DeviceConfigMenuItem(Resources.Resources.Bluetooth, bluetooth40Vm);
+                    yield return new DeviceConfigMenuItem(Resources.Resources.Bluetooth40, bluetooth40Vm);
                 }
             }
             {

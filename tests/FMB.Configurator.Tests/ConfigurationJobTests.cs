@@ -238,10 +238,11 @@ namespace FMB.Configurator.Tests
         }
 
         [Fact]
-        public async Task FileOfAnotherSpecIsRefusedAnotherHardwareAsksFirstAndAnotherKeywordIsSetWhenAnsweredYes()
+        public async Task FileOfAnotherSpecIsRefusedAnotherHardwareAsksFirstAndAnotherKeywordIsSetOrChangedWhenAnsweredYes()
         {
             await Connect(new Dictionary<int, object>());
             _current.Initialized = true;
+            _current.Keyword = string.Empty;
 
             await LoadFile("SpecId:2;Version:03.27.07;HwVersion:FMB920;102:1;");
             var afterOtherSpec = Values()[102];
@@ -251,11 +252,13 @@ namespace FMB.Configurator.Tests
             _answers.Enqueue(true);
             _answers.Enqueue(true);
             await LoadFile("SpecId:1;Version:03.27.07;HwVersion:FMB120;102:1;900:fleet01;");
+            _answers.Enqueue(true);
+            await LoadFile("SpecId:1;Version:03.27.07;HwVersion:FMB920;900:fleet02;");
 
             Assert.Equal("Incompatible configuration", _failures.First(x => x != null));
             Assert.Equal(new object[] { (byte)0, (byte)0, (byte)1 }, new[] { afterOtherSpec, afterNo, Values()[102] });
-            Assert.Equal(new[] { "Hardware mismatch", "Hardware mismatch", "Keyword mismatch" }, _asked);
-            Assert.Equal("fleet01", _device.Device.Keyword);
+            Assert.Equal(new[] { "Hardware mismatch", "Hardware mismatch", "Keyword mismatch", "Keyword mismatch" }, _asked);
+            Assert.Equal("fleet02", _device.Device.Keyword);
         }
 
         private async Task Connect(Dictionary<int, object> stored)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using FMB.Configurator.ConfiguratorWizard;
 using FMB.Configurator.ConnectedDeviceStatus;
@@ -22,7 +23,8 @@ namespace FMB.Configurator.Tests
 
     /// <summary>
     /// The start page as the program joins it: the Bluetooth discovering service announces what the radio knows, the wizard
-    /// probes and lists it, connects through the program's CommandExecutor and CurrentDevice, the status bar disconnects.
+    /// probes and lists it, connects through the program's CommandExecutor and CurrentDevice (asking for the keyword that guards
+    /// the device's configuration), the status bar disconnects.
     /// Alone in its collection: it owns the radio's device list while it runs.
     /// </summary>
     [Collection(nameof(ConnectJobTests))]
@@ -33,10 +35,12 @@ namespace FMB.Configurator.Tests
         {
             string known = Environment.GetEnvironmentVariable("FMB_BLUETOOTH_DEVICES");
             var failures = new List<string>();
+            var keywords = new Queue<string>(new[] { "fleet02", "fleet01" });
             using (var device = new StandInDevice())
             using (var unsupported = new StandInDevice())
             {
                 unsupported.Device.FirmwareVersion = "09.99.99";
+                device.Device.Keyword = "fleet01";
                 var silent = new StandInDevice();
                 silent.Dispose();
                 Environment.SetEnvironmentVariable("FMB_BLUETOOTH_DEVICES", $"{device.Address}={device.Device.Port};{unsupported.Address}={unsupported.Device.Port};{silent.Address}={silent.Device.Port}");
@@ -45,6 +49,7 @@ namespace FMB.Configurator.Tests
                     ConfiguratorWizardViewModel wizard = MessengerThread.Run(() =>
                     {
                         Messenger.Instance.Subscribe<MessageNotificationEventArgs>(GetType(), n => failures.Add(n.Message));
+                        Messenger.Instance.Subscribe<CallbackNotificationEventArgs>(GetType(), n => n.PositiveCallback(keywords.Dequeue()));
                         var started = new ConfiguratorWizardViewModel();
                         ResourceLocator.Find<BluetoothDiscoveringService>(nameof(BluetoothDiscoveringService));
                         Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Run));
@@ -62,13 +67,24 @@ namespace FMB.Configurator.Tests
 
                     wizard.SelectedDevice = wizard.Devices.Single(d => d.Port == device.Address);
                     await wizard.ConnectAsyncCommand.ExecuteAsync(null);
+                    await Until(() => failures.Count == 2);
                     var current = ResourceLocator.Find<CurrentDevice>(nameof(CurrentDevice));
+                    Assert.Equal("Wrong keyword", failures[1]);
+                    Assert.False(current.Connected || current.ConfigurationType == ConfigurationType.Online);
+
+                    await wizard.ConnectAsyncCommand.ExecuteAsync(null);
                     Assert.Equal(ConfigurationType.Online, current.ConfigurationType);
+                    Assert.True(current.Connected);
+                    Assert.Equal("fleet01", current.Keyword);
+                    Assert.Equal((StatusProtocolFeatures)device.Device.StatusFeatures, current.StatusProtocolFeatures);
                     Assert.Equal(device.Device.Imei, current.Imei);
                     Assert.Equal(device.Device.HwVersion, current.HwVersion);
+                    var read = await ResourceLocator.Find<CommandExecutor>(nameof(CommandExecutor)).OnReadConfigurationAsyncCommand(CancellationToken.None);
+                    Assert.True(read.IsSuccess && read.Value.Count == device.Device.Parameters.Count, read.Error);
 
                     await new ConnectedDeviceStatusViewModel().DisconnectAsyncCommand.ExecuteAsync(null);
                     Assert.Equal(ConfigurationType.NotSet, current.ConfigurationType);
+                    Assert.False(current.Connected);
 
                     wizard.SelectedConfiguration = wizard.Configurations.First(c => c.HardwareVersion != device.Device.HwVersion);
                     wizard.OpenOfflineCommand.Execute(null);
@@ -79,6 +95,7 @@ namespace FMB.Configurator.Tests
                 }
                 finally
                 {
+                    MessengerThread.Run(() => Messenger.Instance.UnSubscribe<CallbackNotificationEventArgs>(GetType()));
                     Environment.SetEnvironmentVariable("FMB_BLUETOOTH_DEVICES", known);
                 }
             }

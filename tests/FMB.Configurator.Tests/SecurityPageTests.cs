@@ -73,12 +73,13 @@ namespace FMB.Configurator.Tests
             {
                 var page = await OpenPage(device);
                 var keyword = page.KeywordModel;
+                var current = ResourceLocator.Find<UI.Core.Device.CurrentDevice>("CurrentDevice");
                 var before = (keyword.KeywordSupported, keyword.IsSecured);
 
                 keyword.SetKeywordText = "secret1";
                 keyword.SetKeywordTextRepeat = "secret1";
                 await page.SetKeywordAsyncCommand.ExecuteAsync(null);
-                var set = (keyword.ShowSuccess, keyword.IsSecured, keyword.IsAuthorized, device.Device.Keyword);
+                var set = (keyword.ShowSuccess, keyword.IsSecured, keyword.IsAuthorized, device.Device.Keyword, current.Keyword);
                 keyword.ChangeOldKeyword = "wrong";
                 keyword.ChangeNewKeyword = "secret2";
                 await page.ChangeKeywordAsyncCommand.ExecuteAsync(null);
@@ -86,18 +87,19 @@ namespace FMB.Configurator.Tests
                 keyword.ChangeOldKeyword = "secret1";
                 keyword.ChangeNewKeyword = "secret2";
                 await page.ChangeKeywordAsyncCommand.ExecuteAsync(null);
-                var changed = (keyword.ShowSuccess, keyword.RetryLeft, device.Device.Keyword);
+                var changed = (keyword.ShowSuccess, keyword.RetryLeft, device.Device.Keyword, current.Keyword);
                 keyword.RemoveKeyword = "secret2";
                 await page.RemoveKeywordAsyncCommand.ExecuteAsync(null);
                 await ClosePage();
 
                 Assert.Equal((true, false), before);
-                Assert.Equal((true, true, true, "secret1"), set);
+                Assert.Equal((true, true, true, "secret1", "secret1"), set);
                 Assert.Equal((true, 4, "secret1"), refused);
-                Assert.Equal((true, 5, "secret2"), changed);
+                Assert.Equal((true, 5, "secret2", "secret2"), changed);
                 Assert.True(keyword.ShowSuccess);
                 Assert.False(keyword.IsSecured);
                 Assert.Equal(string.Empty, device.Device.Keyword);
+                Assert.Equal(string.Empty, current.Keyword);
             }
         }
 

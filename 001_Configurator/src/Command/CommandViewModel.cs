@@ -329,17 +329,28 @@ namespace FMB.Configurator.Command
                     {
                         if (string.IsNullOrEmpty(_currentDevice.Keyword))
                         {
-                            await ((ISecurity)_commandExecutor).SetKeyword(deviceKeywordPortationItem.Value, deviceKeywordPortationItem.Value, cancellationToken);
+                            await ((ISecurity)_commandExecutor).SetKeyword(deviceKeywordPortationItem.Value, deviceKeywordPortationItem.Value, cancellationToken)
+                                .OnSuccess(info => KeepKeyword(info, deviceKeywordPortationItem.Value));
                         }
                         else
                         {
-                            await ((ISecurity)_commandExecutor).ChangeKeyword(_currentDevice.Keyword, deviceKeywordPortationItem.Value, cancellationToken);
+                            await ((ISecurity)_commandExecutor).ChangeKeyword(_currentDevice.Keyword, deviceKeywordPortationItem.Value, cancellationToken)
+                                .OnSuccess(info => KeepKeyword(info, deviceKeywordPortationItem.Value));
                         }
                     }
                 }
             }
 
             PropertyVault.Default.SetProperties(deserializeResult.Value);
+        }
+
+        // The keyword the device took is the one the next file load compares with.
+        private void KeepKeyword(KeywordInfo info, string keyword)
+        {
+            if (info.ResultSuccess)
+            {
+                _currentDevice.Keyword = keyword;
+            }
         }
 
         private async Task OnStoreConfigurationToFileAsyncCommand(CancellationToken cancellationToken)

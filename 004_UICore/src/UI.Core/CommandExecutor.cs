@@ -168,6 +168,11 @@ namespace UI.Core
             return _connectionManager.ChangeKeyword(oldKeyword, newKeyword, cancellationToken);
         }
 
+        public Task<Result<KeywordInfo>> EnterKeyword(string keyword, CancellationToken cancellationToken)
+        {
+            return _connectionManager.EnterKeyword(keyword, cancellationToken);
+        }
+
         public Task<Result<KeywordInfo>> RemoveKeyword(CancellationToken cancellationToken)
         {
             return _connectionManager.RemoveKeyword(cancellationToken);

@@ -37,9 +37,7 @@ namespace FMB.Configurator.DeviceInternalStatuses
     public class DeviceInternalStatusesViewModel : ViewModel
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private const ushort ProtocolVersionKey = 0x30D;
         private const ushort DoutKey = 0x30F;
-        private const ushort StatusFeaturesKey = 0x310;
         private const int RefreshPeriod = 5000;
         private const int RetryPeriod = 30000;
         private const string On = "On";
@@ -173,7 +171,7 @@ namespace FMB.Configurator.DeviceInternalStatuses
                 UpdateStatus(value);
             }
             Model.Sockets = _socketMapper.Map(statuses.Value);
-            UpdateDevice(statuses.Value);
+            _currentDevice.UpdateStatusProtocol(statuses.Value, _commandExecutor);
             UpdateDouts(Model.InternalStatuses[DoutKey].Value as string ?? string.Empty);
             Model.ShowStatuses = true;
 
@@ -226,23 +224,6 @@ namespace FMB.Configurator.DeviceInternalStatuses
             }
             string name;
             return _ioNames.TryGetValue(id, out name) ? name : id.ToString();
-        }
-
-        // The status protocol's version and features, for the pages that depend on them and for the commands the link builds.
-        private void UpdateDevice(List<ResponseValue> values)
-        {
-            ResponseValue version = values.FirstOrDefault(value => value.Id == ProtocolVersionKey);
-            if (version != null)
-            {
-                _currentDevice.UpdateProtocolVersion(Convert.ToUInt16(version.Value));
-                _commandExecutor.UpdateProtocolVersion(_currentDevice.ProtocolVersion);
-            }
-            ResponseValue features = values.FirstOrDefault(value => value.Id == StatusFeaturesKey);
-            if (features != null)
-            {
-                _currentDevice.StatusProtocolFeatures = (StatusProtocolFeatures)Convert.ToUInt64(features.Value);
-                _commandExecutor.UpdateStatusProtocolFeatures(_currentDevice.StatusProtocolFeatures);
-            }
         }
 
         // One output per character of the status, '1' when it is on.

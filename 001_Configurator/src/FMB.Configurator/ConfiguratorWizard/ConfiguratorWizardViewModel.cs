@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using log4net;
 using Jalterex.Functional;
 using Jalterex.WPF.Base;
 using SerialPortWrapper;
+using SerialPortWrapper.Response;
 using UI.Core;
 using UI.Core.Communication;
 using UI.Core.Communication.ConnectionManagers;
@@ -104,6 +106,14 @@ namespace FMB.Configurator.ConfiguratorWizard
             }
 
             Result connected = await _commandExecutor.OnConnectAsyncCommand(device.Port, device.ConnectionType, cancellationToken);
+            if (connected.IsSuccess && device.KeywordSupported)
+            {
+                connected = await EnterKeyword(device, cancellationToken);
+                if (connected.IsFailure)
+                {
+                    await _commandExecutor.OnDisconnectAsyncCommand(cancellationToken);
+                }
+            }
             if (connected.IsFailure)
             {
                 Messenger.Instance.Send(MessageNotificationEventArgs.Failure(connected.Error));
@@ -112,7 +122,45 @@ namespace FMB.Configurator.ConfiguratorWizard
 
             ConfigurationProvider.Instance.SelectConfiguration(device.ConfigurationIdentity);
             _currentDevice.InitializeOnline(device);
+            if (_currentDevice.SupportStatuses)
+            {
+                Result<List<ResponseValue>> statuses = await _commandExecutor.OnGetInternalStatus(cancellationToken);
+                if (statuses.IsSuccess)
+                {
+                    _currentDevice.UpdateStatusProtocol(statuses.Value, _commandExecutor);
+                }
+            }
             _currentDevice.SetConfigurationTypeOnline();
+        }
+
+        // A configuration that a keyword guards is read only after the keyword is entered: the user is asked for it, and it is kept with the device.
+        private async Task<Result> EnterKeyword(ConnectedDevice device, CancellationToken cancellationToken)
+        {
+            Result<KeywordInfo> status = await _commandExecutor.GetKeywordStatus(cancellationToken);
+            if (status.IsFailure)
+            {
+                return status;
+            }
+            device.Keyword = status.Value.IsSecured ? device.Keyword : string.Empty;
+            if (!status.Value.IsSecured || status.Value.IsAuthorized)
+            {
+                return Result.Ok();
+            }
+
+            var asked = new TaskCompletionSource<string>();
+            Messenger.Instance.Send(CallbackNotificationEventArgs.Keyword($"The configuration of {device.HwVersion} is protected by a keyword", keyword => asked.TrySetResult(keyword), () => asked.TrySetResult(null)));
+            string entered = await asked.Task;
+            if (entered == null)
+            {
+                return Result.Fail("Keyword not entered");
+            }
+            Result<KeywordInfo> result = await _commandExecutor.EnterKeyword(entered, cancellationToken);
+            if (result.IsFailure || !result.Value.ResultSuccess)
+            {
+                return Result.Fail("Wrong keyword");
+            }
+            device.Keyword = entered;
+            return Result.Ok();
         }
 
         private void OnOpenOfflineCommand()

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using SerialPortWrapper;
+using SerialPortWrapper.Response;
 using UI.Core.Config;
 using UI.Core.Conventions;
 
@@ -7,6 +10,8 @@ namespace UI.Core.Device
 {
     public class CurrentDevice : DeviceBase
     {
+        private const ushort ProtocolVersionKey = 0x30D;
+        private const ushort StatusFeaturesKey = 0x310;
         private bool _initialized;
         public bool Initialized
         {
@@ -50,6 +55,7 @@ namespace UI.Core.Device
 
         public void SetConfigurationTypeNotSet()
         {
+            Connected = false;
             if (ConfigurationType == ConfigurationType.NotSet)
             {
                 OnPropertyChanged("ConfigurationType");
@@ -89,6 +95,7 @@ namespace UI.Core.Device
             ConfigurationIdentity = device.ConfigurationIdentity;
             ProtocolVersion = new Version(0, 0);
             StatusProtocolFeatures = StatusProtocolFeatures.None;
+            Connected = true;
 
             Initialized = true;
         }
@@ -119,6 +126,7 @@ namespace UI.Core.Device
             ConfigurationIdentity = configuration.Identity;
             ProtocolVersion = new Version(0, 0);
             StatusProtocolFeatures = StatusProtocolFeatures.None;
+            Connected = false;
             Initialized = true;
         }
 
@@ -132,6 +140,25 @@ namespace UI.Core.Device
             catch
             {
                 ProtocolVersion = new Version(0, 0);
+            }
+        }
+
+        /// <summary>
+        /// The status protocol's version and features that the internal statuses hold, for the pages that depend on them and for the commands the link builds.
+        /// </summary>
+        public void UpdateStatusProtocol(List<ResponseValue> statuses, IInternalStatus commandExecutor)
+        {
+            ResponseValue version = statuses.FirstOrDefault(value => value.Id == ProtocolVersionKey);
+            if (version != null)
+            {
+                UpdateProtocolVersion(Convert.ToUInt16(version.Value));
+                commandExecutor.UpdateProtocolVersion(ProtocolVersion);
+            }
+            ResponseValue features = statuses.FirstOrDefault(value => value.Id == StatusFeaturesKey);
+            if (features != null)
+            {
+                StatusProtocolFeatures = (StatusProtocolFeatures)Convert.ToUInt64(features.Value);
+                commandExecutor.UpdateStatusProtocolFeatures(StatusProtocolFeatures);
             }
         }
     }

@@ -288,6 +288,7 @@ namespace FMB.Configurator.Security
                     {
                         KeywordModel.ShowSuccess = true;
                         KeywordModel.Message = Jalterex.Wpf.Localization.LanguageDictionary.Current.Translate("label.keyword_set", null, "Keyword set");
+                        _currentDevice.Keyword = KeywordModel.SetKeywordText;
                     }
                     else
                     {
@@ -340,6 +341,7 @@ namespace FMB.Configurator.Security
                     {
                         KeywordModel.ShowSuccess = true;
                         KeywordModel.Message = Jalterex.Wpf.Localization.LanguageDictionary.Current.Translate("label.keyword_removed", null, "Keyword removed");
+                        _currentDevice.Keyword = string.Empty;
                     }
                     else
                     {
@@ -373,6 +375,7 @@ namespace FMB.Configurator.Security
                     {
                         KeywordModel.ShowSuccess = true;
                         KeywordModel.Message = Jalterex.Wpf.Localization.LanguageDictionary.Current.Translate("label.keyword_changed", null, "Keyword changed");
+                        _currentDevice.Keyword = KeywordModel.ChangeNewKeyword;
                     }
                     else
                     {

@@ -1,7 +1,10 @@
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using UI.Core.Communication.Commands.AdvancedCommands;
 using UI.Core.Communication.ConnectionManagers;
+using CommandId = UI.Core.Helpers.Enums.AdvancedCommand.CommandId;
 using Xunit;
 
 namespace FMB.Configurator.Tests
@@ -20,6 +23,28 @@ namespace FMB.Configurator.Tests
                 Assert.Equal(device.Device.FirmwareVersion, result.Value.FirmwareVersion);
                 Assert.Equal(device.Device.HwVersion, result.Value.HwVersion);
                 Assert.Equal(device.Device.SpecId, result.Value.SpecId);
+            }
+        }
+
+        [Fact]
+        public async Task OverlappingRequestsEachGetTheirOwnReply()
+        {
+            using (var device = new StandInDevice())
+            using (var timeout = new CancellationTokenSource(5000))
+            {
+                var manager = new BlueToothManager();
+                Assert.True((await manager.Connect(device.Address, CancellationToken.None)).IsSuccess);
+                var first = new RequestAdvancedCommand(CommandId.RequestIoInfo);
+                var second = new RequestAdvancedCommand(CommandId.GetStatusData);
+
+                await manager.Link.WriteAsync(first);
+                await manager.Link.WriteAsync(second);
+                var secondReply = await manager.Link.ReadAsync(second.ProtocolId, second.RequestId, timeout.Token);
+                var firstReply = await manager.Link.ReadAsync(first.ProtocolId, first.RequestId, timeout.Token);
+
+                Assert.True(secondReply.HasValue && firstReply.HasValue);
+                Assert.Equal(second.RequestId, secondReply.Value.Bytes.Skip(4).Take(4));
+                Assert.Equal(first.RequestId, firstReply.Value.Bytes.Skip(4).Take(4));
             }
         }
 

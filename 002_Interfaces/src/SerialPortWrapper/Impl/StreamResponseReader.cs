@@ -13,7 +13,7 @@ namespace SerialPortWrapper.Impl
     // stream read left pending by a cancelled read is taken over by the next one, so nothing received is lost.
     // Text reads end when the bytes end with expectedEnd (CR when none is given) and nothing more arrives within
     // QuietWindow ms. Advanced reads return one frame: ProtocolId u32 | RequestId 4 | ResponseId u16 | PayloadLength u16
-    // | Payload | CRC16, big-endian.
+    // | Payload | CRC16, big-endian. A frame another request waits for (requests overlap) is kept for the read that asks for it.
     public class StreamResponseReader : IReader<Stream>
     {
         private const int QuietWindow = 30;
@@ -23,6 +23,7 @@ namespace SerialPortWrapper.Impl
 
         private readonly SemaphoreSlim _gate = new SemaphoreSlim(1, 1);
         private readonly List<byte> _buffer = new List<byte>();
+        private readonly List<byte[]> _frames = new List<byte[]>();
         private readonly byte[] _chunk = new byte[4096];
         private Stream _stream;
         private Task<int> _pending;
@@ -70,6 +71,14 @@ namespace SerialPortWrapper.Impl
             try
             {
                 Attach(connection);
+                var kept = _frames.FindIndex(frame => requestId != null && requestId.Length > 0 && Matches(frame, 4, requestId));
+                if (kept >= 0)
+                {
+                    var frame = _frames[kept];
+                    _frames.RemoveAt(kept);
+                    return new ResponseDefault(frame);
+                }
+
                 while (true)
                 {
                     if (protocolId != null && protocolId.Length > 0)
@@ -88,6 +97,7 @@ namespace SerialPortWrapper.Impl
                     var frame = Take(frameLength);
                     if (requestId != null && requestId.Length > 0 && !Matches(frame, 4, requestId))
                     {
+                        _frames.Add(frame);
                         continue;
                     }
 
@@ -163,6 +173,7 @@ namespace SerialPortWrapper.Impl
             _pending?.ContinueWith(read => read.Exception, TaskContinuationOptions.OnlyOnFaulted);
             _pending = null;
             _buffer.Clear();
+            _frames.Clear();
             _stream = connection;
         }
 

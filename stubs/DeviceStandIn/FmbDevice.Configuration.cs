@@ -44,7 +44,7 @@ namespace DeviceStandIn
 
         public int KeywordRetriesLeft { get; private set; } = KeywordRetries;
 
-        public string UnlockCode { get; set; } = "20416873";
+        private const string UnlockCode = "20416873";
 
         /// <summary>The stored parameter values: id -> value as the text protocol carries it.</summary>
         public IReadOnlyDictionary<int, string> Parameters

@@ -36,13 +36,14 @@ namespace DeviceStandIn
         public const string CertificateFolder = "/cert";
         public const string DumpFolder = "/dump";
         public const string TraceDump = DumpFolder + "/trace.log";
-        private const int MaxTraceSize = 16 * 1024;
+        private const byte PacketsBeforeAck = 4;
+        private const ushort DownloadChunkSize = 512;
+        private const int RecordsPerBlock = 10;
 
         private readonly object _fileSync = new object();
         private readonly Dictionary<string, byte> _certificateKinds = new Dictionary<string, byte>(StringComparer.Ordinal); // path -> upload kind
         private FileUpload _upload;
         private byte[] _download;
-        private int _traceLines;
         private int _recordsSent;
 
         /// <summary>The device's files: path -> content.</summary>
@@ -51,13 +52,6 @@ namespace DeviceStandIn
             [DumpFolder + "/modem.dmp"] = Enumerable.Range(0, 3000).Select(i => (byte)(i * 31 + i / 97)).ToArray(),
             [TraceDump] = Encoding.ASCII.GetBytes("[0.000] [TRACE] boot\r\n"),
         };
-
-        public byte PacketsBeforeAck { get; set; } = 4;
-
-        public ushort DownloadChunkSize { get; set; } = 512;
-
-        /// <summary>One line is added to the trace dump per interval the device runs.</summary>
-        public TimeSpan TraceLineInterval { get; set; } = TimeSpan.FromMilliseconds(50);
 
         /// <summary>When set, the uploaded packet with this number is lost once on the way.</summary>
         public int? LosePacketOnce { get; set; }
@@ -70,8 +64,6 @@ namespace DeviceStandIn
 
         /// <summary>The records in the device's memory, oldest first, each as stored (an AVL record).</summary>
         public IList<byte[]> Records { get; } = Enumerable.Range(0, 23).Select(AvlRecord).ToList();
-
-        public int RecordsPerBlock { get; set; } = 10;
 
         partial void AddFileHandlers()
         {
@@ -93,7 +85,6 @@ namespace DeviceStandIn
             var parameters = ReadFileParameters(request.Payload);
             lock (_fileSync)
             {
-                GrowTrace();
                 string path = Parameter(parameters, 1) as string;
                 switch (command)
                 {
@@ -306,21 +297,6 @@ namespace DeviceStandIn
             lock (_fileSync)
             {
                 return BuildFrame(request.RequestId, 0x0011, new byte[] { 0, 0, (byte)(Records.Count >> 8), (byte)Records.Count });
-            }
-        }
-
-        // The trace dump gets a line per TraceLineInterval the device has run, up to MaxTraceSize.
-        private void GrowTrace()
-        {
-            int lines = (int)((DateTime.UtcNow - _startedAt).Ticks / Math.Max(1, TraceLineInterval.Ticks));
-            var trace = new StringBuilder();
-            for (; _traceLines < lines && Files.TryGetValue(TraceDump, out var bytes) && bytes.Length + trace.Length < MaxTraceSize; _traceLines++)
-            {
-                trace.AppendFormat(CultureInfo.InvariantCulture, "[{0:0.000}] [TRACE] uptime tick {1}\r\n", (_traceLines + 1) * TraceLineInterval.TotalSeconds, _traceLines + 1);
-            }
-            if (trace.Length > 0)
-            {
-                Files[TraceDump] = Files[TraceDump].Concat(Encoding.ASCII.GetBytes(trace.ToString())).ToArray();
             }
         }
 

@@ -17,7 +17,7 @@ namespace DeviceStandIn
     public sealed partial class FmbDevice
     {
         /// <summary>How long the device stays away after cfg_reboot.</summary>
-        public TimeSpan RebootDowntime { get; set; } = TimeSpan.FromMilliseconds(300);
+        private static readonly TimeSpan RebootDowntime = TimeSpan.FromMilliseconds(300);
 
         /// <summary>When true the device comes back from a reboot silent (see <see cref="Silent"/>).</summary>
         public bool SilentAfterReboot { get; set; }

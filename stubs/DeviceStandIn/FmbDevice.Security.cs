@@ -16,7 +16,7 @@ namespace DeviceStandIn
         public string Sim1Pin { get; set; } = "0000";
 
         /// <summary>SIM 2's PIN.</summary>
-        public string Sim2Pin { get; set; } = "0000";
+        private string Sim2Pin { get; set; } = "0000";
 
         partial void AddSecurityHandlers()
         {

@@ -50,26 +50,26 @@ namespace DeviceStandIn
         // Internal status (GetStatusData)
         public ushort StatusProtocolVersion { get; set; } = 0x0102;
         public ulong StatusFeatures { get; set; } = 0x1F;
-        public bool GnssFix { get; set; } = true;
+        private const bool GnssFix = true;
         public double Latitude { get; set; } = 54.687157;
         public double Longitude { get; set; } = 25.279652;
-        public short Altitude { get; set; } = 112;
-        public ushort Speed { get; set; }
-        public byte Satellites { get; set; } = 9;
+        private const short Altitude = 112;
+        private const ushort Speed = 0;
+        private const byte Satellites = 9;
         public uint OperatorCode { get; set; } = 24602;
         public byte SignalLevel { get; set; } = 4;
         public string ServerIp { get; set; } = "192.0.2.10";
         public ushort ServerPort { get; set; } = 7000;
-        public bool ServerSocketOpen { get; set; } = true;
-        public uint SentRecords { get; set; } = 1520;
+        private const bool ServerSocketOpen = true;
+        private const uint SentRecords = 1520;
         public uint SentData { get; set; } = 48213;
         public uint ReceivedData { get; set; } = 1904;
         public ushort SentSms { get; set; } = 12;
         public ushort ReceivedSms { get; set; } = 3;
 
         // SD card: file name -> size in bytes; sizes in the statuses are in kB
-        public bool SdCardInserted { get; set; } = true;
-        public uint SdCardTotalSpace { get; set; } = 7_740_000;
+        private const bool SdCardInserted = true;
+        private const uint SdCardTotalSpace = 7_740_000;
         public IDictionary<string, uint> SdCardFiles { get; } = new Dictionary<string, uint>
         {
             ["records_0001.bin"] = 524_288,
@@ -113,7 +113,7 @@ namespace DeviceStandIn
 
         // The tracker's own Bluetooth radio: the devices around it, the PIN each asks for, the paired ones
         public bool Discoverable { get; private set; }
-        public TimeSpan BluetoothScanDuration { get; set; } = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan BluetoothScanDuration = TimeSpan.FromSeconds(10);
         public IList<(string Address, string Name, string Pin)> BluetoothNeighbours { get; } = new List<(string Address, string Name, string Pin)>
         {
             ("7C2F80A1B2C1", "OBDII", "1234"),
@@ -140,7 +140,7 @@ namespace DeviceStandIn
         };
 
         // Capture
-        public TimeSpan LogLineInterval { get; set; } = TimeSpan.FromMilliseconds(100);
+        private static readonly TimeSpan LogLineInterval = TimeSpan.FromMilliseconds(100);
         public bool LogCapturing { get; private set; }
 
         public string CapturedLog

@@ -64,7 +64,7 @@ namespace DeviceStandIn
 
         public string Imei { get; set; } = "356307042441013";
         public string FirmwareVersion { get; set; } = "03.27.07";
-        public string FirmwareRevision { get; set; } = "Rev_0";
+        private const string FirmwareRevision = "Rev_0";
         public string HwVersion { get; set; } = "FMB920";
         public string ConfigurationVersion { get; set; } = "1.0";
         public int SpecId { get; set; } = 1;
@@ -73,10 +73,10 @@ namespace DeviceStandIn
         public string Sim1State { get; set; } = "Ready";
         public string Sim2State { get; set; } = "Absent";
         public int SimPinRetryCount { get; set; } = 3;
-        public int SimPinState { get; set; } = 1;
+        private const int SimPinState = 1;
         public int SimPinEnabled { get; set; } = 0;
-        public int IoRecordsEnabled { get; set; } = 1;
-        public ulong Features { get; set; } = 0xFFFF;
+        private const int IoRecordsEnabled = 1;
+        private const ulong Features = 0xFFFF;
 
         /// <summary>When true the device reads (and logs) what the host sends but never answers.</summary>
         public bool Silent { get; set; }

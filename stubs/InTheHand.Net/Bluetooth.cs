@@ -1,3 +1,4 @@
+// Stand-in for 32feet.NET (InTheHand.Net): the radio, its discovery and the device classes (see BluetoothAddress.cs).
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -60,10 +61,6 @@ namespace InTheHand.Net.Bluetooth
         internal const uint TrackerClassOfDevice = 776u << 13;
 
         public BluetoothComponent()
-        {
-        }
-
-        public BluetoothComponent(BluetoothClient client)
         {
         }
 

@@ -1,3 +1,4 @@
+// Stand-in for 32feet.NET (InTheHand.Net): the device found and the client that connects to it (see BluetoothAddress.cs).
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -10,14 +11,11 @@ namespace InTheHand.Net.Sockets
         internal BluetoothDeviceInfo(BluetoothAddress address, ClassOfDevice classOfDevice, bool authenticated)
         {
             DeviceAddress = address;
-            DeviceName = "FMB " + address;
             ClassOfDevice = classOfDevice;
             Authenticated = authenticated;
         }
 
         public BluetoothAddress DeviceAddress { get; }
-
-        public string DeviceName { get; }
 
         public ClassOfDevice ClassOfDevice { get; }
 
@@ -28,8 +26,6 @@ namespace InTheHand.Net.Sockets
     public class BluetoothClient : IDisposable
     {
         private TcpClient _tcpClient;
-
-        public bool Connected => _tcpClient != null && _tcpClient.Connected;
 
         public void Connect(BluetoothAddress address, Guid service)
         {
@@ -72,16 +68,11 @@ namespace InTheHand.Net.Sockets
             return _tcpClient.GetStream();
         }
 
-        public void Close()
+        public void Dispose()
         {
             var tcpClient = _tcpClient;
             _tcpClient = null;
             tcpClient?.Close();
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 }

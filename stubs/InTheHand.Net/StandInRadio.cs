@@ -1,3 +1,4 @@
+// Stand-in for 32feet.NET (InTheHand.Net): the devices the radio knows, from FMB_BLUETOOTH_DEVICES (see BluetoothAddress.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+// Stand-in for the maker's Jalterex.Functional library (see Result.cs).
 using System;
 using System.Threading.Tasks;
 using log4net;
@@ -19,11 +20,6 @@ namespace Jalterex.Functional
             }
 
             return maybe.ToResult(errorMessage);
-        }
-
-        public static Result<T> ToResult<T>(this Maybe<T> maybe, Exception exception)
-        {
-            return maybe.ToResult(exception.Message);
         }
 
         public static Maybe<K> Map<T, K>(this Maybe<T> maybe, Func<T, K> func)

@@ -1,6 +1,6 @@
+// Stand-in for the maker's Jalterex.Functional library (see Result.cs).
 using System;
 using System.Threading.Tasks;
-using log4net;
 
 namespace Jalterex.Functional
 {
@@ -85,21 +85,6 @@ namespace Jalterex.Functional
         public static Result<T> AsResult<T>(this T value, string errorMessage)
         {
             return value != null ? Result.Ok(value) : Result.Fail<T>(errorMessage);
-        }
-
-        public static Result<T> AsResult<T>(this T value, string errorMessage, ILog log)
-        {
-            if (value == null)
-            {
-                log?.Warn(errorMessage);
-            }
-
-            return value.AsResult(errorMessage);
-        }
-
-        public static Result<T> AsResult<T>(this T value, Func<T, bool> predicate, string errorMessage)
-        {
-            return value != null && predicate(value) ? Result.Ok(value) : Result.Fail<T>(errorMessage);
         }
     }
 }

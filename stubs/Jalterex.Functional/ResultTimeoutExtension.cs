@@ -1,3 +1,4 @@
+// Stand-in for the maker's Jalterex.Functional library (see Result.cs).
 using System;
 using System.Threading;
 using System.Threading.Tasks;

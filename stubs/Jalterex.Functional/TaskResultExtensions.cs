@@ -1,3 +1,4 @@
+// Stand-in for the maker's Jalterex.Functional library (see Result.cs).
 using System;
 using System.Threading.Tasks;
 
@@ -5,11 +6,6 @@ namespace Jalterex.Functional
 {
     public static class TaskResultExtensions
     {
-        public static async Task<Result<T>> AsResult<T>(this Task<T> task)
-        {
-            return Result.Ok(await task);
-        }
-
         public static async Task<Result> OnSuccess(this Task<Result> task, Func<Task<Result>> func)
         {
             Result result = await task;
@@ -55,11 +51,6 @@ namespace Jalterex.Functional
             return result;
         }
 
-        public static async Task<Result> OnBoth(this Task<Result> task, Func<Result, Result> func)
-        {
-            return func(await task);
-        }
-
         public static async Task<Result> OnBoth(this Task<Result> task, Func<Result, Task<Result>> func)
         {
             return await func(await task);
@@ -93,12 +84,6 @@ namespace Jalterex.Functional
             return (await task).OnSuccess(func);
         }
 
-        public static async Task<Result<K>> OnSuccess<T, K>(this Task<Result<T>> task, Func<T, Task<K>> func)
-        {
-            Result<T> result = await task;
-            return result.IsSuccess ? Result.Ok(await func(result.Value)) : Result.Fail<K>(result.Error);
-        }
-
         public static async Task<Result<K>> OnSuccess<T, K>(this Task<Result<T>> task, Func<T, Task<Result<K>>> func)
         {
             Result<T> result = await task;
@@ -106,11 +91,6 @@ namespace Jalterex.Functional
         }
 
         public static async Task<Result> OnSuccess<T>(this Task<Result<T>> task, Func<T, Task<Result>> func)
-        {
-            return await (await task).OnSuccess(func);
-        }
-
-        public static async Task<Result<T>> OnSuccess<T>(this Task<Result<T>> task, Func<T, Task> func)
         {
             return await (await task).OnSuccess(func);
         }

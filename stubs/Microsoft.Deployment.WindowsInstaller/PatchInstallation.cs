@@ -7,21 +7,12 @@ namespace Microsoft.Deployment.WindowsInstaller
 {
     public enum UserContexts
     {
-        None = 0,
-        UserManaged = 1,
-        UserUnmanaged = 2,
-        Machine = 4,
-        All = 7
+        Machine = 4
     }
 
     public enum PatchStates
     {
-        None = 0,
-        Applied = 1,
-        Superseded = 2,
-        Obsoleted = 4,
-        Registered = 8,
-        All = 15
+        Applied = 1
     }
 
     public sealed class PatchInstallation

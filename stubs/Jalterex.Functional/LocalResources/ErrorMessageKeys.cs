@@ -1,3 +1,4 @@
+// Stand-in for the maker's Jalterex.Functional library (see Result.cs).
 namespace Jalterex.Functional.LocalResources
 {
     public enum ErrorMessageKeys

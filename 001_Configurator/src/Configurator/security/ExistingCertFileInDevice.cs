@@ -17,7 +17,6 @@ namespace FMB.Configurator.Security
             Type = type;
             Name = name;
             FullPath = fullPath;
-            FileType = fileType;
         }
 
         /// <summary>The row's number in the list, from 0.</summary>
@@ -30,8 +29,6 @@ namespace FMB.Configurator.Security
 
         /// <summary>The file's path in the device.</summary>
         public string FullPath { get; private set; }
-
-        public FileManagementRequestParameterDownloadValue FileType { get; private set; }
 
         public bool IsChecked
         {

@@ -15,7 +15,6 @@ using UI.Core.Communication.ConnectionManagers;
 using UI.Core.Communication.Events;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Config;
-using UI.Core.Conventions;
 using UI.Core.Device;
 using UI.Core.DiscoveringServices;
 using UI.Core.EventMessenger;
@@ -31,19 +30,12 @@ namespace FMB.Configurator.ConfiguratorWizard
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private readonly CurrentDevice _currentDevice = ResourceLocator.Find<CurrentDevice>(nameof(CurrentDevice));
         private readonly CommandExecutor _commandExecutor = ResourceLocator.Find<CommandExecutor>(nameof(CommandExecutor));
-        private ConfiguratorWizardViewEnum _view;
         private ConnectedDevice _selectedDevice;
         private ExistingConfigurationVersion _selectedConfiguration;
 
         public ObservableCollection<ConnectedDevice> Devices { get; } = new ObservableCollection<ConnectedDevice>();
 
         public ExistingConfigurationVersion[] Configurations => ConfigurationProvider.Instance.ExistingConfigurationVersions;
-
-        public ConfiguratorWizardViewEnum View
-        {
-            get { return _view; }
-            set { SetProperty(ref _view, value); }
-        }
 
         public ConnectedDevice SelectedDevice
         {
@@ -61,13 +53,10 @@ namespace FMB.Configurator.ConfiguratorWizard
 
         public RelayCommand OpenOfflineCommand { get; private set; }
 
-        public RelayCommand<ConfiguratorWizardViewEnum> ShowViewCommand { get; private set; }
-
         public override void RunTimeConstructor()
         {
             ConnectAsyncCommand = new AsyncCommand(OnConnectAsyncCommand, () => SelectedDevice != null);
             OpenOfflineCommand = new RelayCommand(OnOpenOfflineCommand);
-            ShowViewCommand = new RelayCommand<ConfiguratorWizardViewEnum>(view => View = view);
             Messenger.Instance.Subscribe<PortChangedEventArgs>(GetType(), OnPortChanged);
         }
 

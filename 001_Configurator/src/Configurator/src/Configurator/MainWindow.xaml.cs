@@ -1,3 +1,5 @@
+using FMB.Configurator.Utils;
+
 namespace FMB.Configurator
 {
     public partial class MainWindow

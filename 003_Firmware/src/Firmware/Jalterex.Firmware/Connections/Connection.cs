@@ -121,12 +121,6 @@ namespace Jalterex.Firmware.Connections
             {
                 await FillBuffer(cancellationToken);
 
-                // A NAK or two CANs end the wait even before as many bytes as expected have come.
-                if (_offset < expectedResponse.Length && cancellationChecker.IsNotCanceled(_buffer, _offset).IsFailure)
-                {
-                    return Result.Fail("Task was cancelled");
-                }
-
                 if (_offset < expectedResponse.Length)
                 {
                     continue;

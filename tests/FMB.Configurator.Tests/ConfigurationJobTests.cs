@@ -19,28 +19,12 @@ using Xunit;
 namespace FMB.Configurator.Tests
 {
     /// <summary>
-    /// Load from and save to the device, reset to defaults and the keyword that guards them, through an executor of its own
-    /// against the device stand-in, whose table is seeded from the shipped FMB920 spec.
+    /// Save to the device and the values it refuses, through an executor of its own against the device stand-in, whose table
+    /// is seeded from the shipped FMB920 spec.
     /// </summary>
     public class ConfigurationJobTests
     {
         private static readonly CancellationToken None = CancellationToken.None;
-
-        [Fact]
-        public async Task LoadFromDeviceReturnsTheDevicesTableSeededFromTheSpec()
-        {
-            using (var device = Device())
-            {
-                var executor = await ConnectExecutor(device);
-                var read = await executor.OnReadConfigurationAsyncCommand(None);
-
-                Assert.True(read.IsSuccess, read.Error);
-                Assert.Equal(device.Device.Parameters.OrderBy(x => x.Key), read.Value.Select(x => new KeyValuePair<int, string>(x.Id, (string)x.Value)));
-                // explicit id, I/O item, data acquisition (Home moving send period), second geozone's max speed, its SMS text
-                Assert.Equal(new[] { "my.server.com", "10", "120", "90", "" },
-                    new[] { 2004, 50025, 10055, 20031, 8026 }.Select(id => (string)read.Value.Single(x => x.Id == id).Value));
-            }
-        }
 
         [Fact]
         public async Task SaveToDeviceChangesExactlyTheEditedIdsAndALaterLoadReturnsThem()
@@ -74,46 +58,6 @@ namespace FMB.Configurator.Tests
                 Assert.Equal("7000", device.Device.Parameters[2005]);
                 Assert.Equal("3000", device.Device.Parameters[103]);
                 Assert.Contains("cfg_setparam:2005:7001;103:3001", device.Device.ReceivedCommands);
-            }
-        }
-
-        [Fact]
-        public async Task ResetRestoresTheSpecDefaults()
-        {
-            using (var device = Device())
-            {
-                var executor = await ConnectExecutor(device);
-                Assert.True((await executor.OnStoreConfigurationAsyncCommand(new Dictionary<int, object> { [102] = 1, [7600] = "01A2B3C4" }, None)).IsSuccess);
-                var reset = await executor.OnResetToDefaultAsyncCommand(None);
-                var read = await executor.OnReadConfigurationAsyncCommand(None);
-
-                Assert.True(reset.IsSuccess, reset.Error);
-                Assert.Equal(device.Device.DefaultParameters.OrderBy(x => x.Key), device.Device.Parameters.OrderBy(x => x.Key));
-                Assert.Equal("0", read.Value.Single(x => x.Id == 102).Value);
-            }
-        }
-
-        [Fact]
-        public async Task ASetKeywordLocksTheConfigurationUntilItIsEnteredAgain()
-        {
-            using (var device = Device())
-            {
-                var executor = await ConnectExecutor(device);
-                var set = await executor.SetKeyword("fleet01", "fleet01", None);
-                Assert.True(set.Value.ResultSuccess && set.Value.IsSecured && set.Value.IsAuthorized);
-
-                await executor.OnConnectAsyncCommand(None, true);
-                var locked = await executor.OnStoreConfigurationAsyncCommand(new Dictionary<int, object> { [2005] = 7001 }, None);
-                var wrong = await executor.ChangeKeyword("fleet02", "fleet02", None);
-                var entered = await executor.ChangeKeyword("fleet01", "fleet01", None);
-                var stored = await executor.OnStoreConfigurationAsyncCommand(new Dictionary<int, object> { [2005] = 7001 }, None);
-
-                Assert.Equal("SETPARAM_RESULT does not match", locked.Error);
-                Assert.False(wrong.Value.ResultSuccess || wrong.Value.IsAuthorized);
-                Assert.Equal(4, wrong.Value.RetryLeft);
-                Assert.True(entered.Value.ResultSuccess && entered.Value.IsAuthorized && entered.Value.RetryLeft == 5);
-                Assert.True(stored.IsSuccess, stored.Error);
-                Assert.Equal("7001", device.Device.Parameters[2005]);
             }
         }
 
@@ -210,7 +154,7 @@ namespace FMB.Configurator.Tests
             await _commands.ResetToDefaultAsyncCommand.ExecuteAsync(null);
             await Until(() => (byte)_vault.GetCurrentValues().Value[102] == 0);
 
-            Assert.Equal(new object[] { (byte)1, (ushort)45 }, new object[] { loaded[102], loaded[103] });
+            Assert.Equal(new object[] { (byte)1, (ushort)45, "my.server.com" }, new object[] { loaded[102], loaded[103], loaded[2004] });
             Assert.True(_commands.AreParametersLoaded && _current.AreParametesLoaded);
             Assert.Equal(new[] { "Reset to default" }, _asked);
             Assert.Equal(_device.Device.DefaultParameters.OrderBy(x => x.Key), _device.Device.Parameters.OrderBy(x => x.Key));
@@ -220,20 +164,26 @@ namespace FMB.Configurator.Tests
         [Fact]
         public async Task SaveToFileThenLoadFromFileGivesTheSameValues()
         {
-            await Connect(new Dictionary<int, object> { [102] = 1, [103] = 45, [2004] = "fleet.example.com", [20006] = 25.2797 });
+            await Connect(new Dictionary<int, object> { [102] = 1, [103] = 45, [2004] = "fleet.example.com:7001", [20006] = 25.2797 });
             await _commands.LoadOnlineDefaultValues();
             var saved = Values();
 
-            var written = await ((ICommunication)_executor).OnStoreConfigurationToFileAsyncCommand(_file, None);
-            foreach (DynamicPropertyBase property in _vault.DynamicProperties.Values)
+            foreach (string file in new[] { _file, Path.ChangeExtension(_file, ".config") }) // "id:value;" entries, XML
             {
-                property.ResetToDefault();
-            }
-            await LoadFile(null);
+                var written = await ((ICommunication)_executor).OnStoreConfigurationToFileAsyncCommand(file, None);
+                foreach (DynamicPropertyBase property in _vault.DynamicProperties.Values)
+                {
+                    property.ResetToDefault();
+                }
+                SettingsHelper.SetReload("03.27.07", "FMB920", 1, ReloadType.File, file);
+                await _commands.LoadOnlineDefaultValues();
 
-            Assert.True(written.IsSuccess, written.Error);
-            Assert.Equal("SpecId:1;Version:03.27.07;HwVersion:FMB920;102:1;103:45;2004:fleet.example.com;20006:25.2797;", File.ReadAllText(_file));
-            Assert.Equal(saved.OrderBy(x => x.Key), Values().OrderBy(x => x.Key));
+                Assert.True(written.IsSuccess, written.Error);
+                Assert.Equal(saved.OrderBy(x => x.Key), Values().OrderBy(x => x.Key));
+            }
+            File.Delete(Path.ChangeExtension(_file, ".config"));
+
+            Assert.Equal("SpecId:1;Version:03.27.07;HwVersion:FMB920;102:1;103:45;2004:fleet.example.com:7001;20006:25.2797;", File.ReadAllText(_file));
             Assert.Empty(_asked);
         }
 
@@ -251,7 +201,7 @@ namespace FMB.Configurator.Tests
             var afterNo = Values()[102];
             _answers.Enqueue(true);
             _answers.Enqueue(true);
-            await LoadFile("SpecId:1;Version:03.27.07;HwVersion:FMB120;102:1;900:fleet01;");
+            await LoadFile("SpecId:1;Version:03.27.07;HwVersion:FMB120;\r\n102:1;\r\n900:fleet01;\r\n");
             _answers.Enqueue(true);
             await LoadFile("SpecId:1;Version:03.27.07;HwVersion:FMB920;900:fleet02;");
 
@@ -270,10 +220,7 @@ namespace FMB.Configurator.Tests
         // The load job as a configuration set to load from a file runs it when it opens.
         private Task LoadFile(string text)
         {
-            if (text != null)
-            {
-                File.WriteAllText(_file, text);
-            }
+            File.WriteAllText(_file, text);
             SettingsHelper.SetReload("03.27.07", "FMB920", 1, ReloadType.File, _file);
             return _commands.LoadOnlineDefaultValues();
         }

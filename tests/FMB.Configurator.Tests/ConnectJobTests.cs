@@ -60,12 +60,16 @@ namespace FMB.Configurator.Tests
                     MessengerThread.Run(() => Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Stop)));
                     Assert.DoesNotContain(wizard.Devices, d => d.Port == silent.Address);
                     Assert.False(wizard.Devices.Single(d => d.Port == unsupported.Address).Supported);
+                    var listed = wizard.Devices.Single(d => d.Port == device.Address);
+                    Assert.Equal(new[] { "FMB120 03.28.01 1", "FMB920 03.27.07 1" }, wizard.Configurations.Select(x => $"{x.HardwareVersion} {x.SoftwareVersion} {x.SpecId}"));
+                    Assert.Equal(wizard.Configurations.Single(x => x.HardwareVersion == "FMB920").Identity, listed.ConfigurationIdentity);
+                    Assert.Equal((device.Device.Imei, device.Device.FirmwareVersion, "FMB920"), (listed.Imei, listed.FirmwareVersion, listed.FmType));
 
                     wizard.SelectedDevice = wizard.Devices.Single(d => d.Port == unsupported.Address);
                     await wizard.ConnectAsyncCommand.ExecuteAsync(null);
                     await Until(() => failures.Count == 1);
 
-                    wizard.SelectedDevice = wizard.Devices.Single(d => d.Port == device.Address);
+                    wizard.SelectedDevice = listed;
                     await wizard.ConnectAsyncCommand.ExecuteAsync(null);
                     await Until(() => failures.Count == 2);
                     var current = ResourceLocator.Find<CurrentDevice>(nameof(CurrentDevice));
@@ -79,12 +83,14 @@ namespace FMB.Configurator.Tests
                     Assert.Equal((StatusProtocolFeatures)device.Device.StatusFeatures, current.StatusProtocolFeatures);
                     Assert.Equal(device.Device.Imei, current.Imei);
                     Assert.Equal(device.Device.HwVersion, current.HwVersion);
-                    var read = await ResourceLocator.Find<CommandExecutor>(nameof(CommandExecutor)).OnReadConfigurationAsyncCommand(CancellationToken.None);
+                    var executor = ResourceLocator.Find<CommandExecutor>(nameof(CommandExecutor));
+                    var read = await executor.OnReadConfigurationAsyncCommand(CancellationToken.None);
                     Assert.True(read.IsSuccess && read.Value.Count == device.Device.Parameters.Count, read.Error);
 
                     await new ConnectedDeviceStatusViewModel().DisconnectAsyncCommand.ExecuteAsync(null);
                     Assert.Equal(ConfigurationType.NotSet, current.ConfigurationType);
                     Assert.False(current.Connected);
+                    Assert.True((await executor.OnGetDeviceInfo(CancellationToken.None)).IsFailure);
 
                     wizard.SelectedConfiguration = wizard.Configurations.First(c => c.HardwareVersion != device.Device.HwVersion);
                     wizard.OpenOfflineCommand.Execute(null);

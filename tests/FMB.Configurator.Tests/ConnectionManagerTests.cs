@@ -12,21 +12,6 @@ namespace FMB.Configurator.Tests
     public class ConnectionManagerTests
     {
         [Fact]
-        public async Task DeviceInfoFromPortIsTheDevicesIdentity()
-        {
-            using (var device = new StandInDevice())
-            {
-                var result = await new BlueToothManager().GetDeviceInfoFromPort(device.Address, CancellationToken.None);
-
-                Assert.True(result.IsSuccess, result.Error);
-                Assert.Equal(device.Device.Imei, result.Value.Imei);
-                Assert.Equal(device.Device.FirmwareVersion, result.Value.FirmwareVersion);
-                Assert.Equal(device.Device.HwVersion, result.Value.HwVersion);
-                Assert.Equal(device.Device.SpecId, result.Value.SpecId);
-            }
-        }
-
-        [Fact]
         public async Task OverlappingRequestsEachGetTheirOwnReply()
         {
             using (var device = new StandInDevice())

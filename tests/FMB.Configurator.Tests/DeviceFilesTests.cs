@@ -5,13 +5,11 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using FMB.Portation;
 using SerialPortWrapper;
 using UI.Core;
 using UI.Core.Communication.Events;
 using UI.Core.DeviceDataExport;
 using UI.Core.EventMessenger;
-using UI.Core.Helpers.Enums.FileManagement;
 using Xunit;
 
 namespace FMB.Configurator.Tests
@@ -33,36 +31,6 @@ namespace FMB.Configurator.Tests
         public void Dispose()
         {
             Directory.Delete(_folder, true);
-        }
-
-        [Fact]
-        public async Task UploadedCertificatesAreListedDownloadedIntoTheZipAndDeleted()
-        {
-            using (var device = new StandInDevice())
-            {
-                var executor = await Connect(device);
-                string[] files = { Certificate("root.pem", "CERTIFICATE", 1200), Certificate("client.key", "RSA PRIVATE KEY", 900) };
-
-                var uploaded = await executor.UploadCertificateFilesToDevice(files, None);
-                var listed = await executor.ListExistingCertificateFiles(None);
-                var export = new CertificateFilesExport("FMB920", device.Device.Imei, _folder);
-                Directory.CreateDirectory(export.OutputDirectory);
-                var downloaded = await executor.DownloadCertificateFilesFromDevice(listed.Value.Select(file => file.Path).ToList(), export.OutputDirectory, None);
-                var kept = new[] { "root.pem", "client.key" }.Select(name => File.ReadAllBytes(Path.Combine(export.OutputDirectory, name))).ToList();
-                var zipped = FileStore.Instance.CompressFolder(export.ZipPath, null, export.OutputDirectory);
-                var deleted = await executor.DeleteFilesFromDevice(listed.Value.Select(file => file.Path), None);
-                var left = await executor.ListExistingCertificateFiles(None);
-                var deletedAgain = await executor.DeleteFilesFromDevice(new[] { "/cert/root.pem" }, None);
-
-                Assert.True(uploaded.IsSuccess && downloaded.IsSuccess && zipped.IsSuccess && deleted.IsSuccess, uploaded.Error ?? downloaded.Error ?? zipped.Error ?? deleted.Error);
-                Assert.Equal(new[] { "/cert/root.pem:RootCertificate", "/cert/client.key:DevicePrivateKey" }, listed.Value.Select(file => file.Path + ":" + file.Type));
-                Assert.Equal(files.Select(File.ReadAllBytes), kept);
-                Assert.True(File.Exists(export.ZipPath));
-                Assert.True(left.IsSuccess, left.Error);
-                Assert.Empty(left.Value);
-                Assert.True(deletedAgain.IsFailure);
-                Assert.Contains("Incorrect return code value. Expected 0, received: 3", deletedAgain.Error);
-            }
         }
 
         [Fact]
@@ -119,28 +87,6 @@ namespace FMB.Configurator.Tests
                 Assert.Contains("CRC", downloaded.Error);
                 Assert.Contains("FMBX:002C:03", device.Device.ReceivedCommands);
                 Assert.Empty(Directory.GetFiles(_folder));
-            }
-        }
-
-        [Fact]
-        public async Task RecordsAreReadIntoTheFileOnceAfterTheImei()
-        {
-            using (var device = new StandInDevice())
-            {
-                var executor = await Connect(device);
-                var states = new List<string>();
-                executor.OnReadRecords += (sender, e) => states.Add(e.ReadRecordsState + ":" + e.Value);
-                byte[] records = device.Device.Records.SelectMany(record => record).ToArray();
-                var file = new FileInfo(Path.Combine(_folder, "records.bin"));
-
-                var read = await executor.OnReadRecordsAsyncCommand(file, None);
-                MessengerThread.Run(() => { }); // the progress sent before this point has reached the executor
-
-                Assert.True(read.IsSuccess, read.Error);
-                byte[] imei = Encoding.ASCII.GetBytes(device.Device.Imei);
-                Assert.Equal(new byte[] { 0, (byte)imei.Length }.Concat(imei).Concat(records), File.ReadAllBytes(file.FullName));
-                Assert.Empty(device.Device.Records);
-                Assert.Equal(new[] { "Initializing:0", "TotalRecordsCount:23", "Transmiting:300", "Transmiting:300", "Transmiting:90", "TransmittionEnd:0" }, states);
             }
         }
 

@@ -12,6 +12,7 @@ using UI.Core;
 using UI.Core.DeviceDataExport;
 using UI.Core.EventMessenger;
 using UI.Core.Events;
+using UI.Core.Helpers.Enums;
 using Xunit;
 
 namespace FMB.Configurator.Tests
@@ -46,27 +47,34 @@ namespace FMB.Configurator.Tests
 
                 Assert.True(statuses.IsSuccess, statuses.Error);
                 Assert.Equal(device.Device.Imei, Value(statuses.Value, 0x301));
+                Assert.Equal((device.Device.Latitude, device.Device.Longitude), (Value(statuses.Value, 0x109), Value(statuses.Value, 0x10A)));
+                Assert.Equal((device.Device.OperatorCode, device.Device.SignalLevel), (Value(statuses.Value, 0x202), Value(statuses.Value, 0x203)));
                 Assert.Equal(device.Device.SentData, Value(statuses.Value, 0x220));
                 Assert.Equal(device.Device.ServerIp + ":" + device.Device.ServerPort, new IPAddress((uint)Value(statuses.Value, 519)) + ":" + Value(statuses.Value, 520));
                 Assert.Equal("00", Value(statuses.Value, 0x30F));
                 Assert.Equal(device.Device.StatusProtocolVersion, Value(statuses.Value, 0x30D));
+                Assert.Equal(device.Device.StatusFeatures, Value(statuses.Value, 0x310));
             }
         }
 
         [Fact]
-        public async Task SwitchingAnOutputOnAndOffChangesTheDevicesOutput()
+        public async Task SwitchingAnOutputOnAndOffChangesTheDevicesOutputAndSensorIdsAreTheDevicesSensors()
         {
             using (var device = new StandInDevice())
             {
                 var executor = await Connect(device);
                 var on = await executor.ToggleOnDout(2, None);
-                var onState = (device.Device.DigitalOutputs[2].On, Value((await executor.OnGetInternalStatus(None)).Value, 0x30F));
+                var onState = (device.Device.DigitalOutputs[2].On, Value((await executor.OnGetInternalStatus(None)).Value, 0x30F), Value((await executor.OnGetIoStatus(None)).Value, 50060));
                 var off = await executor.ToggleOffDout(2, None);
-                var offState = device.Device.DigitalOutputs[2].On;
+                var offState = (device.Device.DigitalOutputs[2].On, Value((await executor.OnGetIoStatus(None)).Value, 50060));
+                var lls = await executor.OnGetSensorsIds(SensorType.LlsFuel, None);
+                var dallas = await executor.OnGetSensorsIds(SensorType.DallasTemperature, None);
 
                 Assert.True(on.IsSuccess && off.IsSuccess, on.Error ?? off.Error);
-                Assert.Equal((true, (object)"01"), onState);
-                Assert.False(offState);
+                Assert.Equal((true, (object)"01", (object)(byte)1), onState);
+                Assert.Equal((false, (object)(byte)0), offState);
+                Assert.Equal(device.Device.LlsFuelSensorIds, lls.Value);
+                Assert.Equal(device.Device.DallasTemperatureSensorIds, dallas.Value);
             }
         }
 
@@ -86,6 +94,8 @@ namespace FMB.Configurator.Tests
                 Assert.True(captured.IsSuccess, captured.Error);
                 Assert.Equal(device.Device.CapturedLog, File.ReadAllText(export.LogPath));
                 Assert.Contains("[GSM] operator: " + device.Device.OperatorCode, File.ReadAllText(export.LogPath));
+                Assert.Contains("[GPS] fix: 1", File.ReadAllText(export.LogPath));
+                Assert.False(device.Device.LogCapturing);
                 Assert.Equal(new[] { 2, 1 }, countdown);
             }
         }

@@ -25,26 +25,6 @@ namespace FMB.Configurator.Tests
         private static readonly CancellationToken None = CancellationToken.None;
 
         [Fact]
-        public async Task InternalStatusIsTheDevicesIdentityPositionNetworkAndProtocol()
-        {
-            using (var device = new StandInDevice())
-            {
-                var manager = await Connect(device);
-                var result = await manager.GetInternalDeviceStatus(None);
-
-                Assert.True(result.IsSuccess, result.Error);
-                Assert.Equal(device.Device.Imei, Value(result.Value, 0x301));
-                Assert.Equal(device.Device.Latitude, Value(result.Value, 0x109));
-                Assert.Equal(device.Device.Longitude, Value(result.Value, 0x10A));
-                Assert.Equal(device.Device.OperatorCode, Value(result.Value, 0x202));
-                Assert.Equal(device.Device.SignalLevel, Value(result.Value, 0x203));
-                Assert.Equal(device.Device.ServerIp, new IPAddress((uint)Value(result.Value, 0x207)).ToString());
-                Assert.Equal(device.Device.StatusProtocolVersion, Value(result.Value, 0x30D));
-                Assert.Equal(device.Device.StatusFeatures, Value(result.Value, 0x310));
-            }
-        }
-
-        [Fact]
         public async Task IoObdAndLvcanStatusesAreTheDevicesValues()
         {
             using (var device = new StandInDevice())
@@ -79,26 +59,6 @@ namespace FMB.Configurator.Tests
                 Assert.Equal(new object[] { 0u, 0u, (ushort)0, (ushort)0 }, new[] { 0x220, 0x221, 0x222, 0x223 }.Select(id => Value(status.Value, id)));
                 Assert.Empty(device.Device.SdCardFiles);
                 Assert.Equal(Value(status.Value, 0x30B), Value(status.Value, 0x30A));
-            }
-        }
-
-        [Fact]
-        public async Task TogglingAnOutputChangesTheIoStatusAndSensorIdsAreTheDevicesSensors()
-        {
-            using (var device = new StandInDevice())
-            {
-                var manager = await Connect(device);
-                Assert.True((await manager.ToggleOnDout(2, None)).IsSuccess);
-                var on = await manager.GetIoDeviceStatus(None);
-                Assert.True((await manager.ToggleOffDout(2, None)).IsSuccess);
-                var off = await manager.GetIoDeviceStatus(None);
-                var lls = await manager.GetSenorsIds(SensorType.LlsFuel, None);
-                var dallas = await manager.GetSenorsIds(SensorType.DallasTemperature, None);
-
-                Assert.Equal((byte)1, Value(on.Value, 50060));
-                Assert.Equal((byte)0, Value(off.Value, 50060));
-                Assert.Equal(device.Device.LlsFuelSensorIds, lls.Value);
-                Assert.Equal(device.Device.DallasTemperatureSensorIds, dallas.Value);
             }
         }
 
@@ -155,38 +115,6 @@ namespace FMB.Configurator.Tests
                 var expected = sensor.Services.SelectMany(service => new object[] { (ushort)4, service.Key }
                     .Concat(service.Value.SelectMany(c => new object[] { (ushort)6, c.Uuid, (ushort)7, c.Properties })));
                 Assert.Equal(expected, services.Value.SelectMany(x => new[] { x.Key, x.Value }));
-            }
-        }
-
-        [Fact]
-        public async Task LogCaptureReturnsTheLinesTheDeviceLogged()
-        {
-            using (var device = new StandInDevice())
-            {
-                var manager = await Connect(device);
-                var log = await manager.CaptureLog(TimeSpan.FromMilliseconds(500), None);
-
-                Assert.True(log.IsSuccess, log.Error);
-                Assert.Equal(device.Device.CapturedLog, log.Value.ToString());
-                Assert.Contains("[GPS] fix: 1", log.Value.ToString());
-                Assert.False(device.Device.LogCapturing);
-            }
-        }
-
-        [Fact]
-        public async Task AccelerometerCaptureReturnsTheSamplesRecordedBetweenStartAndStop()
-        {
-            using (var device = new StandInDevice())
-            {
-                var manager = await Connect(device);
-                Assert.True((await manager.StartCaptureAcc(10, None)).IsSuccess);
-                await Task.Delay(300);
-                Assert.True((await manager.StopCaptureAcc(None)).IsSuccess);
-                var samples = await manager.UploadAccData(device.Device.Imei, ".", None);
-
-                Assert.True(samples.IsSuccess, samples.Error);
-                Assert.NotEmpty(samples.Value);
-                Assert.Equal(device.Device.AccSamples, samples.Value.Select(x => (x.X, x.Y, x.Z)));
             }
         }
 

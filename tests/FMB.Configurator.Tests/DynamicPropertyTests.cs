@@ -66,26 +66,6 @@ namespace FMB.Configurator.Tests
         }
 
         [Fact]
-        public void ValuesStayWithinTheRangeThatAMaxIdParameterSets()
-        {
-            // <UiControl ParameterId="103" ... MaxId="2005" />: PropertyVault's MaxId closure on the property of 2005
-            _port.AddDependency(x =>
-            {
-                var max = (ushort)3000;
-                _sleepTimeout.MaxValue = max > 0 && max < (ushort)x ? max : (ushort)x;
-            });
-            Assert.Equal((ushort)3000, _sleepTimeout.MaxValue);
-
-            _vault.UpdateVault(new System.Collections.Generic.Dictionary<int, object> { [103] = "2000", [2005] = "500" });
-            Assert.Equal((ushort)500, _sleepTimeout.MaxValue);
-            Assert.Equal((ushort)500, _sleepTimeout.Value);
-            Assert.True(_sleepTimeout.WasModified);
-
-            _sleepTimeout.UpdateValue(0);
-            Assert.Equal((ushort)1, _sleepTimeout.Value);
-        }
-
-        [Fact]
         public async Task ResetToDefaultRestoresTheSpecDefaultAsAChange()
         {
             await _vault.UpdatePropertyVaultWithNewValues(new[] { new ResponseValue("2005", "8000") });

@@ -22,26 +22,7 @@ namespace FMB.Configurator.Tests
         private static readonly Version NewVersion = new Version(3, 28, 1);
 
         [Fact]
-        public async Task UpdateSucceedsAndTheDeviceThenReportsTheContainersVersion()
-        {
-            using (var device = new StandInDevice())
-            using (var firmware = new FirmwareFile(NewVersion, device.Device.DeviceId, device.Device.SpecId))
-            {
-                var executor = await Connect(device);
-
-                var result = await executor.OnUpdateFirmwareAsyncCommand(firmware.Configuration, CancellationToken.None);
-
-                Assert.Equal(FirmwareUpdateResultType.Ok, result.FirmwareUpdateResultType);
-                Assert.Equal(firmware.Image, device.Device.FirmwareImage);
-                Assert.True((await executor.OnConnectAsyncCommand(CancellationToken.None, true)).IsSuccess);
-                var info = await executor.OnGetDeviceInfo(CancellationToken.None);
-                Assert.True(info.IsSuccess, info.Error);
-                Assert.Equal("03.28.01", info.Value.FirmwareVersion);
-            }
-        }
-
-        [Fact]
-        public async Task ProgressGoesFromInitializingToTransmissionEnd()
+        public async Task UpdateGoesFromInitializingToEndAndTheDeviceThenReportsTheContainersVersion()
         {
             using (var device = new StandInDevice())
             using (var firmware = new FirmwareFile(NewVersion, device.Device.DeviceId, device.Device.SpecId))
@@ -49,9 +30,10 @@ namespace FMB.Configurator.Tests
                 var executor = await Connect(device);
                 var events = new List<FirmwareUpdatedEventArgs>();
                 MessengerThread.Run(() => Messenger.Instance.Subscribe<FirmwareUpdatedEventArgs>(typeof(FirmwareUpdateTests), e => events.Add(e)));
+                FirmwareUpdateResult result;
                 try
                 {
-                    await executor.OnUpdateFirmwareAsyncCommand(firmware.Configuration, CancellationToken.None);
+                    result = await executor.OnUpdateFirmwareAsyncCommand(firmware.Configuration, CancellationToken.None);
                 }
                 finally
                 {
@@ -59,6 +41,8 @@ namespace FMB.Configurator.Tests
                     MessengerThread.Run(() => Messenger.Instance.UnSubscribe<FirmwareUpdatedEventArgs>(typeof(FirmwareUpdateTests)));
                 }
 
+                Assert.Equal(FirmwareUpdateResultType.Ok, result.FirmwareUpdateResultType);
+                Assert.Equal(firmware.Image, device.Device.FirmwareImage);
                 var states = events.Select(e => e.FirmwareUpdateState).Where((s, i) => i == 0 || s != events[i - 1].FirmwareUpdateState).ToArray();
                 Assert.Equal(new[]
                 {
@@ -67,6 +51,10 @@ namespace FMB.Configurator.Tests
                 }, states);
                 Assert.Equal(new[] { 33, 66, 100 }, events.Where(e => e.FirmwareUpdateState == FirmwareUpdateState.Transmiting).Select(e => e.Transmited));
                 Assert.All(events, e => Assert.Equal(device.Address, e.PortName));
+                Assert.True((await executor.OnConnectAsyncCommand(CancellationToken.None, true)).IsSuccess);
+                var info = await executor.OnGetDeviceInfo(CancellationToken.None);
+                Assert.True(info.IsSuccess, info.Error);
+                Assert.Equal("03.28.01", info.Value.FirmwareVersion);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -104,7 +105,7 @@ namespace FMB.Configurator.Tests
         }
 
         [Fact]
-        public async Task UploadedCertificatesAreListedAndTheCheckedOneIsDeleted()
+        public async Task UploadedCertificatesAreListedTheCheckedOnesDownloadedIntoTheZipAndDeleted()
         {
             using (var device = new StandInDevice())
             {
@@ -113,7 +114,8 @@ namespace FMB.Configurator.Tests
                 var empty = page.CertificateFilesModel.CertificatesInDevice.Count;
 
                 // What the page does with the files its open-file dialog (WPF) returns.
-                var uploaded = await executor.UploadCertificateFilesToDevice(new[] { Certificate("root.pem", "CERTIFICATE"), Certificate("client.key", "RSA PRIVATE KEY") }, None);
+                string[] files = { Certificate("root.pem", "CERTIFICATE"), Certificate("client.key", "RSA PRIVATE KEY") };
+                var uploaded = await executor.UploadCertificateFilesToDevice(files, None);
                 Assert.True(uploaded.IsSuccess, uploaded.Error);
                 page.OnChangedInit();
                 await Until(() => page.CertificateFilesModel.CertificatesInDevice.Count == 2);
@@ -122,10 +124,13 @@ namespace FMB.Configurator.Tests
                 var listed = rows.Select(row => row.Type + ":" + row.Name + ":" + row.FullPath).ToList();
 
                 bool couldDelete = page.DeleteCertificateFilesAsyncCommand.CanExecute(null);
-                rows[0].IsChecked = true;
+                rows[0].IsChecked = rows[1].IsChecked = true;
+                await page.DownloadCertificateFilesAsyncCommand.ExecuteAsync(null);
+                rows[1].IsChecked = false;
                 bool canDelete = page.DeleteCertificateFilesAsyncCommand.CanExecute(null);
                 await page.DeleteCertificateFilesAsyncCommand.ExecuteAsync(null);
                 var left = await executor.ListExistingCertificateFiles(None);
+                var deletedAgain = await executor.DeleteFilesFromDevice(new[] { "/cert/root.pem" }, None);
                 await ClosePage();
 
                 Assert.Equal(0, empty);
@@ -135,6 +140,13 @@ namespace FMB.Configurator.Tests
                 Assert.Equal(new[] { "client.key" }, rows.Select(row => row.Name));
                 Assert.True(left.IsSuccess, left.Error);
                 Assert.Equal(new[] { "/cert/client.key" }, left.Value.Select(file => file.Path));
+                Assert.Contains("Incorrect return code value. Expected 0, received: 3", deletedAgain.Error);
+                string downloaded = page.CertificateFilesModel.DownloadedCertificateFilesSaveDir;
+                using (var zip = ZipFile.OpenRead(Directory.GetFiles(downloaded, "*.zip").Single()))
+                {
+                    Assert.Equal(files.Select(File.ReadAllText), new[] { "root.pem", "client.key" }.Select(name => new StreamReader(zip.GetEntry(name).Open()).ReadToEnd()));
+                }
+                Directory.Delete(downloaded, true);
             }
         }
 

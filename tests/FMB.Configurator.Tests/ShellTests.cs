@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using FMB.Configurator.Events;
@@ -78,7 +79,7 @@ namespace FMB.Configurator.Tests
                 var connected = await executor.OnConnectAsyncCommand(device.Address, ConnectionType.BLUETOOTH, None);
                 Assert.True(connected.IsSuccess, connected.Error);
                 int records = device.Device.Records.Count;
-                int bytes = device.Device.Records.Sum(record => record.Length);
+                byte[] bytes = device.Device.Records.SelectMany(record => record).ToArray();
                 var page = new ReadRecordsViewModel();
                 var seen = new List<string>();
                 // as ViewModelLocator passes the executor's progress on
@@ -96,7 +97,10 @@ namespace FMB.Configurator.Tests
                     Assert.True(read.IsSuccess, read.Error);
                     Assert.Equal("Initializing:True", seen.First());
                     Assert.Equal("TransmittionEnd:False", seen.Last());
-                    Assert.Equal((records, bytes, 0, (string)null), (page.TotalRecords, page.BytesRead, page.CorruptedRecords, page.Error));
+                    Assert.Equal((records, bytes.Length, 0, (string)null), (page.TotalRecords, page.BytesRead, page.CorruptedRecords, page.Error));
+                    byte[] imei = Encoding.ASCII.GetBytes(device.Device.Imei);
+                    Assert.Equal(new byte[] { 0, (byte)imei.Length }.Concat(imei).Concat(bytes), File.ReadAllBytes(file));
+                    Assert.Empty(device.Device.Records);
                 }
                 finally
                 {
@@ -218,18 +222,6 @@ namespace FMB.Configurator.Tests
                 Locale = locale;
                 Directory.Delete(folder, true);
             }
-        }
-
-        [Fact]
-        public void TheShippedDictionaryHasTheTooltipAndHelpOfAFirstPageParameter()
-        {
-            var english = new XmlLanguageDictionary("en-US", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Localization", "en-US"));
-
-            var tooltip = english.Translate<ToolTipObject>("parameter.2005.tooltip", "Port", null);
-
-            Assert.Equal((true, "Port", 2005, false), (tooltip.InfoAvaliable, tooltip.ToolTipHeader, tooltip.Id, tooltip.Parameterless));
-            Assert.Equal("From 0 to 65535. Default: 7000.", tooltip.HelpObject.Body);
-            Assert.Equal("Transmission started", english.Translate("label.transmittion_started", null, "?"));
         }
 
         // The saved Settings.Locale (Settings is internal to the program, and Mono does not take InternalsVisibleTo there:

@@ -33,7 +33,7 @@ namespace DeviceStandIn
         private YModemReceiver _receiver;
 
         /// <summary>The device model firmware containers name (the container's device id).</summary>
-        public int DeviceId { get; set; } = 920;
+        public int DeviceId { get; } = 920;
 
         /// <summary>The image the bootloader received last.</summary>
         public byte[] FirmwareImage { get; private set; }

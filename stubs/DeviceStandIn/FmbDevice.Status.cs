@@ -48,18 +48,18 @@ namespace DeviceStandIn
         public bool BadCrcReplies { get; set; }
 
         // Internal status (GetStatusData)
-        public ushort StatusProtocolVersion { get; set; } = 0x0102;
-        public ulong StatusFeatures { get; set; } = 0x1F;
+        public ushort StatusProtocolVersion { get; } = 0x0102;
+        public ulong StatusFeatures { get; } = 0x1F;
         private const bool GnssFix = true;
-        public double Latitude { get; set; } = 54.687157;
-        public double Longitude { get; set; } = 25.279652;
+        public double Latitude { get; } = 54.687157;
+        public double Longitude { get; } = 25.279652;
         private const short Altitude = 112;
         private const ushort Speed = 0;
         private const byte Satellites = 9;
-        public uint OperatorCode { get; set; } = 24602;
-        public byte SignalLevel { get; set; } = 4;
-        public string ServerIp { get; set; } = "192.0.2.10";
-        public ushort ServerPort { get; set; } = 7000;
+        public uint OperatorCode { get; } = 24602;
+        public byte SignalLevel { get; } = 4;
+        public string ServerIp { get; } = "192.0.2.10";
+        public ushort ServerPort { get; } = 7000;
         private const bool ServerSocketOpen = true;
         private const uint SentRecords = 1520;
         public uint SentData { get; set; } = 48213;

@@ -62,12 +62,12 @@ namespace DeviceStandIn
 
         partial void AddSecurityHandlers();
 
-        public string Imei { get; set; } = "356307042441013";
+        public string Imei { get; } = "356307042441013";
         public string FirmwareVersion { get; set; } = "03.27.07";
         private const string FirmwareRevision = "Rev_0";
-        public string HwVersion { get; set; } = "FMB920";
-        public string ConfigurationVersion { get; set; } = "1.0";
-        public int SpecId { get; set; } = 1;
+        public string HwVersion { get; } = "FMB920";
+        public string ConfigurationVersion { get; } = "1.0";
+        public int SpecId { get; } = 1;
         /// <summary>The active SIM, from 0 (SIM 1), as cfg_info reports it and the security page reads it.</summary>
         public int ActiveSim { get; set; }
         public string Sim1State { get; set; } = "Ready";

@@ -41,6 +41,9 @@ namespace DeviceStandIn
         /// <summary>When set, the block with this number (0: the one naming the file) is taken once as if a byte of it had changed on the way.</summary>
         public int? CorruptBlockOnce { get; set; }
 
+        /// <summary>When set, the block with this number goes unanswered once, as if it had been lost on the way.</summary>
+        public int? LoseBlockOnce { get; set; }
+
         /// <summary>True while the bootloader takes YModem blocks instead of text lines.</summary>
         public bool InBootloader => _receiver != null;
 
@@ -104,6 +107,11 @@ namespace DeviceStandIn
             byte[] block = ReadExactly(stream, 2 + (first == Stx ? 1024 : 128) + 2);
             int number = block[0];
             var data = CopyRange(block, 2, block.Length - 4);
+            if (LoseBlockOnce == number && !_receiver.EndOfTransmission)
+            {
+                LoseBlockOnce = null;
+                return null;
+            }
             if (CorruptBlockOnce == number && !_receiver.EndOfTransmission)
             {
                 CorruptBlockOnce = null;

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Jalterex.Firmware;
 using Jalterex.Firmware.Configuration;
 using Jalterex.Firmware.Conventions;
 using Jalterex.Firmware.Operations;
@@ -96,6 +98,24 @@ namespace FMB.Configurator.Tests
                 Assert.Equal(blocks, device.Device.ReceivedCommands.Where(c => c.StartsWith("YMODEM:")));
                 Assert.Equal(firmware.Image, device.Device.FirmwareImage);
                 Assert.Equal("03.28.01", device.Device.FirmwareVersion);
+            }
+        }
+
+        [Fact]
+        public async Task BlockLostOnAStreamThatIgnoresCancellationIsSentAgainAndItsAckIsTaken()
+        {
+            using (var device = new StandInDevice())
+            using (var firmware = new FirmwareFile(NewVersion, device.Device.DeviceId, device.Device.SpecId))
+            using (var client = new TcpClient("127.0.0.1", device.Device.Port))
+            {
+                device.Device.LoseBlockOnce = 1;
+                var updater = new FirmwareUpdater(firmware.Configuration, client.GetStream(), DeviceType.Tms);
+
+                Assert.Equal(FirmwareUpdateResultType.Ok, (await updater.Validate(CancellationToken.None)).FirmwareUpdateResultType);
+                var result = await updater.Update(CancellationToken.None);
+
+                Assert.Equal(FirmwareUpdateResultType.Ok, result.FirmwareUpdateResultType);
+                Assert.Equal(firmware.Image, device.Device.FirmwareImage);
             }
         }
 

@@ -16,6 +16,8 @@ namespace Jalterex.Firmware.Connections
         private readonly byte[] _buffer = new byte[1024];
         private readonly System.IO.Stream _stream;
         private int _offset;
+        private Task<int> _read;
+        private int _readOffset;
 
         public Connection(System.IO.Stream stream)
         {
@@ -119,7 +121,10 @@ namespace Jalterex.Firmware.Connections
             var cancellationChecker = new CancellationChecker();
             while (!cancellationToken.IsCancellationRequested)
             {
-                await FillBuffer(cancellationToken);
+                if (!await FillBuffer(cancellationToken))
+                {
+                    return Result.Fail("Failed to read the response");
+                }
 
                 if (_offset < expectedResponse.Length)
                 {
@@ -189,14 +194,26 @@ namespace Jalterex.Firmware.Connections
         {
             try
             {
-                if (_offset >= _buffer.Length)
+                if (_read == null || _read.IsCanceled || _read.IsFaulted)
                 {
-                    _offset = 0;
+                    if (_offset >= _buffer.Length)
+                    {
+                        _offset = 0;
+                    }
+                    _readOffset = _offset;
+                    _read = _stream.ReadAsync(_buffer, _offset, _buffer.Length - _offset, cancellationToken);
                 }
-                var offset = _offset;
-                var i = await _stream.ReadAsync(_buffer, _offset, _buffer.Length - _offset, cancellationToken);
-                _offset = offset + i;
-                return true;
+
+                // A read left behind by a wait that timed out is taken over by the next wait, its bytes moved to the offset.
+                var i = await _read;
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return false;
+                }
+                _read = null;
+                System.Buffer.BlockCopy(_buffer, _readOffset, _buffer, _offset, i);
+                _offset += i;
+                return i > 0;
             }
             catch (Exception ex)
             {

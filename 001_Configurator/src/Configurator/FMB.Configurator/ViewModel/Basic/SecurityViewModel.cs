@@ -664,7 +664,7 @@ namespace FMB.Configurator.Security
                 {
                     Log.Error("Failed");
                     await TaskEx.Delay(30000, cancellationToken)
-                        .ContinueWith(task => Log.Info("Canceled during execution")).ConfigureAwait(false);
+                        .ContinueWith(task => Log.Info("Canceled during execution"));
                     continue;
                 }
 

@@ -169,6 +169,7 @@ namespace FMB.Configurator
 
             if (args.ReadRecordsState == ReadRecordsState.Initializing)
             {
+                LeaveShownPage();
                 CurrentViewModel = ReadRecordsViewModel;
             }
 
@@ -183,6 +184,7 @@ namespace FMB.Configurator
             switch (args.State)
             {
                 case DeviceRebootState.Starting:
+                    LeaveShownPage();
                     CurrentViewModel = RebootViewModel;
                     if (sender is CommandViewModel)
                     {

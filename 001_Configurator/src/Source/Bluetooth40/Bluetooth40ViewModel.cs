@@ -180,7 +180,7 @@ namespace FMB.Configurator.Bluetooth40
         {
             var bluetooth40ContextMenu = ContextMenu.FirstOrDefault(x => x.SubMenus.Contains(sub));
 
-            if (bluetooth40ContextMenu == null)
+            if (bluetooth40ContextMenu == null || Model.SelectedFoundBleDevice?.SelectedBleService?.SelectedBleCharacteristic == null)
             {
                 return;
             }

@@ -295,10 +295,15 @@ namespace FMB.Configurator.AssignableSensors.CustomControl
         /// </param>
         private void UpdateItemsSource(ObservableCollection<AssignableSensor> newCollection)
         {
+            _localIds.CollectionChanged -= LocalIds_CollectionChanged;
             _localIds = newCollection;
 
-            _localIds.CollectionChanged -= LocalIds_CollectionChanged;
             _localIds.CollectionChanged += LocalIds_CollectionChanged;
+
+            if (ComboBoxElement != null)
+            {
+                ComboBoxElement.ItemsSource = _localIds;
+            }
         }
 
         /// <summary>
@@ -320,7 +325,7 @@ namespace FMB.Configurator.AssignableSensors.CustomControl
                         var newAssignableSensor = newItem as AssignableSensor;
 
                         // Only if occuring array element of type AssignableSensor
-                        if (newAssignableSensor != null)
+                        if (newAssignableSensor != null && ComboBoxElement != null)
                         {
                             // Save assignable sensor value in this moment
                             var value = ComboBoxElement.Text;

@@ -29,6 +29,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             DependencyProperty.Register("DefaultString", typeof(string), typeof(ToolTipControl), new PropertyMetadata(null));
 
         private HelpObject _helpObject;
+        private Window _keyUpWindow;
         private Border _mainBorderElement;
         private TextBlock _headerTextBlockElement;
         private TextBlock _idTextBlockElement;
@@ -166,6 +167,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             if (currentWin != null)
             {
                 Keyboard.AddKeyUpHandler(currentWin, OnKeyUp);
+                _keyUpWindow = currentWin;
             }
         }
 
@@ -177,7 +179,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
 
         private void ToolTipControl_Closed(object sender, RoutedEventArgs e)
         {
-            var currentWin = (Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive));
+            var currentWin = _keyUpWindow;
             if (currentWin != null)
             {
                 Keyboard.RemoveKeyUpHandler(currentWin, OnKeyUp);
@@ -199,6 +201,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
 
         private void UpdateControls(ToolTipObject toolTipObject, bool shouldHideControlId)
         {
+            _helpObject = null;
             if (toolTipObject == null)
             {
                 MainBorderElement.Visibility = Visibility.Hidden;

@@ -53,7 +53,7 @@ namespace FMB.Configurator.Converters.Helpers
             int maxSizeValue = expendMegaBytes ? 2 : 3;
             for (int i = 0; i < sizes.Length; i++)
             {
-                if (Bytes <= Math.Pow(1024, i + 1))
+                if (Bytes < Math.Pow(1024, i + 1))
                 {
                     double num = Bytes / (Math.Pow(1024, i));
                     if (i < maxSizeValue)

@@ -59,8 +59,9 @@ namespace FMB.Configurator
                                 LanguageDictionary.RegisterFallbackDictionary(new XmlLanguageDictionary(localizationCulture, folder));
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            Log.Error("Failed to load localization from " + folder, ex);
                         }
                     }
                 }

@@ -60,7 +60,15 @@ namespace UI.Core.Factory
         public void Clear()
         {
             DynamicProperties.Clear();
+            _dependencies.Clear();
             _loadedFromDevice = false;
+        }
+
+        // Controls that name the same min or max parameter each follow it.
+        private void AddDependency(int parameterId, Action<object> dependency)
+        {
+            _dependencies.TryGetValue(parameterId, out var dependencies);
+            _dependencies[parameterId] = dependencies + dependency;
         }
 
         /// <summary>
@@ -136,12 +144,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (byte)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (byte)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x =>
+                                AddDependency(uiControl.MaxId, x =>
                                     {
                                         var max = (byte) uiControl.Max;
                                         item.MaxValue = max > 0 && max < (byte) x ? max : (byte) x;
@@ -167,12 +175,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (short)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (short)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x =>
+                                AddDependency(uiControl.MaxId, x =>
                                     {
                                         var max = (short)uiControl.Max;
                                         item.MaxValue = max > 0 && max < (short) x ? max : (short) x;
@@ -198,12 +206,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (ushort)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (ushort)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x =>
+                                AddDependency(uiControl.MaxId, x =>
                                 {
                                     var max = (ushort)uiControl.Max;
                                     item.MaxValue = max > 0 && max < (ushort)x ? max : (ushort)x;
@@ -229,12 +237,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (int)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (int)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x =>
+                                AddDependency(uiControl.MaxId, x =>
                                 {
                                     var max = (int)uiControl.Max;
                                     item.MaxValue = max > 0 && max < (int)x ? max : (int)x;
@@ -260,12 +268,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (uint)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (uint)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x =>
+                                AddDependency(uiControl.MaxId, x =>
                                 {
                                     var max = (uint)uiControl.Max;
                                     item.MaxValue = max > 0 && max < (uint)x ? max : (uint)x;
@@ -291,12 +299,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (long)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (long)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x =>
+                                AddDependency(uiControl.MaxId, x =>
                                 {
                                     var max = (long)uiControl.Max;
                                     item.MaxValue = max > 0 && max < (long)x ? max : (long)x;
@@ -323,12 +331,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (ulong)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (ulong)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x =>
+                                AddDependency(uiControl.MaxId, x =>
                                 {
                                     var max = (ulong)uiControl.Max;
                                     item.MaxValue = max > 0 && max < (ulong)x ? max : (ulong)x;
@@ -354,12 +362,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (float)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (float)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x => item.MaxValue = (float)x);
+                                AddDependency(uiControl.MaxId, x => item.MaxValue = (float)x);
                             }
 
                             Messenger.Instance.Register(item, x => x.Value, uiControl.ParameterId);
@@ -381,12 +389,12 @@ namespace UI.Core.Factory
 
                             if (uiControl.MinId != 0)
                             {
-                                _dependencies.Add(uiControl.MinId, x => item.MinValue = (double)x);
+                                AddDependency(uiControl.MinId, x => item.MinValue = (double)x);
                             }
 
                             if (uiControl.MaxId != 0)
                             {
-                                _dependencies.Add(uiControl.MaxId, x => item.MaxValue = (double)x);
+                                AddDependency(uiControl.MaxId, x => item.MaxValue = (double)x);
                             }
 
                             Messenger.Instance.Register(item, x => x.Value, uiControl.ParameterId);

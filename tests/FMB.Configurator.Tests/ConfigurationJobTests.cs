@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using FMB.Configurator.Command;
@@ -9,6 +10,7 @@ using FMB.Configurator.Utils;
 using SerialPortWrapper;
 using UI.Core;
 using UI.Core.Communication.Events;
+using UI.Core.Communication.Responses;
 using UI.Core.Config;
 using UI.Core.Device;
 using UI.Core.EventMessenger;
@@ -59,6 +61,21 @@ namespace FMB.Configurator.Tests
                 Assert.Equal("3000", device.Device.Parameters[103]);
                 Assert.Contains("cfg_setparam:2005:7001;103:3001", device.Device.ReceivedCommands);
             }
+        }
+
+        [Fact]
+        public async Task RepliesOutsideTheExpectedFormsFailAndACountLineBeforeTheClosingTagIsNoEntry()
+        {
+            using (var device = Device())
+            {
+                device.Device.Keyword = "fleet01";
+                var executor = await ConnectExecutor(device);
+                Assert.Equal("Invalid configuration response", (await executor.OnReadConfigurationAsyncCommand(None)).Error);
+            }
+            var dump = new ReadConfigurationResponse(Encoding.ASCII.GetBytes("<ECHO>:01\r01 readcfg\rcfg_info:count:2\r102:1\r103:45\rcfg_count:2\r<read_cfg>"));
+            Assert.Equal(new[] { "102:1", "103:45" }, dump.GetResponseValues().Value.Select(x => x.ToString()));
+            var error = Encoding.ASCII.GetBytes("<ERROR>:unknown command\r");
+            Assert.False(new SetParametersResponse(error).GetResponseValues().HasValue || new StoreConfigurationResponse(error).GetResponseValues().HasValue);
         }
 
         internal static StandInDevice Device()

@@ -34,7 +34,7 @@ namespace UI.Core.Communication.Responses
             }
 
             var colonIndex = ResponseText.LastIndexOf(':');
-            var carriageReturnIndex = ResponseText.IndexOf('\r', colonIndex);
+            var carriageReturnIndex = colonIndex < 0 ? -1 : ResponseText.IndexOf('\r', colonIndex);
             if (carriageReturnIndex <= colonIndex)
             {
                 return (List<ResponseValue>)null;
@@ -57,7 +57,7 @@ namespace UI.Core.Communication.Responses
             foreach (var line in lines)
             {
                 var keyValueColonIndex = line.IndexOf(':', 0);
-                if (keyValueColonIndex < 1)
+                if (keyValueColonIndex < 1 || !int.TryParse(line.Substring(0, keyValueColonIndex), out _))
                 {
                     continue;
                 }

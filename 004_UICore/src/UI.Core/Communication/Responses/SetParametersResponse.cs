@@ -16,6 +16,10 @@ namespace UI.Core.Communication.Responses
         {
             var regex = new Regex(ResponseRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);
             var match = regex.Match(ResponseText);
+            if (!match.Success)
+            {
+                return (List<ResponseValue>)null;
+            }
 
             var values = new List<ResponseValue>();
             var openTag = match.Groups["open"].Value;

@@ -34,6 +34,19 @@ namespace FMB.Configurator.Tests
         }
 
         [Fact]
+        public async Task DeviceInfoIsReadWhateverTheFormOfTheFirmwareVersion()
+        {
+            using (var device = new StandInDevice())
+            {
+                device.Device.FirmwareVersion = "03.27.07b";
+                var result = await new BlueToothManager().GetDeviceInfoFromPort(device.Address, CancellationToken.None);
+
+                Assert.True(result.IsSuccess, result.Error);
+                Assert.Equal("03.27.07b", result.Value.FirmwareVersion);
+            }
+        }
+
+        [Fact]
         public async Task SilentDeviceFailsWithinTheTimeout()
         {
             using (var device = new StandInDevice())

@@ -123,8 +123,7 @@ namespace UI.Core.Communication
 
         public bool SupportStatusesAndKeyWord(string version)
         {
-            var deviceVersion = new System.Version(version);
-            return deviceVersion >= SupportStatusVersion;
+            return System.Version.TryParse(version, out var deviceVersion) && deviceVersion >= SupportStatusVersion;
         }
     }
 }

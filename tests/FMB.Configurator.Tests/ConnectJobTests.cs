@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using FMB.Configurator.ConfiguratorWizard;
 using FMB.Configurator.ConnectedDeviceStatus;
+using SerialPortWrapper;
 using UI.Core;
 using UI.Core.Communication.Events;
 using UI.Core.Conventions;
@@ -36,6 +37,7 @@ namespace FMB.Configurator.Tests
             string known = Environment.GetEnvironmentVariable("FMB_BLUETOOTH_DEVICES");
             var failures = new List<string>();
             var keywords = new Queue<string>(new[] { "fleet02", "fleet01" });
+            int scans = 0;
             using (var device = new StandInDevice())
             using (var unsupported = new StandInDevice())
             {
@@ -52,9 +54,12 @@ namespace FMB.Configurator.Tests
                         Messenger.Instance.Subscribe<CallbackNotificationEventArgs>(GetType(), n => n.PositiveCallback(keywords.Dequeue()));
                         var started = new ConfiguratorWizardViewModel();
                         ResourceLocator.Find<BluetoothDiscoveringService>(nameof(BluetoothDiscoveringService));
+                        Messenger.Instance.Subscribe<DiscoveringEventArgs>(GetType(), d => scans += d.ConnectionType == ConnectionType.BLUETOOTH && d.DiscoveringState == DiscoveringState.Running ? 1 : 0);
+                        Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Run));
                         Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Run));
                         return started;
                     });
+                    Assert.Equal(1, scans);
 
                     await Until(() => wizard.Devices.Count == 2);
                     MessengerThread.Run(() => Messenger.Instance.Send(new DiscoveringServiceStateEventArgs(DiscoveringServiceState.Stop)));
@@ -101,7 +106,7 @@ namespace FMB.Configurator.Tests
                 }
                 finally
                 {
-                    MessengerThread.Run(() => Messenger.Instance.UnSubscribe<CallbackNotificationEventArgs>(GetType()));
+                    MessengerThread.Run(() => { Messenger.Instance.UnSubscribe<CallbackNotificationEventArgs>(GetType()); Messenger.Instance.UnSubscribe<DiscoveringEventArgs>(GetType()); });
                     Environment.SetEnvironmentVariable("FMB_BLUETOOTH_DEVICES", known);
                 }
             }

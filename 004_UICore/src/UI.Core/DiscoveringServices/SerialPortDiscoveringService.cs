@@ -25,6 +25,7 @@ namespace UI.Core.DiscoveringServices
         private bool _invalidPort;
         private bool _okPort;
         private Queue<string> _discoveredPorts;
+        private Task _discovering;
 
         public SerialPortDiscoveringService()
         {
@@ -91,7 +92,10 @@ namespace UI.Core.DiscoveringServices
             {
                 case DiscoveringServiceState.Run:
                     _running = true;
-                    InfiniteDiscovering();
+                    if (_discovering == null || _discovering.IsCompleted)
+                    {
+                        _discovering = InfiniteDiscovering();
+                    }
                     break;
                 case DiscoveringServiceState.Stop:
                     _running = false;
@@ -163,8 +167,9 @@ namespace UI.Core.DiscoveringServices
                     var wmiQuery = String.Format(@"SELECT * FROM Win32_PnPEntity WHERE ClassGuid='{0}' AND DeviceID LIKE '{1}%'", DefaultClassGuid, searchPattern.Replace("'", "\\'"));
 
                     using (var searcher = new System.Management.ManagementObjectSearcher(@"root\CIMV2", wmiQuery))
+                    using (var found = searcher.Get())
                     {
-                        foreach (System.Management.ManagementObject queryObj in searcher.Get())
+                        foreach (System.Management.ManagementObject queryObj in found)
                         {
                             var caption = queryObj["Caption"].ToString();
 
@@ -180,6 +185,7 @@ namespace UI.Core.DiscoveringServices
                                     availablePorts.Enqueue(portName);
                                 }
                             }
+                            queryObj.Dispose();
                         }
 
                         osPortsQueried = true;

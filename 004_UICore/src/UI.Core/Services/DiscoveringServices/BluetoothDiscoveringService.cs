@@ -16,6 +16,7 @@ namespace UI.Core.DiscoveringServices
         private readonly BluetoothComponent _component;
         private readonly List<string> _activeAddresses = new List<string>();
         private bool _running;
+        private Task _discovering;
         private bool _invalidPort;
         private bool _okPort;
 
@@ -70,7 +71,11 @@ namespace UI.Core.DiscoveringServices
             {
                 case DiscoveringServiceState.Run:
                     _running = true;
-                    InfiniteDiscovering();
+                    if (_discovering == null || _discovering.IsCompleted)
+                    {
+                        _discovering = InfiniteDiscovering();
+                        _discovering.ContinueWith(t => Log.Error(nameof(InfiniteDiscovering), t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                    }
                     break;
                 case DiscoveringServiceState.Stop:
                     _running = false;

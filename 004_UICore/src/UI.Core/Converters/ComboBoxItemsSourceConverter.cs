@@ -36,8 +36,8 @@ namespace UI.Core.Converters
                 index++;
                 if (communicationDriver != null)
                 {
-                    string key = communicationDriver.GetType().GetProperty("Id").GetValue(communicationDriver, null).ToString();
-                    string val = communicationDriver.GetType().GetProperty("Value").GetValue(communicationDriver, null).ToString();
+                    string key = communicationDriver.GetType().GetProperty("Id").GetValue(communicationDriver, null)?.ToString();
+                    string val = communicationDriver.GetType().GetProperty("Value").GetValue(communicationDriver, null)?.ToString();
 
                     if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(val))
                     {

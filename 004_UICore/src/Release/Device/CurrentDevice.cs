@@ -109,6 +109,8 @@ namespace UI.Core.Device
             FmType = configuration.FmType;
             Imei = string.Empty;
             ConfigurationVersion = configuration.SoftwareVersion;
+            FirmwareVersion = string.Empty;
+            FirmwareRevision = string.Empty;
             ActiveSim = 1;
             Sim1Status = null;
             Sim2Status = null;
@@ -119,8 +121,11 @@ namespace UI.Core.Device
             SupportStatuses = false;
             ConfigurationSecured = false;
             KeywordSupported = false;
+            Keyword = string.Empty;
             ActiveSimLockEnabled = false;
             ReadRecordsEnabled = false;
+            AvailableFeatures = new FeatureCollection();
+            AvailableFeatures.EnableAll();
             Authorized = false;
             Key = configuration.Key;
             ConfigurationIdentity = configuration.Identity;

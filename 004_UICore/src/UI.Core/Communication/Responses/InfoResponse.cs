@@ -55,7 +55,7 @@ namespace UI.Core.Communication.Responses
             foreach (var row in rows)
             {
 
-                if (row.Length < RowStart.Length)
+                if (!row.StartsWith(RowStart, System.StringComparison.Ordinal))
                 {
                     continue;
                 }

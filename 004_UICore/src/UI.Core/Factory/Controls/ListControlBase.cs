@@ -13,7 +13,7 @@ namespace UI.Core.Factory.Controls
         protected ListControlBase()
         {
             _notifyValuesPropertyChanged = (sender, e) => Update();
-            Values = new ObservableCollection<T>();
+            _values = new ObservableCollection<T>();
             _values.CollectionChanged += Values_CollectionChanged;
         }
 

@@ -139,7 +139,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
                     }
 
                 default:
-                    return Result.Fail<DownloadItem>($"Unexpected return code was received. Code ID - {commandId}, command ID - 0x0029");
+                    return Result.Fail<DownloadItem>($"Unexpected return code was received. Code ID - {returnCode}, command ID - 0x0029");
             }
             #endregion
         }

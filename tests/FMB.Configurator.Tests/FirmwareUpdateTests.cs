@@ -119,6 +119,23 @@ namespace FMB.Configurator.Tests
             }
         }
 
+        [Fact]
+        public async Task AnUpdateThatCannotStartLeavesTheLinkToTheNextCall()
+        {
+            using (var device = new StandInDevice())
+            using (var firmware = new FirmwareFile(NewVersion, device.Device.DeviceId, device.Device.SpecId))
+            {
+                var executor = await Connect(device);
+                firmware.Configuration.CurrentFirmwareVersion = null; // the device's version not read yet
+
+                await Assert.ThrowsAnyAsync<ArgumentException>(() => executor.OnUpdateFirmwareAsyncCommand(firmware.Configuration, CancellationToken.None));
+                var info = executor.OnGetDeviceInfo(CancellationToken.None);
+
+                Assert.Same(info, await Task.WhenAny(info, Task.Delay(10000)));
+                Assert.True(info.Result.IsSuccess, info.Result.Error);
+            }
+        }
+
         private static async Task<CommandExecutor> Connect(StandInDevice device)
         {
             MessengerThread.Run(() => { }); // the Messenger the executor reports progress to, started as App.OnStartup does

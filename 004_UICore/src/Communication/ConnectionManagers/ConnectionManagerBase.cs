@@ -17,9 +17,10 @@ namespace UI.Core.Communication.ConnectionManagers
         public async Task<FirmwareUpdateResult> DownloadFirmware(FirmwareConfiguration firmwareConfiguration, CancellationToken cancellationToken)
         {
             await _semaphore.WaitAsync().ConfigureAwait(false);
-            var firmwareUpdater = new FirmwareUpdater(firmwareConfiguration, Link.Stream, DeviceType.Tms);
+            FirmwareUpdater firmwareUpdater = null;
             try
             {
+                firmwareUpdater = new FirmwareUpdater(firmwareConfiguration, Link.Stream, DeviceType.Tms);
                 firmwareUpdater.OnTransmissionStateChanged += OnTransmissionStateChanged;
                 var updateResult = await firmwareUpdater.Validate(cancellationToken).ConfigureAwait(false);
                 if (updateResult.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
@@ -31,7 +32,10 @@ namespace UI.Core.Communication.ConnectionManagers
             }
             finally
             {
-                firmwareUpdater.OnTransmissionStateChanged -= OnTransmissionStateChanged;
+                if (firmwareUpdater != null)
+                {
+                    firmwareUpdater.OnTransmissionStateChanged -= OnTransmissionStateChanged;
+                }
                 _semaphore.Release();
             }
         }

@@ -81,6 +81,9 @@ namespace DeviceStandIn
         /// <summary>When true the device reads (and logs) what the host sends but never answers.</summary>
         public bool Silent { get; set; }
 
+        /// <summary>A text command (its name) the device carries out but never answers.</summary>
+        public string Unanswered { get; set; }
+
         /// <summary>Debug log lines on/off (cfg_log_off / cfg_log_on). The stand-in never emits log lines.</summary>
         public bool LogEnabled { get; private set; } = true;
 
@@ -238,7 +241,7 @@ namespace DeviceStandIn
             string name = colon < 0 ? line : line.Substring(0, colon);
             string args = colon < 0 ? string.Empty : line.Substring(colon + 1);
             string reply = _textHandlers.TryGetValue(name.Trim(), out var handler) ? handler(args) : "<ERROR>:unknown command\r";
-            return reply == null ? null : Encoding.ASCII.GetBytes(reply);
+            return reply == null || name.Trim() == Unanswered ? null : Encoding.ASCII.GetBytes(reply);
         }
 
         private byte[] HandleFrame(Stream stream)

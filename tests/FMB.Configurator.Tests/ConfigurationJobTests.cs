@@ -9,6 +9,7 @@ using FMB.Configurator.Command;
 using FMB.Configurator.Utils;
 using SerialPortWrapper;
 using UI.Core;
+using UI.Core.Communication.ConnectionManagers;
 using UI.Core.Communication.Events;
 using UI.Core.Communication.Responses;
 using UI.Core.Config;
@@ -76,6 +77,35 @@ namespace FMB.Configurator.Tests
             Assert.Equal(new[] { "102:1", "103:45" }, dump.GetResponseValues().Value.Select(x => x.ToString()));
             var error = Encoding.ASCII.GetBytes("<ERROR>:unknown command\r");
             Assert.False(new SetParametersResponse(error).GetResponseValues().HasValue || new StoreConfigurationResponse(error).GetResponseValues().HasValue);
+        }
+
+        [Fact]
+        public async Task ResetToDefaultFailsWithinTheTimeoutWhenTheDeviceDoesNotAnswerTheStore()
+        {
+            using (var device = Device())
+            {
+                var executor = await ConnectExecutor(device);
+                device.Device.Unanswered = "cfg_store";
+
+                var reset = executor.OnResetToDefaultAsyncCommand(None);
+
+                Assert.Same(reset, await Task.WhenAny(reset, Task.Delay(45000)));
+                Assert.True(reset.Result.IsFailure);
+            }
+        }
+
+        [Fact]
+        public async Task SetParametersFailsWithTheSetParametersAnswerWhenTheDeviceSetsFewer()
+        {
+            using (var device = Device())
+            {
+                var manager = new BlueToothManager();
+                Assert.True((await manager.Connect(device.Address, None)).IsSuccess);
+
+                var set = await manager.SetParametersAsync(new Dictionary<int, object> { [2005] = 7001, [103] = 3001 }, None);
+
+                Assert.Equal("SETPARAM_RESULT does not match", set.Error);
+            }
         }
 
         internal static StandInDevice Device()

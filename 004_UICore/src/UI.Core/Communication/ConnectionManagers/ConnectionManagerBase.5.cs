@@ -188,10 +188,10 @@ namespace UI.Core.Communication.ConnectionManagers
                                 Timeout,
                                 "Failed to get response",
                                 cancellationToken), "Failed to get response"))
-                        .OnSuccess(response => response as IResponseCount)
-                        .OnSuccess(response => response.ParameterCount).ConfigureAwait(false);
+                        .OnSuccess(response => ReadResponsePacket(response))
+                        .Ensure(count => count == command.ParameterCount, "SETPARAM_RESULT does not match").ConfigureAwait(false);
 
-                    if (result.IsFailure || result.Value != command.ParameterCount)
+                    if (result.IsFailure)
                     {
                         Log.Error(result.Error);
                         return Result.Fail(result.Error);

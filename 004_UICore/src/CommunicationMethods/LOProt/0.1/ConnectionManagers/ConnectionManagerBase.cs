@@ -115,7 +115,8 @@ namespace UI.Core.Communication.ConnectionManagers
                                                   )
                                                   .Ensure(r => r.ResponseText.StartsWith("<ok>"), "Reset failed")
                                                   .OnSuccess(response => Link.WriteAsync(storeConfigurationCommand, cancellationToken))
-                                                  .OnSuccess(() => Link.ReadAsync(cancellationToken, new byte[] { 13 }).ToResult("Failed get responce"))
+                                                  .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }),
+                                                                                                             Timeout, "Timeout", cancellationToken).ToResult("Failed get responce"))
                                                   .OnSuccess(GetDeviceIMEI)
                                                   .Ensure(r => r == 0, "Save command failed")
                                                   .ConfigureAwait(false);

@@ -51,6 +51,24 @@ namespace FMB.Configurator.Tests
         }
 
         [Fact]
+        public async Task APacketMissedPastTheFirst255IsSentAgainAtTheNextAck()
+        {
+            using (var device = new StandInDevice())
+            {
+                var executor = await Connect(device);
+                string file = Certificate("device.pem.crt", "CERTIFICATE", 66000); // 264 packets of 250 bytes
+                device.Device.LosePacketOnce = 258;
+
+                var uploaded = await executor.UploadCertificateFilesToDevice(new[] { file }, None);
+
+                Assert.True(uploaded.IsSuccess, uploaded.Error);
+                Assert.Equal(File.ReadAllBytes(file), device.Device.Files["/cert/device.pem.crt"]);
+                var packets = device.Device.ReceivedCommands.Where(c => c.StartsWith("FMBX:002A:")).Select(c => Convert.ToInt32(c.Substring(10, 8), 16));
+                Assert.Equal(new[] { 259, 260, 258, 261 }, packets.SkipWhile(n => n != 259).Take(4));
+            }
+        }
+
+        [Fact]
         public async Task DumpFilesAreSavedCompleteWithALostChunkAskedAgain()
         {
             using (var device = new StandInDevice())

@@ -94,7 +94,7 @@ namespace UI.Core.Communication.ConnectionManagers
             CancellationToken cancellationToken)
         {
             int offset = 0;
-            byte expectedAckNack = uploadInfo.NumberOfPacketsBeforeAck;
+            int expectedAckNack = uploadInfo.NumberOfPacketsBeforeAck;
 
             // Send packets with data, expecting ACK/NACK in return
             for (int packetNumber = 1; packetNumber <= uploadInfo.ExpectedDataPackets; packetNumber++)

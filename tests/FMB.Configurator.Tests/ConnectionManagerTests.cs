@@ -47,6 +47,22 @@ namespace FMB.Configurator.Tests
         }
 
         [Fact]
+        public async Task LegacyFileRequestsAreWrittenBeforeTheirRepliesAreRead()
+        {
+            using (var device = new StandInDevice())
+            {
+                var manager = new BlueToothManager();
+                Assert.True((await manager.Connect(device.Address, CancellationToken.None)).IsSuccess);
+
+                await manager.GetDumpFilesStructureLegacy(CancellationToken.None);
+                await manager.ListExistingCertificateFilesLegacy(CancellationToken.None);
+                await manager.NotifyDeviceWithUploadingLegacy("device.pem.crt", CancellationToken.None);
+
+                Assert.Equal(new[] { "005C", "005E", "0028" }, device.Device.ReceivedCommands.Where(c => c.StartsWith("FMBX:")).Select(c => c.Substring(5, 4)));
+            }
+        }
+
+        [Fact]
         public async Task SilentDeviceFailsWithinTheTimeout()
         {
             using (var device = new StandInDevice())

@@ -81,8 +81,7 @@ namespace UI.Core.Communication.ConnectionManagers {
 
         private async Task<Result> ExecuteAdvancedCommandWithoutReading(AdvancedCommand.CommandId commandId, byte[] payloadBytes, CancellationToken cancellationToken) {
             byte protocolId = (byte)commandId;
-            await this.AdvancedWrite(protocolId, payloadBytes, cancellationToken);
-            return Result.Ok();
+            return await this.AdvancedWrite(protocolId, payloadBytes, cancellationToken);
         }
 
         private Task<Result> AdvancedWrite(byte commandId, byte[] payloadBytes, CancellationToken cancellationToken)
@@ -306,7 +305,7 @@ namespace UI.Core.Communication.ConnectionManagers {
     public abstract partial class ConnectionManagerBase {
         public async Task<Result<FileDumpStructure>> GetDumpFilesStructureLegacy(CancellationToken cancellationToken) {
             RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.GetDumpFileStructure);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, cancellationToken);
 
             return response.OnSuccess(
                 dumpResponse => {
@@ -330,7 +329,7 @@ namespace UI.Core.Communication.ConnectionManagers {
     public abstract partial class ConnectionManagerBase {
         public async Task<Result<List<CertificateInDeviceInfo>>> ListExistingCertificateFilesLegacy(CancellationToken cancellationToken) {
             RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.ListOfAllCertificateOrKeyFiles);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, cancellationToken);
 
             return response.OnSuccess(
                 certificateFileDump => {
@@ -342,7 +341,7 @@ namespace UI.Core.Communication.ConnectionManagers {
 
         public async Task<Result<FileUploadInfo>> NotifyDeviceWithUploadingLegacy(string filePath, CancellationToken cancellationToken) {
             RequestAdvancedCommand command = new RequestAdvancedCommand(AdvancedCommand.CommandId.FileManagementRequest, filePath);
-            Result<AdvancedResponse> response = await this.AdvancedReadInternal(command, cancellationToken);
+            Result<AdvancedResponse> response = await this.AdvancedSendInternal(command, cancellationToken);
             return response.OnSuccess(fileUploadResponse => fileUploadResponse.ToFileUploadResult());
         }
     }

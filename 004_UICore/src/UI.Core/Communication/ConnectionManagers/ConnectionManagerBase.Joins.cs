@@ -46,7 +46,7 @@ namespace UI.Core.Communication.ConnectionManagers
         private Task<Result> DisconnectDevice() => Link.CloseConnection();
 
         // Files: the interface names of the pieces that speak the file-management protocol as the parsers read it; the copies
-        // renamed …Legacy read without writing, close the link after a transfer or leave the device's reply unread.
+        // renamed …Legacy send other requests, close the link after a transfer or leave the device's reply unread.
         public Task<Result<List<CertificateInDeviceInfo>>> ListExistingCertificateFiles(CancellationToken cancellationToken) => CertificateExistanceInDeviceAsync(cancellationToken);
 
         public Task<Result<FileUploadInfo>> NotifyDeviceWithUploading(string filePath, CancellationToken cancellationToken) => UploadFile(filePath, cancellationToken);

@@ -115,6 +115,7 @@ namespace FMB.Configurator.Tests
                 var expected = sensor.Services.SelectMany(service => new object[] { (ushort)4, service.Key }
                     .Concat(service.Value.SelectMany(c => new object[] { (ushort)6, c.Uuid, (ushort)7, c.Properties })));
                 Assert.Equal(expected, services.Value.SelectMany(x => new[] { x.Key, x.Value }));
+                Assert.Equal("Invalid command", (await new BlueToothManager().BleServicesRead(new byte[0], None)).Error);
             }
         }
 

@@ -85,13 +85,17 @@ namespace UI.Core.Communication.ConnectionManagers
 				List<ResponseValue> responseValues = new List<ResponseValue>();
 				for (int page = 0; page < pagesTotal.Value; page++)
 				{
-					await AdvancedReadInternal(command.Value, cancellationToken)
+					Result pageResult = await AdvancedReadInternal(command.Value, cancellationToken)
 						.OnSuccess((AdvancedResponse response) => Result.Ok(new UI.Core.Communication.Responses.AdvancedResponses.Parsers.BleDevicesParser(response).GetValue()))
 						.OnSuccess(delegate(List<ResponseValue> values)
 						{
 							responseValues.AddRange(values);
 						})
 						.ConfigureAwait(false);
+					if (pageResult.IsFailure)
+					{
+						return Result.Fail<List<ResponseValue>>(pageResult.Error);
+					}
 				}
 				return Result.Ok(responseValues);
 			}
@@ -107,6 +111,10 @@ namespace UI.Core.Communication.ConnectionManagers
 			try
 			{
 				Result<AdvancedCommand> command = BleServicesCommandFactory.Create(address).ToResult("Invalid command");
+				if (command.IsFailure)
+				{
+					return Result.Fail<List<ResponseValue>>(command.Error);
+				}
 				Result<int> pagesTotal = await Link.WriteAsync(command.Value, cancellationToken)
 					.OnSuccess(() => AdvancedReadInternal(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack, cancellationToken))
 					.OnSuccess((Func<AdvancedResponse, Result<int>>)((AdvancedResponse response) => ToAckResponsesCount(response)))
@@ -119,12 +127,16 @@ namespace UI.Core.Communication.ConnectionManagers
 				List<ResponseValue> responseValues = new List<ResponseValue>();
 				for (int page = 0; page < pagesTotal.Value; page++)
 				{
-					await AdvancedReadInternal(command.Value, cancellationToken).OnSuccess(delegate(AdvancedResponse response)
+					Result pageResult = await AdvancedReadInternal(command.Value, cancellationToken).OnSuccess(delegate(AdvancedResponse response)
 					{
 						List<ResponseValue> value = new UI.Core.Communication.Responses.AdvancedResponses.Parsers.BleServicesParser(response).GetValue();
 						responseValues.AddRange(value);
 					})
 						.ConfigureAwait(false);
+					if (pageResult.IsFailure)
+					{
+						return Result.Fail<List<ResponseValue>>(pageResult.Error);
+					}
 				}
 				return Result.Ok(responseValues);
 			}

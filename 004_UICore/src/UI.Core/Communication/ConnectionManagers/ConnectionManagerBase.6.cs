@@ -59,9 +59,11 @@ namespace UI.Core.Communication.ConnectionManagers
 
                     Func<AdvancedResponse, Result<List<ResponseValue>>> responseConverter =
                         response => ResponseValuesHelper.ConvertBytesIntoResponseValues(new List<byte>(response.Payload));
-                    await readBlockResult.OnSuccess(responseConverter)
+                    Result<List<ResponseValue>> blockResult = await readBlockResult.OnSuccess(responseConverter)
                         .OnSuccess(x => responseValues.AddRange(x))
                         .ConfigureAwait(false);
+                    if (blockResult.IsFailure)
+                        return Result.Fail<List<ResponseValue>>(blockResult.Error);
                 }
 
                 return Result.Ok(responseValues);

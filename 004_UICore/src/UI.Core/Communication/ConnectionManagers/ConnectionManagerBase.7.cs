@@ -46,8 +46,12 @@ namespace UI.Core.Communication.ConnectionManagers
                 var responseValues = new List<ResponseValue>();
                 for (var i = 0; i < commandResult.Value; i++)
                 {
-                    await this.AdvancedReadInternal(command.Value, cancellationToken)
+                    var readResult = await this.AdvancedReadInternal(command.Value, cancellationToken)
                               .OnSuccess(response => responseValues.Add(new ResponseValue(response.ResponseResult, response.ResponseData))).ConfigureAwait(false);
+                    if (readResult.IsFailure)
+                    {
+                        return Result.Fail<List<ResponseValue>>(readResult.Error);
+                    }
                 }
 
                 return Result.Ok(responseValues);
@@ -87,7 +91,11 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 Result<ResponseBase> resultResponse;
                 var response = new StringBuilder();
-                await this.Link.WriteAsync(EnableLogCommand.Default, cancellationToken).ConfigureAwait(false);
+                var enableLogResult = await this.Link.WriteAsync(EnableLogCommand.Default, cancellationToken).ConfigureAwait(false);
+                if (enableLogResult.IsFailure)
+                {
+                    return Result.Fail<StringBuilder>(enableLogResult.Error);
+                }
                 using (var capturingCancellationSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
                 {
                     capturingCancellationSource.CancelAfter(logCaptureTimeout);

@@ -48,7 +48,11 @@ namespace UI.Core.Communication.ConnectionManagers
                 for (int i = 0; i < expectedPackets; i++)
                 {
                     Task<Result<AdvancedResponse>> commandResult = AdvancedReadInternal(command.Value, cancellationToken);
-                    await commandResult.OnSuccess(response => responses.Add(response)).ConfigureAwait(false);
+                    var packetResult = await commandResult.OnSuccess(response => responses.Add(response)).ConfigureAwait(false);
+                    if (packetResult.IsFailure)
+                    {
+                        return Result.Fail<List<AccResult>>(packetResult.Error);
+                    }
                 }
                 return new AccResultParser(responses).GetValue();
             }

@@ -99,8 +99,9 @@ namespace UI.Core.Communication.ConnectionManagers
             for (var packet = 0; packet < expectedPackets; packet++)
             {
                 var response = await AdvancedReadInternal(command, cancellationToken).ConfigureAwait(false);
-                if (response.IsSuccess)
-                    responses.Add(response.Value);
+                if (response.IsFailure)
+                    return Result.Fail<List<AdvancedResponse>>(response.Error);
+                responses.Add(response.Value);
             }
 
             return Result.Ok(responses);

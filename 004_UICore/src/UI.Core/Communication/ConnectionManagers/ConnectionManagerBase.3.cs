@@ -205,20 +205,13 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private async Task<Result<DownloadItem>> GetDownloadItemLegacy(AdvancedCommand downloadCommand, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses)
         {
-            var downloadedFileAdvancedResponse = await this.Link.Send(downloadCommand.Bytes, TimeSpan.FromSeconds(3), cancellationToken, shouldReceiveAdditionalResponses);
+            var expectedResponseId = ResponseId.FileManagementRequestResponse;
+            var downloadedFileAdvancedResponse = shouldReceiveAdditionalResponses
+                ? await this.GetAdditionalResponses(downloadCommand, expectedResponseId, cancellationToken).Ensure(responses => responses.Count == 1, "Expected one reply to the download command").OnSuccess(responses => responses[0])
+                : await this.Link.Send(downloadCommand.Bytes, TimeSpan.FromSeconds(3), cancellationToken, shouldReceiveAdditionalResponses);
             if (downloadedFileAdvancedResponse.IsFailure)
             {
                 return Result.Fail<DownloadItem>(downloadedFileAdvancedResponse.Error);
-            }
-
-            var expectedResponseId = ResponseId.FileManagementRequestResponse;
-            if (shouldReceiveAdditionalResponses)
-            {
-                var additionalResponsesResult = await this.GetAdditionalResponses(downloadCommand, expectedResponseId, cancellationToken);
-                if (additionalResponsesResult.IsFailure)
-                {
-                    return Result.Fail<DownloadItem>(additionalResponsesResult.Error);
-                }
             }
 
             var parsedDownloadedFileResult = downloadedFileAdvancedResponse.OnSuccess(ParseDeviceBeingDownloaded).OnSuccess(response => new DownloadItem(response, 0));
@@ -329,13 +322,6 @@ namespace UI.Core.Communication.ConnectionManagers
             }
 
             var bleDiscoverCommand = new BleDiscoverCommand();
-            var bleDiscoverResult = await this.Link.SendMaintainConnection(bleDiscoverCommand.Bytes, cancellationToken);
-
-            if (bleDiscoverResult.IsFailure)
-            {
-                return Result.Fail<List<ResponseValue>>(bleDiscoverResult.Error);
-            }
-
             var advancedResponsesResult = await this.GetAdditionalResponses(bleDiscoverCommand, ResponseId.ScanBtBleDevicesResponse, cancellationToken);
 
             if (advancedResponsesResult.IsFailure)
@@ -343,7 +329,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 return Result.Fail<List<ResponseValue>>(advancedResponsesResult.Error);
             }
 
-            var scanResult = this.GetBleDiscoverResponse(bleDiscoverResult.Value);
+            var scanResult = Result.Ok(advancedResponsesResult.Value.SelectMany(response => this.GetBleDiscoverResponse(response).Value).ToList());
 
             return scanResult;
         }

@@ -90,7 +90,7 @@ namespace FMB.Configurator.Tests
                 var reset = executor.OnResetToDefaultAsyncCommand(None);
 
                 Assert.Same(reset, await Task.WhenAny(reset, Task.Delay(45000)));
-                Assert.True(reset.Result.IsFailure);
+                Assert.True((await reset).IsFailure);
             }
         }
 

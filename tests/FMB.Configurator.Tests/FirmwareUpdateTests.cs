@@ -132,7 +132,8 @@ namespace FMB.Configurator.Tests
                 var info = executor.OnGetDeviceInfo(CancellationToken.None);
 
                 Assert.Same(info, await Task.WhenAny(info, Task.Delay(10000)));
-                Assert.True(info.Result.IsSuccess, info.Result.Error);
+                var read = await info;
+                Assert.True(read.IsSuccess, read.Error);
             }
         }
 

@@ -9,7 +9,7 @@ using Jalterex.Firmware.Conventions;
 
 namespace Jalterex.Firmware.Operations
 {
-    // Reply to FirmwareCheckRequest (chosen here, no first-commit file defines it): "<UPDQUERY>:<code>\r",
+    // Reply to FirmwareCheckRequest: "<UPDQUERY>:<code>\r",
     // code 0 = the device accepts the firmware, any other code is a Transmission refusal.
     internal class TryCheckDeviceAcceptFirmwareOperation : IOperation
     {

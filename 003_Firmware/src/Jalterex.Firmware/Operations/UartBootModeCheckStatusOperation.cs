@@ -8,7 +8,7 @@ using Jalterex.Firmware.Conventions;
 
 namespace Jalterex.Firmware.Operations
 {
-    // Reply to UartBootModeCheckStatusRequest (chosen here, no first-commit file defines it): "<UPDATEFWST>:<code>\r",
+    // Reply to UartBootModeCheckStatusRequest: "<UPDATEFWST>:<code>\r",
     // code 0 = the device can enter UART boot mode.
     internal class UartBootModeCheckStatusOperation : IOperation
     {

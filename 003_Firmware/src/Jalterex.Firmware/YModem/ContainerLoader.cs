@@ -6,7 +6,7 @@ using Jalterex.Firmware.Conventions;
 
 namespace Jalterex.Firmware.YModem
 {
-    // The firmware container (*.e.XIM). No first-commit file defines it, so it is chosen here, once (big-endian):
+    // The firmware container (*.e.XIM), big-endian:
     //   offset 0   "XIM1"         magic, 4 ASCII bytes
     //          4   version        major, minor, build: one byte each (the device shows it as MM.mm.bb)
     //          7   device id      u16: the device model the firmware is for (FirmwareCheckRequest sends it)

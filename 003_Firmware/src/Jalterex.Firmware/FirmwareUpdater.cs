@@ -125,7 +125,7 @@ namespace Jalterex.Firmware
                 return result;
             }
 
-            result = await _operationFactory.Execute(new SendPacketsOperation(_connection, packets, ThreadDataTransmission),
+            result = await _operationFactory.Execute(new SendPacketsOperation(_connection, packets, ReportProgress),
                 TransmissionState.TransmissionDataTransmited, cancellationToken);
 
             if (result.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
@@ -154,10 +154,10 @@ namespace Jalterex.Firmware
             return new FirmwareUpdateResult(FirmwareUpdateResultType.Ok);
         }
 
-        private void ThreadDataTransmission(int i)
+        private void ReportProgress(int progress)
         {
             OnTransmissionStateChanged(null, new TransmissionEventArgs(TransmissionState.TransmissionProgressChanged,
-                TransmissionType.Firmware, i));
+                TransmissionType.Firmware, progress));
         }
     }
 }

@@ -6,7 +6,7 @@ namespace Jalterex.Firmware
 {
     public sealed class Device
     {
-        private static readonly Regex Regex = new Regex("^(?<Version>(\\d+)(\\.\\d+){1,3})", RegexOptions.Compiled | RegexOptions.CultureInvariant);
+        private static readonly Regex VersionRegex = new Regex("^(?<Version>(\\d+)(\\.\\d+){1,3})", RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
         public static readonly Device Empty = new Device(DeviceType.NoDevice, string.Empty, new Version(), string.Empty);
 
@@ -66,7 +66,7 @@ namespace Jalterex.Firmware
 
         private static Version ParseVersion(string version)
         {
-            var match = Regex.Match(version);
+            var match = VersionRegex.Match(version);
             if (!match.Success)
             {
                 return new Version();

@@ -205,15 +205,15 @@ namespace Jalterex.Firmware.Connections
                 }
 
                 // A read left behind by a wait that timed out is taken over by the next wait, its bytes moved to the offset.
-                var i = await _read;
+                var count = await _read;
                 if (cancellationToken.IsCancellationRequested)
                 {
                     return false;
                 }
                 _read = null;
-                System.Buffer.BlockCopy(_buffer, _readOffset, _buffer, _offset, i);
-                _offset += i;
-                return i > 0;
+                System.Buffer.BlockCopy(_buffer, _readOffset, _buffer, _offset, count);
+                _offset += count;
+                return count > 0;
             }
             catch (Exception ex)
             {

@@ -59,8 +59,7 @@ namespace Jalterex.Firmware
             if (_connection == null || !_connection.IsReady)
             {
                 Log.Error("Connection object is either null or stream does not allow to read and/or write");
-                var streamError = new FirmwareUpdateResult(FirmwareUpdateResultType.CantReadWrite);
-                return streamError;
+                return new FirmwareUpdateResult(FirmwareUpdateResultType.CantReadWrite);
             }
 
             OnTransmissionStateChanged(this,

@@ -55,16 +55,14 @@ namespace Jalterex.Firmware.Connections
             {
                 var buffer = new byte[_offset];
                 System.Buffer.BlockCopy(_buffer, 0, buffer, 0, _offset);
-                var s = Encoding.ASCII.GetString(buffer);
-
-                return s;
+                return Encoding.ASCII.GetString(buffer);
             }
         }
 
         public async Task<bool> WritePacket(IRequestPacket packet, byte[] expectedResponse, int timeout,
             CancellationToken cancellationToken)
         {
-            var result = await ExecuteWithTimeout(async token =>
+            return await ExecuteWithTimeout(async token =>
             {
                 if (!await WriteAsync(packet, token))
                 {
@@ -87,14 +85,12 @@ namespace Jalterex.Firmware.Connections
 
                 return true;
             }, timeout, cancellationToken);
-
-            return result;
         }
 
         public async Task<Result> WritePacket(PacketBuffer packet, byte[] expectedResponse, int timeout,
             CancellationToken cancellationToken)
         {
-            var result = await ExecuteWithTimeoutResult(async token =>
+            return await ExecuteWithTimeoutResult(async token =>
             {
                 if (!await WriteAsync(packet, token))
                 {
@@ -112,8 +108,6 @@ namespace Jalterex.Firmware.Connections
 
                 return token.IsCancellationRequested ? Result.Fail("Failed to send packet: Timeout") : Result.Ok();
             }, timeout, cancellationToken);
-
-            return result;
         }
 
         private async Task<Result> WaitResponse(byte[] expectedResponse, CancellationToken cancellationToken)
@@ -232,7 +226,7 @@ namespace Jalterex.Firmware.Connections
                 var executeTask = func(timeoutCancellationTokenSource.Token);
 
 
-                var any = await TaskEx.WhenAny(executeTask, TaskEx.Delay(timeout, cancellationToken));
+                await TaskEx.WhenAny(executeTask, TaskEx.Delay(timeout, cancellationToken));
                 if (!executeTask.IsCompleted)
                 {
                     // Cancel task if it is still going
@@ -240,9 +234,7 @@ namespace Jalterex.Firmware.Connections
                     return Result.Fail<bool>("Failed to send packet: Timeout");
                 }
 
-                var result = await executeTask;
-
-                return result;
+                return await executeTask;
             }
         }
 
@@ -256,7 +248,7 @@ namespace Jalterex.Firmware.Connections
                 var executeTask = func(timeoutCancellationTokenSource.Token);
 
 
-                var any = await TaskEx.WhenAny(executeTask, TaskEx.Delay(timeout, cancellationToken));
+                await TaskEx.WhenAny(executeTask, TaskEx.Delay(timeout, cancellationToken));
                 if (!executeTask.IsCompleted)
                 {
                     // Cancel task if it is still going
@@ -264,9 +256,7 @@ namespace Jalterex.Firmware.Connections
                     return false;
                 }
 
-                var result = await executeTask;
-
-                return result;
+                return await executeTask;
             }
         }
     }

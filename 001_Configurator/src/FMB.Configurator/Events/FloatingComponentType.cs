@@ -1,13 +1,5 @@
 namespace FMB.Configurator.Events
 {
-    public enum MenuType
-    {
-        Generated,
-        Constant
-    }
-
-    public delegate void SelectedMenuEventHandler(object sender, SelectedMenuEventArgs args);
-
     public enum FloatingComponentType
     {
         None,

@@ -1,0 +1,8 @@
+namespace FMB.Configurator.Events
+{
+    public enum MenuType
+    {
+        Generated,
+        Constant
+    }
+}

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using UI.Core.Interfaces;
 
 namespace FMB.Configurator.IButton
 {
@@ -11,13 +10,6 @@ namespace FMB.Configurator.IButton
         public IButtonView()
         {
             InitializeComponent();
-        }
-    }
-
-    public class IButtonModel : ConfigurableModelAbstract
-    {
-        public IButtonModel()
-        {
         }
     }
 }

@@ -1,0 +1,11 @@
+using UI.Core.Interfaces;
+
+namespace FMB.Configurator.IButton
+{
+    public class IButtonModel : ConfigurableModelAbstract
+    {
+        public IButtonModel()
+        {
+        }
+    }
+}

@@ -110,8 +110,8 @@ namespace FMB.Configurator
         {
             if (Environment.OSVersion.Version.Major > 5 || XpHasRequiredFramework4Update()) return;
             Log.Info("CheckNetFrameworkUpdateInstalledIfXP() -> MS framework update NDP40-KB2468871 not found");
-            var architecture71 = Environment.Is64BitOperatingSystem ? "x64" : "x86";
-            var link = string.Format("http://download.microsoft.com/download/2/B/F/2BF4D7D1-E781-4EE0-9E4F-FDD44A2F8934/NDP40-KB2468871-v2-{0}.exe", architecture71);
+            var architecture = Environment.Is64BitOperatingSystem ? "x64" : "x86";
+            var link = string.Format("http://download.microsoft.com/download/2/B/F/2BF4D7D1-E781-4EE0-9E4F-FDD44A2F8934/NDP40-KB2468871-v2-{0}.exe", architecture);
             Log.InfoFormat("CheckNetFrameworkUpdateInstalledIfXP() -> not found MS framework update NDP40-KB2468871: {0}", link);
 
             if (MessageBoxResult.Yes == MessageBox.Show(string.Format("Required Microsoft Framework 4 update KB2468871 not installed. \r\nClick 'Yes' to try download update using default browser or 'No' to update Windows XP manually. \r\nRequired update download link You can find in application log file \r\n(placed in folder '%appdata%\\Contoso\\FMB.Configurator\\'):\r\n{0}", link), "FATAL ERROR", MessageBoxButton.YesNo, MessageBoxImage.Hand))

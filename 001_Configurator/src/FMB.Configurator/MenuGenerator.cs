@@ -92,11 +92,11 @@ namespace FMB.Configurator
                 }
             }
             {
-                Result asd = DataAcquisitionViewModel.IsAvailableIn(configuration);
-                if (!asd.IsFailure)
+                Result dataAcquisition = DataAcquisitionViewModel.IsAvailableIn(configuration);
+                if (!dataAcquisition.IsFailure)
                 {
-                    var asdVm = new DataAcquisitionViewModel();
-                    yield return new DeviceConfigMenuItem(Resources.Resources.AcquisitionInput, asdVm);
+                    var dataAcquisitionVm = new DataAcquisitionViewModel();
+                    yield return new DeviceConfigMenuItem(Resources.Resources.AcquisitionInput, dataAcquisitionVm);
                 }
             }
             {

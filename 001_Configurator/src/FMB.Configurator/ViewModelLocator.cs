@@ -109,18 +109,18 @@ namespace FMB.Configurator
 
                 var generated = a.MenuItem.ViewModel as GeneratedViewModel;
                 if (generated != null) {
-                    var test = generated.Model.Controls.OfType<GroupBoxControl>().SelectMany(v => v.Controls).OfType<LlsControl>();
+                    var llsControls = generated.Model.Controls.OfType<GroupBoxControl>().SelectMany(v => v.Controls).OfType<LlsControl>();
                     
-                    if (test.Any() == true && _currentDevice.ConfigurationType == ConfigurationType.Online) {
+                    if (llsControls.Any() == true && _currentDevice.ConfigurationType == ConfigurationType.Online) {
                         generated.OnChangedInit();
                     }
                 }
 
                 var generatedPrevious = CurrentViewModel as GeneratedViewModel;
                 if (generatedPrevious != null) {
-                    var test = generatedPrevious.Model.Controls.OfType<GroupBoxControl>().SelectMany(v => v.Controls).OfType<LlsControl>();
+                    var llsControls = generatedPrevious.Model.Controls.OfType<GroupBoxControl>().SelectMany(v => v.Controls).OfType<LlsControl>();
 
-                    if (test.Any() == true && _currentDevice.ConfigurationType == ConfigurationType.Online) {
+                    if (llsControls.Any() == true && _currentDevice.ConfigurationType == ConfigurationType.Online) {
                         generatedPrevious.OnChangeCleanup();
                     }
                 }

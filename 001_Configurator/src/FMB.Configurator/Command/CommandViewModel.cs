@@ -459,8 +459,8 @@ namespace FMB.Configurator.Command
 
         private bool CheckCurrentViewModelIsValid()
         {
-            var v = ResourceLocator.Find<ViewModelLocator>("ViewModelLocator");
-            if (v != null && !v.CurrentViewModel.HasErrors)
+            var viewModelLocator = ResourceLocator.Find<ViewModelLocator>("ViewModelLocator");
+            if (viewModelLocator != null && !viewModelLocator.CurrentViewModel.HasErrors)
             {
                 return false;
             }

@@ -266,17 +266,17 @@ namespace FMB.Configurator.FirmwareUpdate
 
                 UI.Core.EventMessenger.Messenger.Instance.Send(new FirmwareUpdatedEventArgs(this.FirmwareUpdateModel.PortName,FirmwareUpdateState.TwoStages));
 
-                var transmissionConfigurationTemp = new FirmwareConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, package.Path.TrimStart('\\')))
+                var intermediateConfiguration = new FirmwareConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, package.Path.TrimStart('\\')))
                 {
                     CurrentFirmwareVersion = _currentDevice.FirmwareVersion,
                     CurrentImei = _currentDevice.Imei
                 };
-                Task<FirmwareUpdateResult> firmwareUpdateTask = _commandExecutor.OnUpdateFirmwareAsyncCommand(transmissionConfigurationTemp, _cancellationTokenSource.Token);
-                FirmwareUpdateResult firmwareUpdate1Result = await firmwareUpdateTask.OnBoth(result => _commandExecutor.OnDisconnectAsyncCommand(_cancellationTokenSource.Token));
+                Task<FirmwareUpdateResult> firmwareUpdateTask = _commandExecutor.OnUpdateFirmwareAsyncCommand(intermediateConfiguration, _cancellationTokenSource.Token);
+                FirmwareUpdateResult intermediateUpdateResult = await firmwareUpdateTask.OnBoth(result => _commandExecutor.OnDisconnectAsyncCommand(_cancellationTokenSource.Token));
         
-                if (firmwareUpdate1Result.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
+                if (intermediateUpdateResult.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
                 {
-                    FirmwareUpdateFailed(firmwareUpdate1Result);
+                    FirmwareUpdateFailed(intermediateUpdateResult);
                     return;
                 }
 
@@ -313,10 +313,10 @@ namespace FMB.Configurator.FirmwareUpdate
                 transmissionConfiguration.CurrentFirmwareVersion = deviceInfoResult.Value.FirmwareVersion;
                 firmwareUpdateTask = _commandExecutor.OnUpdateFirmwareAsyncCommand(transmissionConfiguration, _cancellationTokenSource.Token);
 
-                FirmwareUpdateResult firmwareUpdateResult1 = await firmwareUpdateTask.OnBoth(result => _commandExecutor.OnDisconnectAsyncCommand(_cancellationTokenSource.Token));
-                if (firmwareUpdateResult1.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
+                FirmwareUpdateResult targetUpdateResult = await firmwareUpdateTask.OnBoth(result => _commandExecutor.OnDisconnectAsyncCommand(_cancellationTokenSource.Token));
+                if (targetUpdateResult.FirmwareUpdateResultType != FirmwareUpdateResultType.Ok)
                 {
-                    FirmwareUpdateFailed(firmwareUpdateResult1);
+                    FirmwareUpdateFailed(targetUpdateResult);
                 }
             }
             else

@@ -72,17 +72,17 @@ namespace FMB.Configurator.Geofencing
             for (int i = 0; i < configuration.GeozoneCollection.Count; i++)
             {
                 int uiParamId = (i * configuration.GeozoneCollection.Offset) + configuration.GeozoneCollection.StartId;
-                int uiParamId2 = 7025;
-                int uiParamId3 = 8025;
+                int sendSmsToParamId = 7025;
+                int smsTextParamId = 8025;
                 if (i < 5)
                 {
-                    uiParamId2 = uiParamId2 + i;
-                    uiParamId3 = uiParamId3 + i;
+                    sendSmsToParamId = sendSmsToParamId + i;
+                    smsTextParamId = smsTextParamId + i;
                 }
                 else
                 {
-                    uiParamId2 = uiParamId2 + i + 41;
-                    uiParamId3 = uiParamId3 + i + 41;
+                    sendSmsToParamId = sendSmsToParamId + i + 41;
+                    smsTextParamId = smsTextParamId + i + 41;
                 }
 
                 var newZone = new Geozone(Convert.ToUInt16(i));
@@ -193,7 +193,7 @@ namespace FMB.Configurator.Geofencing
                     if (string.IsNullOrEmpty(configuration.GeozoneCollection.SendSmsTo.Label))
                         configuration.GeozoneCollection.SendSmsTo.Label = "Send SMS to";
 
-                    newZone.SendSmsTo = ComboBoxControl.Create(uiParamId2, configuration.GeozoneCollection.SendSmsTo, 0);
+                    newZone.SendSmsTo = ComboBoxControl.Create(sendSmsToParamId, configuration.GeozoneCollection.SendSmsTo, 0);
                 }
 
                 if (configuration.GeozoneCollection.SmsText != null)
@@ -201,7 +201,7 @@ namespace FMB.Configurator.Geofencing
                     if (string.IsNullOrEmpty(configuration.GeozoneCollection.SmsText.ParameterType))
                         configuration.GeozoneCollection.SmsText.ParameterType = "String";
 
-                    newZone.SmsText = TextBoxControl.Create(uiParamId3, configuration.GeozoneCollection.SmsText,
+                    newZone.SmsText = TextBoxControl.Create(smsTextParamId, configuration.GeozoneCollection.SmsText,
                         $"Geozone Zone {i + 1}");
                 }
 
@@ -431,15 +431,15 @@ namespace FMB.Configurator.Geofencing
             var r = Convert.ToDouble(geozone.Radius.GetModelValue())/1000;
 
             double desiredLength = Math.Sqrt(r*r*2);
-            MapRectangle x2 = Jalterex.MapControl.MapControlWpf.MapItemsFactory.GetMapRectangle(y, x, desiredLength);
+            MapRectangle mapRectangle = Jalterex.MapControl.MapControlWpf.MapItemsFactory.GetMapRectangle(y, x, desiredLength);
 
-            x2.Attributes.Add(new MapItemAttribute
+            mapRectangle.Attributes.Add(new MapItemAttribute
             {
                 Name = "Id",
                 Type = typeof(int),
                 Value = geozone.Id
             });
-            return x2;
+            return mapRectangle;
         }
 
         private MapEllipse CreateEllipse(Geozone geozone)
@@ -471,13 +471,13 @@ namespace FMB.Configurator.Geofencing
             var x2 = (double)geozone.X2.GetModelValue();
             var y2 = (double)geozone.Y2.GetModelValue();
 
-            double x3 = x1 + (x2 - x1)/2d;
-            double y3 = y1 + (y2 - y1)/2d;
+            double centerX = x1 + (x2 - x1)/2d;
+            double centerY = y1 + (y2 - y1)/2d;
 
             MapRectangle mapRectangle = Jalterex.MapControl.MapControlWpf.MapItemsFactory.GetMapRectangle(y1, x1, y2, x2);
             double r = Math.Sqrt(mapRectangle.Width*mapRectangle.Width + mapRectangle.Height*mapRectangle.Height)/2;
 
-            MapEllipse mapEllipse = Jalterex.MapControl.MapControlWpf.MapItemsFactory.GetMapEllipse(y3, x3, r);
+            MapEllipse mapEllipse = Jalterex.MapControl.MapControlWpf.MapItemsFactory.GetMapEllipse(centerY, centerX, r);
 
             mapEllipse.Attributes.Add(new MapItemAttribute
             {

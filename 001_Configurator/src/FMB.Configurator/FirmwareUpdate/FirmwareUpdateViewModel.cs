@@ -343,8 +343,8 @@ namespace FMB.Configurator.FirmwareUpdate
             Messenger.Instance.UnSubscribe<FirmwareUpdatedEventArgs>(GetType());
         }
 
-        public event EventHandler OnSuccess = (param0, param1) => { };
+        public event EventHandler OnSuccess = (sender, args) => { };
 
-        public event EventHandler OnFailure = (param0, param1) => { };
+        public event EventHandler OnFailure = (sender, args) => { };
     }
 }

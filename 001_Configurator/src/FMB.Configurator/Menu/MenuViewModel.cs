@@ -45,7 +45,7 @@ namespace FMB.Configurator.Menu
         /// <summary>
         /// Event occurs when <see cref="MenuItem"/> selected event occurs
         /// </summary>
-        public event SelectedMenuEventHandler SelectedMenuItemChanged = (param0, param1) => { };
+        public event SelectedMenuEventHandler SelectedMenuItemChanged = (sender, args) => { };
 
         /// <summary>
         /// Execute command item click <paramref name="parameter"/>

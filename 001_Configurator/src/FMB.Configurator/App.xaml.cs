@@ -27,8 +27,8 @@ namespace FMB.Configurator
             Log.InfoFormat("Current culture: {0}", Thread.CurrentThread.CurrentCulture);
             Log.InfoFormat("Current UI culture: {0}", Thread.CurrentThread.CurrentUICulture);
 
-            const string enUs = "en";
-            if (!Thread.CurrentThread.CurrentCulture.Equals(CultureInfo.GetCultureInfo(enUs)))
+            const string english = "en";
+            if (!Thread.CurrentThread.CurrentCulture.Equals(CultureInfo.GetCultureInfo(english)))
             {
                 Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture;
                 Log.InfoFormat("Changing thread culture to: {0}", Thread.CurrentThread.CurrentCulture);

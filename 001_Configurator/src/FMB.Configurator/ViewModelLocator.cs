@@ -69,7 +69,7 @@ namespace FMB.Configurator
 
         private readonly BluetoothDiscoveringService _bluetoothDiscoveringService = ResourceLocator.Find<BluetoothDiscoveringService>("BluetoothDiscoveringService", false);
         private readonly SerialPortDiscoveringService _serialPortDiscoveringService = ResourceLocator.Find<SerialPortDiscoveringService>("SerialPortDiscoveringService", false);
-        private readonly MenuGenerator _viewsGenerator = ResourceLocator.Find<MenuGenerator>("MenuGenerator", false);
+        private readonly MenuGenerator _menuGenerator = ResourceLocator.Find<MenuGenerator>("MenuGenerator", false);
         private readonly CurrentDevice _currentDevice = ResourceLocator.Find<CurrentDevice>("CurrentDevice", false);
         private readonly CommandExecutor _commandExecutor = ResourceLocator.Find<CommandExecutor>("CommandExecutor", true);
         private ViewModel _shownPage;
@@ -241,7 +241,7 @@ namespace FMB.Configurator
         {
             CleanConfiguration();
 
-            foreach (MenuItem menuItem in _viewsGenerator.GenerateConfiguration())
+            foreach (MenuItem menuItem in _menuGenerator.GenerateConfiguration())
             {
                 MenuViewModel.AddMenuItem(menuItem);
             }

@@ -150,7 +150,7 @@ namespace FMB.Configurator.Command
 
         public async Task OnStoreConfigurationAsyncCommand(CancellationToken token)
         {
-            if (CheckCurrentViewModelIsValid())
+            if (CurrentViewModelHasErrors())
             {
                 return;
             }
@@ -355,7 +355,7 @@ namespace FMB.Configurator.Command
 
         private async Task OnStoreConfigurationToFileAsyncCommand(CancellationToken cancellationToken)
         {
-            if (CheckCurrentViewModelIsValid())
+            if (CurrentViewModelHasErrors())
             {
                 return;
             }
@@ -457,7 +457,7 @@ namespace FMB.Configurator.Command
             PropertyVault.Default.Clear();
         }
 
-        private bool CheckCurrentViewModelIsValid()
+        private bool CurrentViewModelHasErrors()
         {
             var viewModelLocator = ResourceLocator.Find<ViewModelLocator>("ViewModelLocator");
             if (viewModelLocator != null && !viewModelLocator.CurrentViewModel.HasErrors)

@@ -11,7 +11,7 @@ namespace FMB.Configurator.DataTemplates
         public static readonly DependencyProperty IsEnabledProperty =
             DependencyProperty.RegisterAttached("IsEnabled", typeof(bool), typeof(DeleteManager), new FrameworkPropertyMetadata(false, OnIsEnabledChanged));
 
-        private static readonly KeyEventHandler KeyDownHandler = OnKeyDown;
+        private static readonly KeyEventHandler KeyUpHandler = OnKeyUp;
 
         public static bool GetIsEnabled(DependencyObject d)
         {
@@ -43,17 +43,17 @@ namespace FMB.Configurator.DataTemplates
 
             if (oldValue)
             {
-                element.KeyUp -= KeyDownHandler;
+                element.KeyUp -= KeyUpHandler;
             }
 
             if (newValue)
             {
-                element.KeyUp += KeyDownHandler;
+                element.KeyUp += KeyUpHandler;
             }
 
         }
 
-        private static void OnKeyDown(object sender, KeyEventArgs e)
+        private static void OnKeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key != Key.Delete)
             {

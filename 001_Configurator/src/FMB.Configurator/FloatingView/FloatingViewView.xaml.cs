@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace FMB.Configurator.FloatingView
 {
     /// <summary>
-    /// Interaction logic for FloatingComponentView.xaml
+    /// Interaction logic for FloatingViewView.xaml
     /// </summary>
     public partial class FloatingViewView : UserControl
     {

@@ -111,7 +111,7 @@ namespace FMB.Configurator
                 if (generated != null) {
                     var llsControls = generated.Model.Controls.OfType<GroupBoxControl>().SelectMany(v => v.Controls).OfType<LlsControl>();
                     
-                    if (llsControls.Any() == true && _currentDevice.ConfigurationType == ConfigurationType.Online) {
+                    if (llsControls.Any() && _currentDevice.ConfigurationType == ConfigurationType.Online) {
                         generated.OnChangedInit();
                     }
                 }
@@ -120,7 +120,7 @@ namespace FMB.Configurator
                 if (generatedPrevious != null) {
                     var llsControls = generatedPrevious.Model.Controls.OfType<GroupBoxControl>().SelectMany(v => v.Controls).OfType<LlsControl>();
 
-                    if (llsControls.Any() == true && _currentDevice.ConfigurationType == ConfigurationType.Online) {
+                    if (llsControls.Any() && _currentDevice.ConfigurationType == ConfigurationType.Online) {
                         generatedPrevious.OnChangeCleanup();
                     }
                 }

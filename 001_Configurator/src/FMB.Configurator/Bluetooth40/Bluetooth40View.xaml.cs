@@ -1,5 +1,3 @@
-using System.Diagnostics.CodeAnalysis;
-
 namespace FMB.Configurator.Bluetooth40
 {
     using System.Diagnostics.CodeAnalysis;

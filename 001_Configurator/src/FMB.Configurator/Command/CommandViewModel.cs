@@ -155,7 +155,7 @@ namespace FMB.Configurator.Command
                 return;
             }
 
-            await UI.Core.Factory.PropertyVault.Default.ResolveChanges()
+            await PropertyVault.Default.ResolveChanges()
                 .Ensure(propertyEntries => propertyEntries.Count > 0, "No changes found", () => Messenger.Instance.Send(MessageNotificationEventArgs.Info("Nothing to save")))
                 .OnSuccess(propertyEntries =>
                     _commandExecutor.OnStoreConfigurationAsyncCommand(propertyEntries, token)
@@ -448,7 +448,7 @@ namespace FMB.Configurator.Command
 
         private async Task<int> OnRebootDeviceAsyncCommand(CancellationToken cancellationToken)
         {
-            Messenger.Instance.Send(CallbackNotificationEventArgs.YesNo("Are you sure you want to reboot device now?", "Reboot device", new Action<string>(RebootRequested), EmptyAction));
+            Messenger.Instance.Send(CallbackNotificationEventArgs.YesNo("Are you sure you want to reboot device now?", "Reboot device", RebootRequested, EmptyAction));
             return await TaskEx.FromResult(0);
         }
 

@@ -178,7 +178,7 @@ namespace FMB.Configurator.Notification
                 case NotificationType.Coordinates:
                     var item = new MapPushpin();
                     var point = GeoPoint.Parse(args.Message);
-                    item.Location = (CoordPoint)point;
+                    item.Location = point;
                     item.MarkerTemplate = ResourceLocator.Find<DataTemplate>("DrivePushpinMarker");
                     NotificationModel.MapItems.Add(item);
                     break;

@@ -668,7 +668,7 @@ namespace FMB.Configurator.Security
                     continue;
                 }
 
-                if (!AreModelAndResultEqual(responseExistingCertFiles.Value.Select(@file => @file.Path)))
+                if (!AreModelAndResultEqual(responseExistingCertFiles.Value.Select(file => file.Path)))
                 {
                     CertificateFilesModel.CertificatesInDevice = PopulateCertFileModel(responseExistingCertFiles.Value);
                 }

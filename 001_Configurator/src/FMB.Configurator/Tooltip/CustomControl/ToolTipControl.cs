@@ -45,9 +45,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             }
             set
             {
-                var oldValue = _mainBorderElement;
                 _mainBorderElement = value;
-                var newValue = _mainBorderElement;
             }
         }
 
@@ -59,9 +57,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             }
             set
             {
-                var oldValue = _headerTextBlockElement;
                 _headerTextBlockElement = value;
-                var newValue = _headerTextBlockElement;
             }
         }
 
@@ -73,9 +69,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             }
             set
             {
-                var oldValue = _idTextBlockElement;
                 _idTextBlockElement = value;
-                var newValue = _idTextBlockElement;
             }
         }
 
@@ -87,9 +81,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             }
             set
             {
-                var oldValue = _bodyTextBlockElement;
                 _bodyTextBlockElement = value;
-                var newValue = _bodyTextBlockElement;
             }
         }
 
@@ -101,9 +93,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             }
             set
             {
-                var oldValue = _lineElement;
                 _lineElement = value;
-                var newValue = _lineElement;
             }
         }
 
@@ -115,9 +105,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
             }
             set
             {
-                var oldValue = _descriptionPanelElement;
                 _descriptionPanelElement = value;
-                var newValue = _descriptionPanelElement;
             }
         }
 
@@ -156,7 +144,7 @@ namespace FMB.Configurator.Tooltip.CustomControl
 
             string localizationKey = Localizable != null ? Localizable.TooltipLocalizationKey : ToolTipLocalizableString;
             string unLocalizedValue = Localizable != null ? Localizable.UnlocalizedValue : DefaultString;
-            object[] parameters = Localizable != null ? Localizable.Params as object[] : null;
+            object[] parameters = Localizable != null ? Localizable.Params : null;
             ToolTipObject toolTipObject = LanguageDictionary.Current.Translate<ToolTipObject>(localizationKey, unLocalizedValue, parameters);
 
             var shouldHideControlId = ShouldHideControlId(sender as ToolTipControl);

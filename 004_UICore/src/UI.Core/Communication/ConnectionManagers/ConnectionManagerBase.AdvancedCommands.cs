@@ -89,7 +89,7 @@ namespace UI.Core.Communication.ConnectionManagers
                             "Timeout",
                             cancellationToken)
                         .ToResult("Failed to control bluetooth"))
-                    .OnSuccess((ResponseBase response) => this.CheckBluetoothFunctional(response))
+                    .OnSuccess((ResponseBase response) => this.GetBluetoothControlInfo(response))
                     .ToResult("Failed to get response").ConfigureAwait(false);
             }
             finally

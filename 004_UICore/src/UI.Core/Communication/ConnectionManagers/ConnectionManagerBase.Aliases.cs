@@ -29,18 +29,6 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private Maybe<KeywordInfo> KeywordGet(ResponseBase response) => GetKeywordInfo(response);
 
-        private Maybe<BluetoothControlInfo> parseResult(ResponseBase response) => ToBluetoothControlInfo1(response);
-
-        private Maybe<BluetoothControlInfo> parseResponse(ResponseBase response) => ToBluetoothControlInfo2(response);
-
-        private Maybe<BluetoothControlInfo> parsePinResponse(ResponseBase response) => ToBluetoothControlInfo3(response);
-
-        private Maybe<BluetoothControlInfo> parsePairingResponse(ResponseBase response) => ToBluetoothControlInfo4(response);
-
-        private Maybe<BluetoothControlInfo> ExtractControlDataFrom(ResponseBase response) => ToBluetoothControlInfo5(response);
-
-        private Maybe<BluetoothControlInfo> CheckBluetoothFunctional(ResponseBase response) => ToBluetoothControlInfo6(response);
-
         private Task<Result> Reset() => Link.CloseConnection();
 
         private Task<Result> DisconnectDevice() => Link.CloseConnection();

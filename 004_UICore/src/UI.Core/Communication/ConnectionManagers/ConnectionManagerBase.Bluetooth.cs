@@ -18,7 +18,7 @@ namespace UI.Core.Communication.ConnectionManagers {
                 return await
                     Link.WriteAsync(bluetoothControlCommand, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token, new byte[] {0xD}), Timeout, "Timeout", cancellationToken).ToResult("Failed to control bluetooth"))
-                        .OnSuccess(parseResult)
+                        .OnSuccess(GetBluetoothControlInfo)
                         .ToResult("Failed to get response")
                         .ConfigureAwait(false);
             }
@@ -36,7 +36,7 @@ namespace UI.Core.Communication.ConnectionManagers {
                 return await
                     Link.WriteAsync(bluetoothControlCommand, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token, new byte[] { 0xD }), Timeout, "Timeout", cancellationToken).ToResult("Failed to control bluetooth"))
-                        .OnSuccess(parseResponse)
+                        .OnSuccess(GetBluetoothControlInfo)
                         .ToResult("Failed to get response")
                         .ConfigureAwait(false);
             }
@@ -54,7 +54,7 @@ namespace UI.Core.Communication.ConnectionManagers {
                 return await
                     Link.WriteAsync(bluetoothControlCommand, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token, new byte[] {0xD}), Timeout, "Timeout", cancellationToken).ToResult("Failed to control bluetooth"))
-                        .OnSuccess(parsePinResponse)
+                        .OnSuccess(GetBluetoothControlInfo)
                         .ToResult("Failed to get response")
                         .ConfigureAwait(false);
             }
@@ -71,7 +71,7 @@ namespace UI.Core.Communication.ConnectionManagers {
                 return await
                     Link.WriteAsync(bluetoothControlCommand, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token, new byte[] {0xD}), Timeout, "Timeout", cancellationToken).ToResult("Failed to control bluetooth"))
-                        .OnSuccess(parseResult)
+                        .OnSuccess(GetBluetoothControlInfo)
                         .ToResult("Failed to get response")
                         .ConfigureAwait(false);
             }
@@ -88,7 +88,7 @@ namespace UI.Core.Communication.ConnectionManagers {
                 return await
                     Link.WriteAsync(bluetoothControlCommand, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token, new byte[] {0xD}), Timeout, "Timeout", cancellationToken).ToResult("Failed to control bluetooth"))
-                        .OnSuccess(parsePairingResponse)
+                        .OnSuccess(GetBluetoothControlInfo)
                         .ToResult("Failed to get response")
                         .ConfigureAwait(false);
             }

@@ -27,7 +27,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     .OnSuccess(()=>ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token,(byte) 0x0D), Timeout, "Timeout", cancellationToken)
                         .ToResult("Failed to control bluetooth")
                     )
-                    .OnSuccess(res => res.SelectMaybe(ExtractControlDataFrom))
+                    .OnSuccess(res => res.SelectMaybe(GetBluetoothControlInfo))
                     .ToResult("Failed to get response")
                     .ConfigureAwait(false);
             }
@@ -47,7 +47,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     .OnSuccess(()=>ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token, (byte)0x0D), Timeout, "Timeout", cancellationToken)
                         .ToResult("Failed to control bluetooth")
                     )
-                    .OnSuccess(res => res.SelectMaybe(ExtractControlDataFrom))
+                    .OnSuccess(res => res.SelectMaybe(GetBluetoothControlInfo))
                     .ToResult("Failed to get response")
                     .ConfigureAwait(false);
             }
@@ -67,7 +67,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     .OnSuccess(()=>ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token,(byte) 0x0D), Timeout, "Timeout", cancellationToken)
                         .ToResult("Failed to control bluetooth")
                     )
-                    .OnSuccess(res => res.SelectMaybe(ExtractControlDataFrom))
+                    .OnSuccess(res => res.SelectMaybe(GetBluetoothControlInfo))
                     .ToResult("Failed to get response")
                     .ConfigureAwait(false);
             }
@@ -87,7 +87,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     .OnSuccess(()=>ResultTimeoutExtension.ExecuteWithTimeout<ResponseBase>(token => Link.ReadAsync(token,(byte) 0x0D), Timeout, "Timeout", cancellationToken)
                         .ToResult("Failed to control bluetooth")
                     )
-                    .OnSuccess(res => res.SelectMaybe(ExtractControlDataFrom))
+                    .OnSuccess(res => res.SelectMaybe(GetBluetoothControlInfo))
                     .ToResult("Failed to get response")
                     .ConfigureAwait(false);
             }

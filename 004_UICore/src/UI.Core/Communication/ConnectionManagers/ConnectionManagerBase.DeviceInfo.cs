@@ -60,14 +60,6 @@ namespace UI.Core.Communication.ConnectionManagers
 	        }
 	    }
 
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo1(ResponseBase response) { return GetBluetoothControlInfo(response); }
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo2(ResponseBase response) { return GetBluetoothControlInfo(response); }
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo3(ResponseBase response) { return GetBluetoothControlInfo(response); }
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo4(ResponseBase response) { return GetBluetoothControlInfo(response); }
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo5(ResponseBase response) { return GetBluetoothControlInfo(response); }
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo6(ResponseBase response) { return GetBluetoothControlInfo(response); }
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo7(ResponseBase response) { return GetBluetoothControlInfo(response); }
-		private Maybe<BluetoothControlInfo> ToBluetoothControlInfo8(ResponseBase response) { return GetBluetoothControlInfo(response); }
 		private static Result<int> ToAckResponsesCount(AdvancedResponse response) { return response.ToAdditionalResponsesCount(AdvancedCommand.ResponseId.Ack); }
 		private Result<System.Collections.Generic.List<ResponseValue>> ToBleDiscoverResponse(AdvancedResponse response) { return GetBleDiscoverResponse(response); }
 

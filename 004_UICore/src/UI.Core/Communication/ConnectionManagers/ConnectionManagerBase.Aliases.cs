@@ -15,8 +15,6 @@ namespace UI.Core.Communication.ConnectionManagers
     {
         private Result<int> ReadResponsePacket(ResponseBase response) => GetSetParametersValue(response);
 
-        private Result<int> GetDeviceIMEI(ResponseBase response) => GetStoreConfigurationValue(response);
-
         private Result<T> ReadCommandResultPacket<T>(ResponseBase response) where T : class
         {
             Maybe<object> info = typeof(T) == typeof(KeywordInfo)
@@ -24,12 +22,6 @@ namespace UI.Core.Communication.ConnectionManagers
                 : GetSimOperationInfoValues(response).Map(value => (object)value);
             return info.Map(value => (T)value).ToResult($"Invalid {typeof(T).Name} response");
         }
-
-        private Maybe<KeywordInfo> CreateKeywordInfo(ResponseBase response) => GetKeywordInfo(response);
-
-        private Maybe<KeywordInfo> KeywordGet(ResponseBase response) => GetKeywordInfo(response);
-
-        private Task<Result> Reset() => Link.CloseConnection();
 
         private Task<Result> DisconnectDevice() => Link.CloseConnection();
 

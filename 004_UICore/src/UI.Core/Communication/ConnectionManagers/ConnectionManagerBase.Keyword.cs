@@ -75,7 +75,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout", cancellationToken)
                         .ToResult("Failed to change keyword")
                     )
-                    .OnSuccess(responseBase => CreateKeywordInfo(responseBase))
+                    .OnSuccess(responseBase => GetKeywordInfo(responseBase))
                     .ToResult("Failed to get response")
                     .ConfigureAwait(false);
                 return response;
@@ -96,7 +96,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout", cancellationToken)
                         .ToResult("Failed to get keyword status")
                     )
-                    .OnSuccess(responseBase => CreateKeywordInfo(responseBase))
+                    .OnSuccess(responseBase => GetKeywordInfo(responseBase))
                     .ToResult("Failed to get response")
                     .ConfigureAwait(false);
                 return response;

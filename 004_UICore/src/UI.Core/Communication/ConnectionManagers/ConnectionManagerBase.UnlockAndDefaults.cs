@@ -47,7 +47,7 @@ namespace UI.Core.Communication.ConnectionManagers
                                         .ConfigureAwait(false);
 
                 var enableResult = await Link.WriteAsync(EnableLogCommand.Default, cancellationToken)
-                                             .OnSuccess(() => Reset())
+                                             .OnSuccess(() => Link.CloseConnection())
                                              .ConfigureAwait(false);
 
                 if (keyword.IsFailure)
@@ -83,7 +83,7 @@ namespace UI.Core.Communication.ConnectionManagers
                                        .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] {13}),
                                                                                                   Timeout, "Timeout", cancellationToken)
                                                             .ToResult("Failed enter keyword"))
-                                       .OnSuccess(KeywordGet)
+                                       .OnSuccess(GetKeywordInfo)
                                        .ToResult("Failed to get response")
                                        .ConfigureAwait(false);
 
@@ -117,7 +117,7 @@ namespace UI.Core.Communication.ConnectionManagers
                                                   .OnSuccess(response => Link.WriteAsync(storeConfigurationCommand, cancellationToken))
                                                   .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }),
                                                                                                              Timeout, "Timeout", cancellationToken).ToResult("Failed get responce"))
-                                                  .OnSuccess(GetDeviceIMEI)
+                                                  .OnSuccess(GetStoreConfigurationValue)
                                                   .Ensure(r => r == 0, "Save command failed")
                                                   .ConfigureAwait(false);
 

@@ -99,7 +99,7 @@ namespace UI.Core.Communication.ConnectionManagers
         ///  reset to default, save, get device info
         /// </summary>
         /// <returns></returns>
-        private async Task<Result> Reset_ToDefaults(CancellationToken cancellationToken)
+        private async Task<Result> ResetToDefaults(CancellationToken cancellationToken)
         {
             await _semaphore.WaitAsync().ConfigureAwait(false);
 

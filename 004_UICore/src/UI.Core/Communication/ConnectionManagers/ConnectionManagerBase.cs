@@ -303,7 +303,7 @@ namespace UI.Core.Communication.ConnectionManagers
     /// <returns>A task that represents the asynchronous operation. The task result contains the result of the operation.</returns>
     public virtual async Task<Result> ResetToDefault(CancellationToken cancellationToken)
     {
-      return await Reset_ToDefaults(cancellationToken);
+      return await ResetToDefaults(cancellationToken);
     }
 
     public async Task<FirmwareUpdateResult> UpdateFirmware(

@@ -32,7 +32,6 @@ namespace UI.Core.Communication.ConnectionManagers
     {
         private readonly CommandFactory _commandFactory = new CommandFactory();
         private readonly AsyncSemaphore _semaphore = new AsyncSemaphore(1);
-        private ILink ConnectionManagerState => Link;
 
         #region Connection abstraction
 
@@ -119,7 +118,7 @@ namespace UI.Core.Communication.ConnectionManagers
                             var sendRequestedPacketResult = await this.ResendRequestedPacket(fileBytes, 250, packetNumber, cancellationToken);
                             if (sendRequestedPacketResult.IsFailure)
                             {
-                                var closeConnectionResult = await this.ConnectionManagerState.CloseConnection();
+                                var closeConnectionResult = await this.Link.CloseConnection();
                                 return closeConnectionResult.IsFailure
                                     ? closeConnectionResult
                                     : Result.Fail(ErrorMessageKeys.FileSendingRetryFailed.ToLocalizedString());
@@ -152,7 +151,7 @@ namespace UI.Core.Communication.ConnectionManagers
         private async Task<Result<FileDataAckNackInfo>> SendPacketToDeviceLegacy(int currentPacket, byte[] data, CancellationToken cancellationToken, bool expectingAck = false)
         {
             var sendData = expectingAck ? this._commandFactory.CreateFileDataAck(currentPacket, data) : this._commandFactory.CreateFileData(currentPacket, data);
-            var sendResult = await this.ConnectionManagerState.Send(sendData, TimeSpan.FromSeconds(3), cancellationToken);
+            var sendResult = await this.Link.Send(sendData, TimeSpan.FromSeconds(3), cancellationToken);
 
             if (sendResult.IsFailure)
             {
@@ -233,7 +232,7 @@ namespace UI.Core.Communication.ConnectionManagers
         public async Task<Result> SendDownloadCompletedAck(bool isSuccess, CancellationToken cancellationToken)
         {
             var downloadCompletedAckCommandResult = this._commandFactory.CreateFileDownloadCompletedAck(isSuccess);
-            var isCompletedAckSent = await this.ConnectionManagerState.Send(downloadCompletedAckCommandResult.Bytes, TimeSpan.FromSeconds(3), cancellationToken);
+            var isCompletedAckSent = await this.Link.Send(downloadCompletedAckCommandResult.Bytes, TimeSpan.FromSeconds(3), cancellationToken);
 
             return isCompletedAckSent;
         }
@@ -244,8 +243,8 @@ namespace UI.Core.Communication.ConnectionManagers
             var response = await this.Link.Send(reset.Bytes, cancellationToken: cancellationToken);
 
             var deleteFileCommand = this._commandFactory.CreateAdvancedDeleteFile(path);
-            var sendResult = await this.ConnectionManagerState.Send(deleteFileCommand.Bytes, cancellationToken: cancellationToken);
-            await this.ConnectionManagerState.CloseConnection();
+            var sendResult = await this.Link.Send(deleteFileCommand.Bytes, cancellationToken: cancellationToken);
+            await this.Link.CloseConnection();
 
             return sendResult;
         }
@@ -257,7 +256,7 @@ namespace UI.Core.Communication.ConnectionManagers
         public async Task<Result<DownloadChunk>> CaptureDump(int missingChunk, CancellationToken cancellationToken)
         {
             var command = this._commandFactory.CreateFileReadGet(AdvancedTypes.ReadGet.OpenFile, missingChunk);
-            var captureDumpProcessResult = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var captureDumpProcessResult = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
 
             return captureDumpProcessResult.OnSuccess(response => new FileDownloadChunkParser(response).GetValue());
         }
@@ -366,7 +365,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 ? this._commandFactory.CreateBtControlGet()
                 : this._commandFactory.CreateBtControlGetStat();
 
-            var response = await this.ConnectionManagerState.Send(
+            var response = await this.Link.Send(
             bluetoothControlGetResult.Bytes,
                 cancellationToken: cancellationToken);
 
@@ -393,7 +392,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = CommandFactory.CreateSimSelect(simSelectNumber);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
 
             return response.OnSuccess(responseBase => this.GetSimOperationInfoValues(responseBase));
         }
@@ -418,7 +417,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = this._commandFactory.CreateSimPinSet(simSelectNumber, pin);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
 
             return response.OnSuccess(responseBase => this.GetKeywordInfo(responseBase));
         }
@@ -427,7 +426,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = this._commandFactory.CreateSimPinDisable(simSelectNumber, pin);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
 
             return response.OnSuccess(responseBase => this.GetKeywordInfo(responseBase));
         }
@@ -436,7 +435,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = this._commandFactory.CreateSimPinEnable(simSelectNumber, pin);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
 
             return response.OnSuccess(responseBase => this.GetKeywordInfo(responseBase));
         }
@@ -445,7 +444,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = this._commandFactory.CreateSimPinClear(simSlotNumber);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
 
             return response.OnSuccess(responseBase => this.GetKeywordInfo(responseBase));
         }
@@ -454,7 +453,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = this._commandFactory.CreateSimPin(simSelectNumber, pin);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
             return response.OnSuccess(responseBase => this.GetKeywordInfo(responseBase));
         }
 
@@ -462,7 +461,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = this._commandFactory.CreateSimPinPuk(simSelectNumber, pin, puk);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
             return response.OnSuccess(responseBase => this.GetKeywordInfo(responseBase));
         }
 
@@ -470,7 +469,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var command = CommandFactory.CreateSimPinPlmn(simSelectNumber, pin, plmn);
 
-            var response = await this.ConnectionManagerState.Send(command.Bytes, cancellationToken: cancellationToken);
+            var response = await this.Link.Send(command.Bytes, cancellationToken: cancellationToken);
             return response.OnSuccess(responseBase => this.GetKeywordInfo(responseBase));
         }
 
@@ -521,7 +520,7 @@ namespace UI.Core.Communication.ConnectionManagers
         public async Task<Result<List<ResponseValue>>> GetConfiguration(List<int> parameterIds, CancellationToken cancellationToken)
         {
             var getParametersCommand = this._commandFactory.CreateAdvancedGetCommand(parameterIds);
-            var getParametersResult = await this.ConnectionManagerState.Send(getParametersCommand.Bytes, TimeSpan.FromSeconds(60), cancellationToken);
+            var getParametersResult = await this.Link.Send(getParametersCommand.Bytes, TimeSpan.FromSeconds(60), cancellationToken);
             var result = getParametersResult.OnSuccess(response => this.GetParameters(response).ToResult("Failed to get parameters"));
             return result;
         }
@@ -550,7 +549,7 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 new SetParameter(configurationParam.Key, configurationParam.Value)
             });
-            var sendResult = await this.ConnectionManagerState.Send(setParametersCommand.Bytes, TimeSpan.FromSeconds(60), cancellationToken);
+            var sendResult = await this.Link.Send(setParametersCommand.Bytes, TimeSpan.FromSeconds(60), cancellationToken);
             var result = sendResult.OnSuccess(this.GetSetParametersValue);
             return result;
         }
@@ -559,7 +558,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var setParameters = configurationParams.Select(x => new SetParameter(x.Key, x.Value)).ToList();
             var setParametersCommand = this._commandFactory.CreateAdvancedSetCommand(setParameters);
-            var sendResult = await this.ConnectionManagerState.Send(setParametersCommand.Bytes, TimeSpan.FromSeconds(60), cancellationToken);
+            var sendResult = await this.Link.Send(setParametersCommand.Bytes, TimeSpan.FromSeconds(60), cancellationToken);
             var result = sendResult.OnSuccess(this.GetSetParametersValue);
             return result;
         }
@@ -580,7 +579,7 @@ namespace UI.Core.Communication.ConnectionManagers
         public async Task<Result<bool>> StoreConfiguration(CancellationToken cancellationToken)
         {
             var storeConfigurationCommand = this._commandFactory.CreateAdvancedStoreConfigurationCommand();
-            var storeConfigurationResult = await this.ConnectionManagerState.Send(storeConfigurationCommand.Bytes, TimeSpan.FromSeconds(300), cancellationToken);
+            var storeConfigurationResult = await this.Link.Send(storeConfigurationCommand.Bytes, TimeSpan.FromSeconds(300), cancellationToken);
             var result = storeConfigurationResult.IsSuccess
                 ? this.GetStoreConfigurationValue(storeConfigurationResult.Value).OnSuccess(value => value == 1)
                 : Result.Fail<bool>(storeConfigurationResult.Error);
@@ -610,7 +609,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             var rebootCommand = this._commandFactory.CreateReboot();
 
-            return await this.ConnectionManagerState.Send(rebootCommand.Bytes, cancellationToken: cancellationToken);
+            return await this.Link.Send(rebootCommand.Bytes, cancellationToken: cancellationToken);
         }
 
     }

@@ -73,8 +73,7 @@ namespace UI.Core.Communication.ConnectionManagers {
         }
 
         private async Task<Result<AdvancedResponse>> ExecuteAdvancedCommandWithResponse(AdvancedCommand.CommandId commandId, byte[] payloadBytes, CancellationToken cancellationToken) {
-            byte protocolId = (byte)commandId;
-            RequestAdvancedCommand advancedCommand = new RequestAdvancedCommand((AdvancedCommand.CommandId)protocolId, payloadBytes);
+            RequestAdvancedCommand advancedCommand = new RequestAdvancedCommand(commandId, payloadBytes);
             Result<AdvancedResponse> advancedResponse = await this.AdvancedSendInternal(advancedCommand, advancedCommand.ExpectedResponseId, cancellationToken);
             return advancedResponse;
         }

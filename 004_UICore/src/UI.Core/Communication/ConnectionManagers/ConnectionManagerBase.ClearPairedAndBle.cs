@@ -75,7 +75,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				Result<AdvancedCommand> command = _commandFactory.CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.ScanBtBleDevices, 30000).ToResult("Invalid command");
 				Result<int> pagesTotal = await Link.WriteAsync(command.Value, cancellationToken)
 					.OnSuccess(() => AdvancedReadInternal(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack, cancellationToken))
-					.OnSuccess((Func<AdvancedResponse, Result<int>>)((AdvancedResponse response) => ToAckResponsesCount(response)))
+					.OnSuccess(ToAckResponsesCount)
 					.ConfigureAwait(false);
 				if (pagesTotal.IsFailure)
 				{
@@ -117,7 +117,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				}
 				Result<int> pagesTotal = await Link.WriteAsync(command.Value, cancellationToken)
 					.OnSuccess(() => AdvancedReadInternal(command.Value, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.Ack, cancellationToken))
-					.OnSuccess((Func<AdvancedResponse, Result<int>>)((AdvancedResponse response) => ToAckResponsesCount(response)))
+					.OnSuccess(ToAckResponsesCount)
 					.ConfigureAwait(false);
 				if (pagesTotal.IsFailure)
 				{

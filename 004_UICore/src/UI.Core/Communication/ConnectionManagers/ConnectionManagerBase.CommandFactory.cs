@@ -570,7 +570,7 @@ namespace UI.Core.Communication.ConnectionManagers
             .OnSuccess(responseDefault => new SetParametersResponse(responseDefault.Bytes))
             .Ensure(setParametersResponse => setParametersResponse is not null, "Conversion failed")
             .OnSuccess(setParametersResponse => setParametersResponse.GetResponseValues().ToResult("No response"))
-            .OnSuccess(responsevalues => (object)responsevalues.FirstOrDefault().Value)
+            .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
             .OnSuccess(value => int.Parse(value.ToString()));
 
             return simOperationInformationResponseResult;
@@ -593,7 +593,7 @@ namespace UI.Core.Communication.ConnectionManagers
             .OnSuccess(responseDefault => new StoreConfigurationResponse(responseDefault.Bytes))
             .Ensure(storeConfigurationResponse => storeConfigurationResponse is not null, "Conversion failed")
             .OnSuccess(storeConfigurationResponse => storeConfigurationResponse.GetResponseValues().ToResult("No response"))
-            .OnSuccess(responsevalues => (object)responsevalues.FirstOrDefault().Value)
+            .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
             .OnSuccess(value => int.Parse(value.ToString()));
 
             return simOperationInformationResponseResult;

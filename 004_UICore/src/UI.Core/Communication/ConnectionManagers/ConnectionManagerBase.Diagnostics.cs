@@ -33,7 +33,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 var command = this._commandFactory.CreateCommand(AdvancedCommand.CommandId.Cn0Request, address, 30000).ToResult("Invalid command");
                 var commandResult = await this.Link.WriteAsync(command.Value, cancellationToken)
                                    .OnSuccess(() => this.AdvancedReadInternal(command.Value, cancellationToken))
-                                   .OnSuccess<AdvancedResponse, int>(response => response.ToAdditionalResponsesCount(
+                                   .OnSuccess(response => response.ToAdditionalResponsesCount(
                                                                          AdvancedCommand.ResponseId.Ack)).ConfigureAwait(false);
                 if (commandResult.IsFailure)
                 {

@@ -32,7 +32,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 var byteParams = new[] { new FileManagementParameter(FileManagementRequestParameter.RequestingPath, FileManagementParameterValue<string>.Create(path)) };
                 var fileManagement = new Models.FileManagement.FileManagement(FileManagementCommand.RemoveFile,
                     byteParams);
-                var deleteCommand = _commandFactory.CreateCommand((ushort)UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileManagementRequest, fileManagement.ToBytes())
+                var deleteCommand = _commandFactory.CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileManagementRequest, fileManagement.ToBytes())
                     .ToResult("InvalidCommand");
 
                 Log.Info("Parsing ACK to delete request");
@@ -63,7 +63,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 data[0] = 0x02;
                 var chunkToDownloadBytes = EndianBitConverter.GetBytes(missingChunk);
                 Buffer.BlockCopy(chunkToDownloadBytes, 0, data, 1, 4);
-                return await _commandFactory.CreateCommand((ushort)UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileFolderDataAckNack, data, 30000).ToTaskResult("Invalid command")
+                return await _commandFactory.CreateCommand(UI.Core.Helpers.Enums.AdvancedCommand.CommandId.FileFolderDataAckNack, data, 30000).ToTaskResult("Invalid command")
                     .OnSuccess(command => Link.WriteAsync(command, cancellationToken)
                         .OnSuccess(() => AdvancedReadInternal(command, UI.Core.Helpers.Enums.AdvancedCommand.ResponseId.FileFolderDataResponse, cancellationToken)
                         .OnSuccess(response =>

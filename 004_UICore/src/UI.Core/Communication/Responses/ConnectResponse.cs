@@ -25,7 +25,7 @@ namespace UI.Core.Communication.Responses
             var bodyMatches = bodyRegex.Matches(paramsGroup);            
             if (bodyMatches.Count == 0)
             {
-                return (DeviceInfo)null;
+                return null;
             }
 
             var values = new List<ResponseValue>();

@@ -16,21 +16,21 @@ namespace UI.Core.Communication.Responses
             string[] rows = ResponseText.Split(new[] { "\r" }, System.StringSplitOptions.RemoveEmptyEntries);
             if (rows.Length < 1)
             {
-                return (SimOperationInfo)null;
+                return null;
             }
             string[] fields = rows[0].Split(new[] { ":" }, System.StringSplitOptions.RemoveEmptyEntries);
             if (fields.Length != 2)
             {
-                return (SimOperationInfo)null;
+                return null;
             }
             if (!string.Equals(fields[0], "<SIMPIN_OP_RESULT>", System.StringComparison.OrdinalIgnoreCase))
             {
-                return (SimOperationInfo)null;
+                return null;
             }
             string[] values = fields[1].Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
             if (values.Length != 2)
             {
-                return (SimOperationInfo)null;
+                return null;
             }
             return new SimOperationInfo(values[0], values[1]);
         }
@@ -49,7 +49,7 @@ namespace UI.Core.Communication.Responses
             string[] rows = ResponseText.Split(new[] { "\r" }, System.StringSplitOptions.RemoveEmptyEntries);
             if (rows.Length < 2)
             {
-                return (DeviceInfo)null;
+                return null;
             }
             var values = new List<ResponseValue>();
             foreach (var row in rows)

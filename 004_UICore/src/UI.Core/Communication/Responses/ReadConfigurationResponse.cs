@@ -23,32 +23,32 @@ namespace UI.Core.Communication.Responses
             var closingBracketIndex = ResponseText.IndexOf('>');
             if (closingBracketIndex <= openingBracketIndex)
             {
-                return (List<ResponseValue>)null;
+                return null;
             }
 
             var lastOpeningBracketIndex = ResponseText.LastIndexOf('<');
             var lastClosingBracketIndex = ResponseText.LastIndexOf('>');
             if (lastClosingBracketIndex <= lastOpeningBracketIndex)
             {
-                return (List<ResponseValue>)null;
+                return null;
             }
 
             var colonIndex = ResponseText.LastIndexOf(':');
             var carriageReturnIndex = colonIndex < 0 ? -1 : ResponseText.IndexOf('\r', colonIndex);
             if (carriageReturnIndex <= colonIndex)
             {
-                return (List<ResponseValue>)null;
+                return null;
             }
 
             if (lastOpeningBracketIndex <= closingBracketIndex)
             {
-                return (List<ResponseValue>)null;
+                return null;
             }
 
             var lengthStr = ResponseText.Substring(colonIndex + 1, carriageReturnIndex - colonIndex - 1);
             if (!int.TryParse(lengthStr, out var length))
             {
-                return (List<ResponseValue>)null;
+                return null;
             }
 
             var body = ResponseText.Substring(closingBracketIndex + 1, lastOpeningBracketIndex - closingBracketIndex - 1);

@@ -18,7 +18,7 @@ namespace UI.Core.Communication.Responses
             var match = regex.Match(ResponseText);
             if (!match.Success)
             {
-                return (List<ResponseValue>)null;
+                return null;
             }
 
             var values = new List<ResponseValue>();

@@ -17,7 +17,7 @@ namespace UI.Core.Communication.Responses
             string[] fields = ResponseText.Trim().Split(new[] { ':' }, 2);
             if (fields.Length != 2 || !string.Equals(fields[0], "<KEYWORD>", StringComparison.OrdinalIgnoreCase))
             {
-                return (KeywordInfo)null;
+                return null;
             }
             string[] values = fields[1].Split(',');
             return values.Length == 5 ? new KeywordInfo(values) : null;
@@ -39,12 +39,12 @@ namespace UI.Core.Communication.Responses
             string[] fields = ResponseText.Trim().Split(new[] { ':' }, 2);
             if (fields.Length != 2 || !string.Equals(fields[0], "<BT>", StringComparison.OrdinalIgnoreCase))
             {
-                return (BluetoothControlInfo)null;
+                return null;
             }
             string[] values = fields[1].Split(',');
             if (values.Length < 2 || !int.TryParse(values[0], out int cmd) || !int.TryParse(values[1], out int subcmd))
             {
-                return (BluetoothControlInfo)null;
+                return null;
             }
             string value = values.Length > 2 ? values[2] : string.Empty;
             if (cmd == 0 && subcmd == (int)Commands.BluetoothControlCommands.BtScan.GetScanState)

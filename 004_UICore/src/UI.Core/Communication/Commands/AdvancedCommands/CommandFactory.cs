@@ -70,11 +70,6 @@ namespace UI.Core.Communication.Commands.AdvancedCommands
             return CreateCommand(commandId, null, timeout);
         }
 
-        public Maybe<AdvancedCommand> CreateCommand(ushort commandId, byte[] payload = null, int timeout = 0)
-        {
-            return CreateCommand((CommandId)commandId, payload, timeout);
-        }
-
         #region Files
 
         public AdvancedCommand CreateFileData(int packetNumber, byte[] data)

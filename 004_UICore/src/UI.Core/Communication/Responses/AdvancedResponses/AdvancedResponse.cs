@@ -29,8 +29,8 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
             System.Buffer.BlockCopy(Bytes, 4, _requestIdBytes, 0, 4);
             System.Buffer.BlockCopy(Bytes, 8, _responseIdBytes, 0, 2);
             System.Buffer.BlockCopy(Bytes, 10, _payloadLengthBytes, 0, 2);
-            Payload = new byte[(int)PayloadLength];
-            System.Buffer.BlockCopy(Bytes, 12, Payload, 0, (int)PayloadLength);
+            Payload = new byte[PayloadLength];
+            System.Buffer.BlockCopy(Bytes, 12, Payload, 0, PayloadLength);
             System.Buffer.BlockCopy(Bytes, Bytes.Length - 2, _crcBytes, 0, 2);
         }
 

@@ -35,7 +35,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         #region Connection abstraction
 
-        private Jalterex.Firmware.Events.TransmissionEventHandler _onTransmitted = (param0, param1) => { };
+        private Jalterex.Firmware.Events.TransmissionEventHandler _onTransmitted = (sender, args) => { };
         #endregion
 
         #region Sending
@@ -475,12 +475,12 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private Maybe<KeywordInfo> GetKeywordInfo(ResponseBase response)
         {
-            var simOperationInformationResponseResult = response
+            var keywordInformationResponseResult = response
             .ToResult()
             .OnSuccess(responseDefault => new KeywordResponse(responseDefault.Bytes))
             .Ensure(infoResponse => infoResponse is not null, "Conversion failed");
 
-            return simOperationInformationResponseResult.OnSuccess(
+            return keywordInformationResponseResult.OnSuccess(
             infoResponse => infoResponse.GetResponseValues()
             );
         }
@@ -527,14 +527,14 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private Maybe<List<ResponseValue>> GetParameters(ResponseBase response)
         {
-            var simOperationInformationResponseResult = response
+            var readConfigurationResponseResult = response
             .ToResult()
             .OnSuccess(result => result as ResponseDefault)
             .Ensure(responseDefault => responseDefault is not null, "Corrupted response")
             .OnSuccess(responseDefault => new ReadConfigurationResponse(responseDefault.Bytes))
             .Ensure(readConfigurationResponse => readConfigurationResponse is not null, "Conversion failed");
 
-            return simOperationInformationResponseResult.OnSuccess(readConfigurationResponse => readConfigurationResponse.GetResponseValues());
+            return readConfigurationResponseResult.OnSuccess(readConfigurationResponse => readConfigurationResponse.GetResponseValues());
         }
 
         /// <summary>
@@ -565,7 +565,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private Result<int> GetSetParametersValue(ResponseBase response)
         {
-            var simOperationInformationResponseResult = response
+            var setParametersResponseResult = response
             .ToResult()
             .OnSuccess(responseDefault => new SetParametersResponse(responseDefault.Bytes))
             .Ensure(setParametersResponse => setParametersResponse is not null, "Conversion failed")
@@ -573,7 +573,7 @@ namespace UI.Core.Communication.ConnectionManagers
             .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
             .OnSuccess(value => int.Parse(value.ToString()));
 
-            return simOperationInformationResponseResult;
+            return setParametersResponseResult;
         }
 
         public async Task<Result<bool>> StoreConfiguration(CancellationToken cancellationToken)
@@ -588,7 +588,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private Result<int> GetStoreConfigurationValue(ResponseBase response)
         {
-            var simOperationInformationResponseResult = response
+            var storeConfigurationResponseResult = response
             .ToResult()
             .OnSuccess(responseDefault => new StoreConfigurationResponse(responseDefault.Bytes))
             .Ensure(storeConfigurationResponse => storeConfigurationResponse is not null, "Conversion failed")
@@ -596,7 +596,7 @@ namespace UI.Core.Communication.ConnectionManagers
             .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
             .OnSuccess(value => int.Parse(value.ToString()));
 
-            return simOperationInformationResponseResult;
+            return storeConfigurationResponseResult;
         }
         #endregion
 

@@ -53,21 +53,21 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
             }
             byteIndex++;
 
-            var returnCodeId = new byte[2];
-            Buffer.BlockCopy(response.Payload, byteIndex, returnCodeId, 0, 2);
-            var returnCode = (short)shortConverter.Convert(returnCodeId);
+            var returnCodeIdBytes = new byte[2];
+            Buffer.BlockCopy(response.Payload, byteIndex, returnCodeIdBytes, 0, 2);
+            var returnCodeId = (short)shortConverter.Convert(returnCodeIdBytes);
 
-            if (returnCode != 2)
+            if (returnCodeId != 2)
             {
-                return Result.Fail<FolderStructure>(GetErrorMessage($"Incorrect parameter received. Expected 'return code', received (Id): {returnCode}"));
+                return Result.Fail<FolderStructure>(GetErrorMessage($"Incorrect parameter received. Expected 'return code', received (Id): {returnCodeId}"));
             }
 
             byteIndex += 3;
 
-            var returnCode2 = response.Payload[byteIndex];
-            if (returnCode2 != 0)
+            var returnCode = response.Payload[byteIndex];
+            if (returnCode != 0)
             {
-                return Result.Fail<FolderStructure>(GetErrorMessage($"Incorrect return code value. Expected: 0, received: {returnCode2}"));
+                return Result.Fail<FolderStructure>(GetErrorMessage($"Incorrect return code value. Expected: 0, received: {returnCode}"));
             }
             byteIndex++;
 

@@ -49,7 +49,7 @@ namespace UI.Core.Communication.ConnectionManagers
         /// <returns>Result</returns>
         public async Task<Result> HandleFileDataSendingLegacy(byte[] fileBytes, FileUploadInfo uploadInfo, CancellationToken cancellationToken)
         {
-            var chunkSize = 250;
+            var chunkSize = FileUploadInfo.DefaultPayloadChunkSize;
 
             for (var offset = 0; offset < fileBytes.Length; offset += chunkSize)
             {
@@ -92,7 +92,7 @@ namespace UI.Core.Communication.ConnectionManagers
         /// <returns>A task representing the asynchronous operation with a <see cref="Result"/> object</returns>
         private async Task<Result> HandleUploadingAckLegacy(byte[] fileBytes, FileUploadInfo uploadInfo, int packetNumber, int offset, CancellationToken cancellationToken)
         {
-            var bytesToTake = DetermineBytesToTake(fileBytes.Length, offset, 250);
+            var bytesToTake = DetermineBytesToTake(fileBytes.Length, offset, FileUploadInfo.DefaultPayloadChunkSize);
             var currentFileBytes = new byte[bytesToTake];
             Array.Copy(fileBytes, offset, currentFileBytes, 0, bytesToTake);
             var progressPercentage = (int)((double)offset / fileBytes.Length * 100);
@@ -115,7 +115,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
                         if (packet.NackStatus == FileNackEnum.CrcError || packet.NackStatus == FileNackEnum.MissingPackage)
                         {
-                            var sendRequestedPacketResult = await this.ResendRequestedPacket(fileBytes, 250, packetNumber, cancellationToken);
+                            var sendRequestedPacketResult = await this.ResendRequestedPacket(fileBytes, FileUploadInfo.DefaultPayloadChunkSize, packetNumber, cancellationToken);
                             if (sendRequestedPacketResult.IsFailure)
                             {
                                 var closeConnectionResult = await this.Link.CloseConnection();

@@ -112,7 +112,7 @@ namespace UI.Core
 
         /// <summary>
         /// Writes the current values (PropertyVault) with the spec id, version and hardware version of the current configuration to
-        /// <paramref name="filePath"/> as the load job reads it back: XML for *.config, else "id:value;" entries.
+        /// <paramref name="filePath"/> as loading a configuration file reads it back: XML for *.config, else "id:value;" entries.
         /// </summary>
         public Task<Result> OnStoreConfigurationToFileAsyncCommand(string filePath, CancellationToken cancellationToken)
         {

@@ -4,7 +4,7 @@ using SerialPortWrapper.Interfaces;
 namespace UI.Core.Communication.Commands
 {
     /// <summary>
-    /// A command of the text ("cfg") protocol. No first-commit file gives the request bytes, so the format is chosen here,
+    /// A command of the text ("cfg") protocol. The device documentation does not give the request bytes, so the format is chosen here,
     /// once: the command text in ASCII, ended by CR. The replies are CR-ended text as the response classes parse them.
     ///   cfg_connect → &lt;CFG_CONNECT&gt;            cfg_log_off → &lt;LOG_OFF&gt;             cfg_log_on → (none)
     ///   cfg_info → cfg_info:&lt;ParameterId&gt;:&lt;value&gt; rows   cfg_disconnect → (none)       cfg_reboot → (none, the link drops)

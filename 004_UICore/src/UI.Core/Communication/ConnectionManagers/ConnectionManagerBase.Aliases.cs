@@ -9,7 +9,7 @@ using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 namespace UI.Core.Communication.ConnectionManagers
 {
     /// <summary>
-    /// The names under which the pieces of this class call members that another piece holds under another name.
+    /// Members that other parts of this class and IConnectionManager call under one name while the work is done by a member of another name.
     /// </summary>
     public abstract partial class ConnectionManagerBase
     {
@@ -25,8 +25,8 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private Task<Result> DisconnectDevice() => Link.CloseConnection();
 
-        // Files: the interface names of the pieces that speak the file-management protocol as the parsers read it; the copies
-        // renamed …Legacy send other requests, close the link after a transfer or leave the device's reply unread.
+        // Files: the IConnectionManager members pass to the methods that speak the file-management protocol as the parsers read it;
+        // the …Legacy methods send other requests, close the link after a transfer or leave the device's reply unread.
         public Task<Result<List<CertificateInDeviceInfo>>> ListExistingCertificateFiles(CancellationToken cancellationToken) => CertificateExistanceInDeviceAsync(cancellationToken);
 
         public Task<Result<FileUploadInfo>> NotifyDeviceWithUploading(string filePath, CancellationToken cancellationToken) => UploadFile(filePath, cancellationToken);

@@ -37,7 +37,7 @@ namespace UI.Core.Communication.Events
 
         FilesDeleting,
 
-        // Asked by the notification page, with no sender in this source yet.
+        // Asked for by the notification page; nothing in UI.Core sends them.
         RestartHardware,
 
         AskForFileDeletion,

@@ -9,7 +9,7 @@ using ResponseId = UI.Core.Helpers.Enums.AdvancedCommand.ResponseId;
 namespace UI.Core.Communication.Commands.AdvancedCommands
 {
     /// <summary>
-    /// A request of the advanced (binary) protocol. No first-commit file gives the request bytes, so the format is chosen here, once:
+    /// A request of the advanced (binary) protocol. The device documentation does not give the request bytes, so the format is chosen here, once:
     ///   ProtocolId "FMBX" u32 | RequestId 4 | CommandId u16 | PayloadLength u16 | Payload | CRC16
     /// big-endian; the CRC16 (Crc16: CRC-16/ARC) covers RequestId..Payload, as in the reply frame (AdvancedResponse.cs):
     ///   ProtocolId "FMBX" u32 | RequestId 4 | ResponseId u16 | PayloadLength u16 | Payload | CRC16.

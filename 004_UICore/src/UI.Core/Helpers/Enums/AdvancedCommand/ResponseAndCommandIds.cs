@@ -111,8 +111,8 @@ namespace UI.Core.Helpers.Enums.AdvancedCommand
 
         RequestDallasTemperatureIds = 54,
 
-        // The ids below are not in the device documentation the first commit carries; they are chosen once here
-        // (wire formats: Commands/AdvancedCommands/AdvancedCommand.cs).
+        // The ids below are not in the device documentation; they are chosen once here
+        // (wire formats: Communication/Commands/AdvancedCommands/AdvancedCommand.cs).
 
         /// <summary>
         /// Bluetooth control: the payload is a sub-command (one of the BT* ids below, ScanBtBleDevices or GetBleService) as RequestAdvancedCommand.GetPayload gives it

@@ -85,15 +85,15 @@ namespace UI.Core.Communication
                         }
                         break;
                     case (int)ParameterId.SimPinEnabled:
-                        if (int.TryParse(responseValue.Value.ToString(), out var unlocked))
+                        if (int.TryParse(responseValue.Value.ToString(), out var simPinEnabled))
                         {
-                            ActiveSimLockEnabled = unlocked == 1;
+                            ActiveSimLockEnabled = simPinEnabled == 1;
                         }
                         break;
                     case (int)ParameterId.IoRecordsEnabled:
-                        if (int.TryParse(responseValue.Value.ToString(), out var rr))
+                        if (int.TryParse(responseValue.Value.ToString(), out var ioRecordsEnabled))
                         {
-                            ReadRecordsEnabled = rr == 1;
+                            ReadRecordsEnabled = ioRecordsEnabled == 1;
                         }
                         break;
                     case (int)ParameterId.SpecificationId:

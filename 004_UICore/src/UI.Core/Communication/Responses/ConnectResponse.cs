@@ -17,8 +17,6 @@ namespace UI.Core.Communication.Responses
         {
             var regex = new Regex(ResponseRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);
             var match = regex.Match(ResponseText);
-            var openTag = match.Groups["open"].Value;
-            var closeTag = match.Groups["close"].Value;
             var paramsGroup = match.Groups["params"].Value;
 
             var bodyRegex = new Regex(BodyRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);

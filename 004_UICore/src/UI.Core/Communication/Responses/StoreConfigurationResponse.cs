@@ -22,7 +22,6 @@ namespace UI.Core.Communication.Responses
             }
 
             var values = new List<ResponseValue>();
-            var openTag = match.Groups["open"].Value;
             var value = match.Groups["value"].Value;
 
             values.Add(new ResponseValue(0, value));

@@ -116,7 +116,6 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 
                         var crcBytes = new byte[4];
                         Buffer.BlockCopy(_response.Payload, 28, crcBytes, 0, 4);
-                        var crc = (uint)uintConverter.Convert(crcBytes);
                         #endregion
                         var item = new DownloadItem(expeptedPackets, chunkSize, (ushort)ushortConverter.Convert(sizeBytes), crcBytes);
                         return Result.Ok(item);

@@ -36,7 +36,5 @@ namespace UI.Core.Communication.ConnectionManagers
         public Task<Result<DownloadItem>> DownloadFileFromPath(string filePath, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses = false) => DownloadTrace(filePath, cancellationToken, shouldReceiveAdditionalResponses);
 
         public Task<Result> DeleteFilesFromDevice(string path, CancellationToken cancellationToken) => DeleteFile(path, cancellationToken);
-
-        public Task<Result<FileDumpStructure>> GetDumpFilesStructure(CancellationToken cancellationToken) => FileUploadAsync(cancellationToken);
     }
 }

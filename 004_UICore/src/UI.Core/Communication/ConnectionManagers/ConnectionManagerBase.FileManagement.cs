@@ -67,7 +67,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         #region File
 
-        private async Task<Result<FileDumpStructure>> FileUploadAsync(CancellationToken cancellationToken)
+        public async Task<Result<FileDumpStructure>> GetDumpFilesStructure(CancellationToken cancellationToken)
         {
             await _semaphore.WaitAsync().ConfigureAwait(false);
             try
